@@ -1,0 +1,29 @@
+namespace UnityEngine.UI
+{
+    public class ScaledHorizontalLayoutGroup : ScaledHorizontalOrVerticalLayoutGroup
+    {
+        protected ScaledHorizontalLayoutGroup()
+        { }
+
+        public override void CalculateLayoutInputHorizontal()
+        {
+            base.CalculateLayoutInputHorizontal();
+            CalcAlongAxis(0, false);
+        }
+
+        public override void CalculateLayoutInputVertical()
+        {
+            CalcAlongAxis(1, false);
+        }
+
+        public override void SetLayoutHorizontal()
+        {
+            SetChildrenAlongAxis(0, false);
+        }
+
+        public override void SetLayoutVertical()
+        {
+            SetChildrenAlongAxis(1, false);
+        }
+    }
+}

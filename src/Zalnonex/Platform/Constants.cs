@@ -1,0 +1,4 @@
+namespace Zalnonex.Platform {
+	internal class Constants {
+	}
+}

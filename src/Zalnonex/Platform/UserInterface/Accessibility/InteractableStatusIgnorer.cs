@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Zalnonex.Platform.UserInterface.Accessibility
+{
+  public class InteractableStatusIgnorer : MonoBehaviour, IInteractableStatusIgnorer
+  {
+  }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Zalnonex.Platform.UserInterface
+{
+   public class TooltipPopup : MonoBehaviour { }
+}
