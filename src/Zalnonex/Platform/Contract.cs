@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Zalnonex.Platform
 {

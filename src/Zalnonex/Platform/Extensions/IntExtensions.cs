@@ -20,5 +20,10 @@ namespace Zalnonex.Platform.Extensions
             }
             return string.Empty;
         }
+
+        public static string Pad(this int instance, int width, string padding)
+        {
+            return instance.ToString().PadLeft(width, padding[0]);
+        }
   }
 }

@@ -10,6 +10,9 @@ namespace Zalnonex.Platform.Utilities
 	public static class MathUtilities
 	{
 		private static System.Random randomNumberGenerator;
+		public const float kHALF_PI = Mathf.PI / 2f;
+		public const float Rad2Deg = Mathf.Rad2Deg;
+		public const float Deg2Rad = Mathf.Deg2Rad;
 
 		static MathUtilities()
 		{
