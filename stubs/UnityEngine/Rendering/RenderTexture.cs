@@ -1,0 +1,57 @@
+// Stand-in for Unity: RenderTexture, a texture that cameras and Graphics.Blit draw into. Its pixels live in
+// memory like a Texture2D's (initially transparent black); Texture2D.ReadPixels copies them from the active
+// one. GetTemporary hands out a new texture named "TempBuffer ..." and ReleaseTemporary frees it.
+namespace UnityEngine
+{
+	public partial class RenderTexture : Texture
+	{
+		static int s_temporaries;
+
+		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+		{
+			this.depth = depth;
+			this.format = format;
+			Allocate(width, height);
+		}
+
+		public static RenderTexture active { get; set; }
+
+		public int depth { get; set; }
+		public RenderTextureFormat format { get; set; }
+		public int antiAliasing { get; set; } = 1;
+
+		public bool IsCreated() => _pixels != null;
+
+		// Allocates the pixel buffer again if it was released (contents cleared).
+		public bool Create()
+		{
+			if (_pixels == null) Allocate(_width, _height);
+			return true;
+		}
+
+		public void Release() => _pixels = null;
+
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
+			RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
+		{
+			var texture = new RenderTexture(width, height, depthBuffer, format) { antiAliasing = antiAliasing };
+			texture.name = "TempBuffer " + ++s_temporaries + " " + width + "x" + height;
+			return texture;
+		}
+
+		public static void ReleaseTemporary(RenderTexture temp)
+		{
+			if (temp is null) return;
+			if (active == temp) active = null;
+			temp.Release();
+		}
+
+		internal override void DestroyNow()
+		{
+			if (active == this) active = null;
+			base.DestroyNow();
+		}
+	}
+}
