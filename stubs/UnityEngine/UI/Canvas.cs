@@ -1,0 +1,106 @@
+// Stand-in for Unity: Canvas. Keeps its render settings and sorting. A root canvas (no canvas above it) in a
+// screen-space mode keeps its RectTransform over the whole screen: pivot in the middle, size = screen size /
+// scaleFactor, scale = scaleFactor, centred on the screen, so that world space is screen pixels (origin bottom
+// left, y up). Enabled canvases are listed for the raycaster and Host.DescribeScreen.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+	[Flags]
+	public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
+
+	[DisallowMultipleComponent, RequireComponent(typeof(RectTransform))]
+	public sealed partial class Canvas : Behaviour
+	{
+		internal static readonly List<Canvas> s_enabled = new List<Canvas>();
+		static Material s_defaultMaterial;
+
+		RenderMode _renderMode;
+		float _scaleFactor = 1f;
+
+		public RenderMode renderMode { get => _renderMode; set { _renderMode = value; UpdateRootRect(); } }
+		public Camera worldCamera { get; set; }
+		public float planeDistance { get; set; } = 100f;
+		public int sortingOrder { get; set; }
+		public bool overrideSorting { get; set; }
+		public float referencePixelsPerUnit { get; set; } = 100f;
+		public bool pixelPerfect { get; set; }
+		public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+		public bool vertexColorAlwaysGammaSpace { get; set; }
+
+		public float scaleFactor
+		{
+			get => _scaleFactor;
+			set { if (value <= 0f) return; _scaleFactor = value; UpdateRootRect(); }
+		}
+
+		// The nearest enabled canvas above this one, or null.
+		internal Canvas parentCanvas
+		{
+			get
+			{
+				for (Transform t = transform._parent; t != null; t = t._parent)
+					foreach (Component c in t.gameObject._components)
+						if (c is Canvas cv && cv.isActiveAndEnabled) return cv;
+				return null;
+			}
+		}
+
+		public bool isRootCanvas => parentCanvas == null;
+
+		public Canvas rootCanvas
+		{
+			get
+			{
+				Canvas c = this;
+				for (Canvas p = parentCanvas; p != null; p = p.parentCanvas) c = p;
+				return c;
+			}
+		}
+
+		// The order this canvas sorts by: its own when it is a root or overrides sorting, else its parent's.
+		internal int effectiveSortingOrder
+		{
+			get
+			{
+				Canvas p = overrideSorting ? null : parentCanvas;
+				return p == null ? sortingOrder : p.effectiveSortingOrder;
+			}
+		}
+
+		// True for a canvas that draws its own layer (a root, or a nested canvas that overrides sorting).
+		internal bool sortsOwnLayer => overrideSorting || isRootCanvas;
+
+		public static Material GetDefaultCanvasMaterial() => s_defaultMaterial ??= new Material(Shader.Find("UI/Default"));
+
+		// Runs the pending layout rebuilds and graphic rebuilds now.
+		public static void ForceUpdateCanvases() => UI.CanvasUpdateRegistry.PerformUpdate();
+
+		internal void UpdateRootRect()
+		{
+			if (!isActiveAndEnabled || _renderMode == RenderMode.WorldSpace || !isRootCanvas || !(transform is RectTransform rt)) return;
+			float s = _scaleFactor;
+			rt.pivot = new Vector2(0.5f, 0.5f);
+			rt.localScale = new Vector3(s, s, s);
+			rt.sizeDelta = new Vector2(Screen.width / s, Screen.height / s);
+			rt.anchoredPosition3D = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+		}
+
+		internal static void UpdateRootRects()
+		{
+			foreach (Canvas c in s_enabled.ToArray()) c.UpdateRootRect();
+		}
+
+		void OnEnable()
+		{
+			if (!s_enabled.Contains(this)) s_enabled.Add(this);
+			UpdateRootRect();
+		}
+
+		void OnDisable() => s_enabled.Remove(this);
+		void OnTransformParentChanged() => UpdateRootRect();
+	}
+}
