@@ -12,3 +12,23 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine
+{
+	public sealed partial class RectTransform
+	{
+		// The axis-aligned box of the world corners (screen pixels for a screen-space canvas).
+		internal Rect WorldRect()
+		{
+			var corners = new Vector3[4];
+			GetWorldCorners(corners);
+			float xMin = corners[0].x, xMax = xMin, yMin = corners[0].y, yMax = yMin;
+			foreach (Vector3 c in corners)
+			{
+				xMin = Mathf.Min(xMin, c.x); xMax = Mathf.Max(xMax, c.x);
+				yMin = Mathf.Min(yMin, c.y); yMax = Mathf.Max(yMax, c.y);
+			}
+			return Rect.MinMaxRect(xMin, yMin, xMax, yMax);
+		}
+	}
+}

@@ -21,19 +21,23 @@ namespace UnityEngine
 		RenderMode _renderMode;
 		float _scaleFactor = 1f;
 
-		public RenderMode renderMode { get => _renderMode; set { _renderMode = value; UpdateRootRect(); } }
-		public Camera worldCamera { get; set; }
+		Camera _worldCamera;
+		float _referencePixelsPerUnit = 100f;
+
+		// A nested canvas renders as its root does: mode, camera and scale come from the root.
+		public RenderMode renderMode { get => isRootCanvas ? _renderMode : rootCanvas.renderMode; set { _renderMode = value; UpdateRootRect(); } }
+		public Camera worldCamera { get => isRootCanvas ? _worldCamera : rootCanvas.worldCamera; set { _worldCamera = value; UpdateRootRect(); } }
 		public float planeDistance { get; set; } = 100f;
 		public int sortingOrder { get; set; }
 		public bool overrideSorting { get; set; }
-		public float referencePixelsPerUnit { get; set; } = 100f;
+		public float referencePixelsPerUnit { get => isRootCanvas ? _referencePixelsPerUnit : rootCanvas.referencePixelsPerUnit; set => _referencePixelsPerUnit = value; }
 		public bool pixelPerfect { get; set; }
 		public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
 		public bool vertexColorAlwaysGammaSpace { get; set; }
 
 		public float scaleFactor
 		{
-			get => _scaleFactor;
+			get => isRootCanvas ? _scaleFactor : rootCanvas.scaleFactor;
 			set { if (value <= 0f) return; _scaleFactor = value; UpdateRootRect(); }
 		}
 
@@ -86,7 +90,9 @@ namespace UnityEngine
 			rt.pivot = new Vector2(0.5f, 0.5f);
 			rt.localScale = new Vector3(s, s, s);
 			rt.sizeDelta = new Vector2(Screen.width / s, Screen.height / s);
-			rt.anchoredPosition3D = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			Camera cam = _worldCamera;
+			float z = _renderMode == RenderMode.ScreenSpaceCamera && cam != null ? cam.transform.position.z + planeDistance : 0f;
+			rt.anchoredPosition3D = new Vector3(Screen.width / 2f, Screen.height / 2f, z);
 		}
 
 		internal static void UpdateRootRects()

@@ -31,7 +31,7 @@ namespace UnityEngine.UI
 			if (s_queued.Remove(g)) s_graphics.Remove(g);
 		}
 
-		internal static void RequestClipping() { }
+		
 
 		internal static void PerformUpdate()
 		{
@@ -64,6 +64,8 @@ namespace UnityEngine.UI
 			s_queued.Clear();
 			s_rebuildingLayout = s_rebuildingGraphics = false;
 			LayoutRebuilder.Reset();
+			Clipping.Reset();
+			RectMask2D.s_enabled.Clear();
 			Canvas.s_enabled.Clear();
 		}
 	}

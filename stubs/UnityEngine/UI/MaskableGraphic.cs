@@ -22,7 +22,8 @@ namespace UnityEngine.UI
 			set { if (m_Maskable == value) return; m_Maskable = value; RecalculateClipping(); SetMaterialDirty(); }
 		}
 
-		public virtual void RecalculateClipping() => CanvasUpdateRegistry.RequestClipping();
+		// The clipping pass runs every frame (Clipping.Perform).
+		public virtual void RecalculateClipping() { }
 		public virtual void RecalculateMasking() => SetMaterialDirty();
 
 		// Sets the renderer's cull flag; on a change, tells the listeners and, when shown again, rebuilds.
@@ -32,24 +33,6 @@ namespace UnityEngine.UI
 			canvasRenderer.cull = cull;
 			m_OnCullStateChanged.Invoke(cull);
 			if (!cull) { _vertsDirty = true; _materialDirty = true; CanvasUpdateRegistry.RegisterGraphic(this); }
-		}
-
-		protected override void OnEnable()
-		{
-			base.OnEnable();
-			RecalculateClipping();
-		}
-
-		protected override void OnDisable()
-		{
-			base.OnDisable();
-			RecalculateClipping();
-		}
-
-		protected override void OnTransformParentChanged()
-		{
-			base.OnTransformParentChanged();
-			RecalculateClipping();
 		}
 	}
 }
