@@ -27,7 +27,9 @@ namespace UnityEngine
 		static readonly List<KeyCode> s_releaseNextFrame = new List<KeyCode>();
 		static List<Event> s_frameEvents = new List<Event>();
 
+#pragma warning disable CA2255 // the stand-in hooks itself into Host when the assembly loads
 		[System.Runtime.CompilerServices.ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void HookInput()
 		{
 			beforeUpdate += BeginInputFrame;
@@ -104,7 +106,7 @@ namespace UnityEngine
 			Queue(f);
 		}
 
-		// The mouse moves to the point and the wheel turns by delta (positive = away from the user, content goes up).
+		// The mouse moves to the point and the wheel turns by delta (positive = away from the user: towards the top).
 		public static void Scroll(Vector2 point, float delta)
 		{
 			var f = new InputFrame { mouse = point, scroll = new Vector2(0f, delta) };
@@ -126,8 +128,8 @@ namespace UnityEngine
 				Rect? clip = ClipOf(g.transform);
 				if (clip is Rect c)
 				{
-					if (Clipping.Outside(r, c) || r.xMin >= c.xMax || r.yMin >= c.yMax) continue;
 					r = Rect.MinMaxRect(Mathf.Max(r.xMin, c.xMin), Mathf.Max(r.yMin, c.yMin), Mathf.Min(r.xMax, c.xMax), Mathf.Min(r.yMax, c.yMax));
+					if (r.width <= 0f || r.height <= 0f) continue;
 				}
 				string what = g.Describe();
 				sb.Append(g.name).Append(' ').Append(Format(r));
@@ -160,7 +162,7 @@ namespace UnityEngine
 		}
 
 		static Event MouseEvent(EventType type, Vector2 screenPoint, int button, Vector2 delta)
-			=> new Event { type = type, button = button, clickCount = 1, delta = delta, mousePosition = new Vector2(screenPoint.x, Screen.height - screenPoint.y), modifiers = HeldModifiers() };
+			=> new Event { type = type, button = button, clickCount = 1, delta = delta, mousePosition = new Vector2(screenPoint.x, Screen.height - screenPoint.y) };
 
 		static Event KeyEvent(EventType type, KeyCode key, char character, EventModifiers modifiers)
 			=> new Event { type = type, keyCode = key, character = character, modifiers = modifiers, mousePosition = new Vector2(Input.s_mousePosition.x, Screen.height - Input.s_mousePosition.y) };
@@ -219,7 +221,7 @@ namespace UnityEngine
 			{
 				foreach (Event e in events)
 				{
-					if (e.type != EventType.Layout && e.type != EventType.Repaint) e.modifiers |= HeldModifiers() & ~EventModifiers.Shift;
+					if (e.isMouse || e.isScrollWheel) e.modifiers = HeldModifiers();
 					Event.current = e;
 					DispatchOnGUI();
 				}

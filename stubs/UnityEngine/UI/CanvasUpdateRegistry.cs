@@ -12,7 +12,9 @@ namespace UnityEngine.UI
 		static readonly HashSet<Graphic> s_queued = new HashSet<Graphic>();
 		static bool s_rebuildingLayout, s_rebuildingGraphics;
 
+#pragma warning disable CA2255 // the stand-in hooks itself into Host when the assembly loads
 		[ModuleInitializer]
+#pragma warning restore CA2255
 		internal static void Hook()
 		{
 			Host.afterLateUpdate += PerformUpdate;

@@ -37,15 +37,12 @@ namespace UnityEngine.UI
 
 		internal static void RebuildPending()
 		{
-			for (int pass = 0; pass < 4 && s_pending.Count > 0; pass++)
-			{
-				var roots = new List<RectTransform>(s_pending);
-				s_pending.Clear();
-				roots.RemoveAll(r => r == null);
-				roots.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
-				foreach (RectTransform root in roots)
-					if (root != null) Host.Call(() => ForceRebuildLayoutImmediate(root));
-			}
+			var roots = new List<RectTransform>(s_pending);
+			s_pending.Clear();
+			roots.RemoveAll(r => r == null);
+			roots.Sort((a, b) => Depth(a).CompareTo(Depth(b)));
+			foreach (RectTransform root in roots)
+				if (root != null) Host.Call(() => ForceRebuildLayoutImmediate(root));
 		}
 
 		internal static void Reset() => s_pending.Clear();
