@@ -74,8 +74,13 @@ namespace UnityEngine.EventSystems
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
 			raycastResults.Clear();
-			foreach (BaseRaycaster r in BaseRaycaster.s_raycasters.ToArray())
-				if (r != null && r.IsActive()) r.Raycast(eventData, raycastResults);
+			UI.CanvasDraw.s_cached = UI.CanvasDraw.Order();
+			try
+			{
+				foreach (BaseRaycaster r in BaseRaycaster.s_raycasters.ToArray())
+					if (r != null && r.IsActive()) r.Raycast(eventData, raycastResults);
+			}
+			finally { UI.CanvasDraw.s_cached = null; }
 			raycastResults.Sort((a, b) =>
 			{
 				if (a.depth != b.depth) return b.depth.CompareTo(a.depth);

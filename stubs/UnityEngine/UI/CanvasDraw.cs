@@ -8,8 +8,12 @@ namespace UnityEngine.UI
 {
 	internal static class CanvasDraw
 	{
+		// Set by EventSystem.RaycastAll while its raycasters run, so that the order is worked out once.
+		internal static List<Graphic> s_cached;
+
 		internal static List<Graphic> Order()
 		{
+			if (s_cached != null) return s_cached;
 			var index = new Dictionary<GameObject, int>();
 			foreach (GameObject go in Host.AllGameObjects()) index[go] = index.Count;
 			var layers = new List<Canvas>();
