@@ -9,20 +9,10 @@ namespace UnityEngine
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-		{
-			this.depth = depth;
-			this.format = format;
-			Allocate(width, height);
-		}
+		// Depth and format do not matter here: the pixels are RGBA bytes.
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) => Allocate(width, height);
 
 		public static RenderTexture active { get; set; }
-
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
-		public int antiAliasing { get; set; } = 1;
-
-		public bool IsCreated() => _pixels != null;
 
 		// Allocates the pixel buffer again if it was released (contents cleared).
 		public bool Create()
@@ -36,17 +26,12 @@ namespace UnityEngine
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
 			RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
 		{
-			var texture = new RenderTexture(width, height, depthBuffer, format) { antiAliasing = antiAliasing };
+			var texture = new RenderTexture(width, height, depthBuffer, format);
 			texture.name = "TempBuffer " + ++s_temporaries + " " + width + "x" + height;
 			return texture;
 		}
 
-		public static void ReleaseTemporary(RenderTexture temp)
-		{
-			if (temp is null) return;
-			if (active == temp) active = null;
-			temp.Release();
-		}
+		public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
 
 		internal override void DestroyNow()
 		{

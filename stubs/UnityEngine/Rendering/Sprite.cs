@@ -1,4 +1,4 @@
-// Stand-in for Unity: Sprite, a rectangle of a texture with a pivot and a pixels-per-unit scale (data only).
+// Stand-in for Unity: Sprite, a rectangle of a texture with a pixels-per-unit scale (data only).
 namespace UnityEngine
 {
 	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
@@ -7,14 +7,12 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		// The pivot in pixels from the rect's bottom left corner (Create takes it as a fraction of the rect).
-		public Vector2 pivot { get; private set; }
 		public float pixelsPerUnit { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight)
 		{
 			if (texture is null) return null;
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture.name };
+			return new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture.name };
 		}
 	}
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
 		public int height => _height;
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
 		public float mipMapBias { get; set; }
 
 		// The pixel buffer of the given size, every pixel transparent black.

@@ -28,15 +28,16 @@ namespace UnityEngine
 		public bool isReadable => true;
 		public int mipmapCount => _mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(_width, _height)), 2)) : 1;
 
-		static Texture2D s_white, s_black;
-		public static Texture2D whiteTexture => s_white ??= Solid(new Color32(255, 255, 255, 255));
-		public static Texture2D blackTexture => s_black ??= Solid(new Color32(0, 0, 0, 255));
-
-		static Texture2D Solid(Color32 c)
+		static Texture2D s_white;
+		public static Texture2D whiteTexture
 		{
-			var t = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-			for (int i = 0; i < t._pixels.Length; i++) t._pixels[i] = c;
-			return t;
+			get
+			{
+				if (s_white != null) return s_white;
+				s_white = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+				for (int i = 0; i < s_white._pixels.Length; i++) s_white._pixels[i] = new Color32(255, 255, 255, 255);
+				return s_white;
+			}
 		}
 
 		//------------------------- Size
@@ -54,8 +55,6 @@ namespace UnityEngine
 		//------------------------- Pixels
 
 		public Color GetPixel(int x, int y) => Texel(x, y);
-
-		public Color GetPixelBilinear(float u, float v) => Sample(u, v);
 
 		public Color[] GetPixels(int miplevel = 0)
 		{
