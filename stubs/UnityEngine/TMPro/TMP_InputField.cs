@@ -1,0 +1,306 @@
+// Stand-in for TextMesh Pro: TMP_InputField, an editable text. Its text is shown by textComponent (asterisks
+// for a password; the placeholder shows while the text is empty). Selecting it (a click, Select(),
+// ActivateInputField) focuses it: onFocusSelectAll selects everything, otherwise the caret goes to the end.
+// While it is focused and the EventSystem's selected object, the key events the host delivers are typed into
+// it: characters pass readOnly, characterLimit, onValidateInput or the content type's validation (integer,
+// decimal, alphanumeric, name, e-mail, pin) and replace the selection; Backspace/Delete, Left/Right (Shift
+// extends the selection), Home/End, Ctrl+A; Enter submits a single-line field (onSubmit, then onEndEdit) or
+// adds a line; Escape ends the edit (restoring the text when restoreOriginalTextOnEscape). Deselecting ends the
+// edit (onEndEdit, onDeselect).
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+	public partial class TMP_InputField : Selectable, IUpdateSelectedHandler, IPointerClickHandler
+	{
+		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+		public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+		public class OnChangeEvent : UnityEvent<string> { }
+		public class SubmitEvent : UnityEvent<string> { }
+		public class SelectionEvent : UnityEvent<string> { }
+
+		string _text = "", _originalText = "";
+		ContentType _contentType;
+		TMP_Text _textComponent;
+		Graphic _placeholder;
+		int _anchor, _focus;
+
+		public RectTransform textViewport { get; set; }
+		public CharacterValidation characterValidation { get; set; }
+		public LineType lineType { get; set; }
+		public int characterLimit { get; set; }
+		public bool readOnly { get; set; }
+		public bool onFocusSelectAll { get; set; } = true;
+		public bool restoreOriginalTextOnEscape { get; set; } = true;
+		public char asteriskChar { get; set; } = '*';
+		public bool isFocused { get; private set; }
+		public OnValidateInput onValidateInput { get; set; }
+		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+		public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
+		public SelectionEvent onSelect { get; set; } = new SelectionEvent();
+		public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
+
+		public TMP_Text textComponent { get => _textComponent; set { _textComponent = value; UpdateLabel(); } }
+		public Graphic placeholder { get => _placeholder; set { _placeholder = value; UpdateLabel(); } }
+
+		public TMP_FontAsset fontAsset
+		{
+			get => _textComponent != null ? _textComponent.font : null;
+			set
+			{
+				if (_textComponent != null) _textComponent.font = value;
+				if (_placeholder is TMP_Text p) p.font = value;
+			}
+		}
+
+		public float pointSize
+		{
+			get => _textComponent != null ? _textComponent.fontSize : 0f;
+			set
+			{
+				if (_textComponent != null) _textComponent.fontSize = value;
+				if (_placeholder is TMP_Text p) p.fontSize = value;
+			}
+		}
+
+		public ContentType contentType
+		{
+			get => _contentType;
+			set
+			{
+				_contentType = value;
+				switch (value)
+				{
+					case ContentType.Standard: case ContentType.Autocorrected: case ContentType.Password: characterValidation = CharacterValidation.None; break;
+					case ContentType.IntegerNumber: characterValidation = CharacterValidation.Integer; break;
+					case ContentType.DecimalNumber: characterValidation = CharacterValidation.Decimal; break;
+					case ContentType.Alphanumeric: characterValidation = CharacterValidation.Alphanumeric; break;
+					case ContentType.Name: characterValidation = CharacterValidation.Name; break;
+					case ContentType.EmailAddress: characterValidation = CharacterValidation.EmailAddress; break;
+					case ContentType.Pin: characterValidation = CharacterValidation.Digit; break;
+				}
+				if (value != ContentType.Standard && value != ContentType.Autocorrected && value != ContentType.Custom) lineType = LineType.SingleLine;
+				UpdateLabel();
+			}
+		}
+
+		public string text
+		{
+			get => _text;
+			set => SetText(value, true);
+		}
+
+		public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+		void SetText(string value, bool notify)
+		{
+			value ??= "";
+			if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
+			if (value == _text) return;
+			_text = value;
+			_anchor = Mathf.Min(_anchor, _text.Length);
+			_focus = Mathf.Min(_focus, _text.Length);
+			if (notify) onValueChanged.Invoke(_text);
+			UpdateLabel();
+		}
+
+		//------------------------- Caret and selection (string positions)
+
+		public int caretPosition { get => _focus; set => _anchor = _focus = Mathf.Clamp(value, 0, _text.Length); }
+		public int selectionAnchorPosition { get => _anchor; set => _anchor = Mathf.Clamp(value, 0, _text.Length); }
+		public int selectionFocusPosition { get => _focus; set => _focus = Mathf.Clamp(value, 0, _text.Length); }
+		public int stringPosition { get => caretPosition; set => caretPosition = value; }
+
+		//------------------------- Focus
+
+		public void ActivateInputField()
+		{
+			if (_textComponent == null || !IsActive() || !IsInteractable() || isFocused) return;
+			isFocused = true;
+			_originalText = _text;
+			_anchor = onFocusSelectAll ? 0 : _text.Length;
+			_focus = _text.Length;
+		}
+
+		public void DeactivateInputField(bool clearSelection = false)
+		{
+			if (!isFocused) return;
+			isFocused = false;
+			if (clearSelection) _anchor = _focus;
+			onEndEdit.Invoke(_text);
+		}
+
+		public override void OnSelect(BaseEventData eventData)
+		{
+			base.OnSelect(eventData);
+			onSelect.Invoke(_text);
+			ActivateInputField();
+		}
+
+		public override void OnDeselect(BaseEventData eventData)
+		{
+			DeactivateInputField();
+			base.OnDeselect(eventData);
+			onDeselect.Invoke(_text);
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
+		}
+
+		protected override void OnDisable()
+		{
+			DeactivateInputField();
+			base.OnDisable();
+		}
+
+		//------------------------- Typing
+
+		// The EventSystem's selected object gets this every frame: the frame's key events are typed in.
+		public virtual void OnUpdateSelected(BaseEventData eventData)
+		{
+			if (!isFocused) return;
+			var e = new Event();
+			while (Event.PopEvent(e))
+				if (e.rawType == EventType.KeyDown) KeyPressed(e);
+			eventData.Use();
+		}
+
+		void KeyPressed(Event e)
+		{
+			bool ctrl = e.control || e.command;
+			switch (e.keyCode)
+			{
+				case KeyCode.Backspace: Delete(-1); return;
+				case KeyCode.Delete: Delete(1); return;
+				case KeyCode.LeftArrow: Move(_focus - 1, e.shift); return;
+				case KeyCode.RightArrow: Move(_focus + 1, e.shift); return;
+				case KeyCode.Home: Move(0, e.shift); return;
+				case KeyCode.End: Move(_text.Length, e.shift); return;
+				case KeyCode.UpArrow: Move(LineNeighbour(-1), e.shift); return;
+				case KeyCode.DownArrow: Move(LineNeighbour(1), e.shift); return;
+				case KeyCode.A when ctrl: _anchor = 0; _focus = _text.Length; return;
+				case KeyCode.Escape:
+					if (restoreOriginalTextOnEscape) text = _originalText;
+					DeactivateInputField();
+					return;
+				case KeyCode.Return: case KeyCode.KeypadEnter:
+					if (lineType == LineType.MultiLineNewline) { Append('\n'); return; }
+					onSubmit.Invoke(_text);
+					DeactivateInputField();
+					return;
+			}
+			char c = e.character;
+			if (c == '\n' || c == '\r') return;
+			if (c == '\t' && lineType == LineType.SingleLine) return;
+			if (c != '\0' && !ctrl && (c >= ' ' || c == '\t')) Append(c);
+		}
+
+		void Move(int position, bool extend)
+		{
+			_focus = Mathf.Clamp(position, 0, _text.Length);
+			if (!extend) _anchor = _focus;
+		}
+
+		// The position on the line above or below the caret nearest to it (the text's start or end past the first or
+		// last line), from the text component's layout.
+		int LineNeighbour(int direction)
+		{
+			_textComponent.ForceMeshUpdate();
+			TMP_TextInfo info = _textComponent.textInfo;
+			if (info.characterCount == 0) return 0;
+			TMP_CharacterInfo at = info.characterInfo[Mathf.Min(_focus, info.characterCount - 1)];
+			float x = _focus < info.characterCount ? at.origin.x : at.xAdvance;
+			int line = at.lineNumber + direction;
+			if (line < 0) return 0;
+			if (line >= info.lineCount) return _text.Length;
+			TMP_LineInfo target = info.lineInfo[line];
+			int best = target.firstCharacterIndex;
+			for (int i = target.firstCharacterIndex; i <= target.lastCharacterIndex && i < info.characterCount; i++)
+				if (Mathf.Abs(info.characterInfo[i].origin.x - x) < Mathf.Abs(info.characterInfo[best].origin.x - x)) best = i;
+			return best;
+		}
+
+		void Delete(int direction)
+		{
+			if (readOnly) return;
+			int start = Mathf.Min(_anchor, _focus), end = Mathf.Max(_anchor, _focus);
+			if (start == end)
+			{
+				if (direction < 0 && start > 0) start--;
+				else if (direction > 0 && end < _text.Length) end++;
+				else return;
+			}
+			Replace(start, end, "");
+		}
+
+		void Append(char c)
+		{
+			if (readOnly) return;
+			int start = Mathf.Min(_anchor, _focus), end = Mathf.Max(_anchor, _focus);
+			if (characterLimit > 0 && _text.Length - (end - start) >= characterLimit) return;
+			string remaining = _text.Substring(0, start) + _text.Substring(end);
+			c = onValidateInput != null ? onValidateInput(remaining, start, c) : Validate(remaining, start, c);
+			if (c == '\0') return;
+			Replace(start, end, c.ToString());
+		}
+
+		void Replace(int start, int end, string insert)
+		{
+			_text = _text.Substring(0, start) + insert + _text.Substring(end);
+			_anchor = _focus = start + insert.Length;
+			onValueChanged.Invoke(_text);
+			UpdateLabel();
+		}
+
+		// The character to insert at pos for the field's validation, or '\0' to refuse it.
+		char Validate(string text, int pos, char c)
+		{
+			switch (characterValidation)
+			{
+				case CharacterValidation.Digit: return char.IsDigit(c) ? c : '\0';
+				case CharacterValidation.Integer:
+				case CharacterValidation.Decimal:
+					if (c >= '0' && c <= '9') return pos == 0 && text.StartsWith("-") ? '\0' : c;
+					if (c == '-') return pos == 0 && !text.StartsWith("-") ? c : '\0';
+					if ((c == '.' || c == ',') && characterValidation == CharacterValidation.Decimal)
+						return text.IndexOf('.') < 0 && text.IndexOf(',') < 0 && !(pos == 0 && text.StartsWith("-")) ? c : '\0';
+					return '\0';
+				case CharacterValidation.Alphanumeric: return char.IsLetterOrDigit(c) ? c : '\0';
+				case CharacterValidation.Name:
+					if (char.IsLetter(c))
+					{
+						bool wordStart = pos == 0 || text[pos - 1] == ' ';
+						return wordStart ? char.ToUpperInvariant(c) : char.ToLowerInvariant(c);
+					}
+					if (c == ' ' || c == '\'') return pos > 0 && text[pos - 1] != ' ' && text[pos - 1] != '\'' ? c : '\0';
+					return '\0';
+				case CharacterValidation.EmailAddress:
+					if (char.IsLetterOrDigit(c)) return c;
+					if (c == '@') return text.IndexOf('@') < 0 ? c : '\0';
+					if (c == '.') return pos > 0 && text[pos - 1] != '.' ? c : '\0';
+					return "!#$%&'*+-/=?^_`{|}~".IndexOf(c) >= 0 ? c : '\0';
+				default: return c;
+			}
+		}
+
+		//------------------------- Display
+
+		public void ForceLabelUpdate() => UpdateLabel();
+
+		void UpdateLabel()
+		{
+			if (_textComponent != null)
+				_textComponent.text = _contentType == ContentType.Password ? new string(asteriskChar, _text.Length) : _text;
+			if (_placeholder != null) _placeholder.enabled = _text.Length == 0;
+		}
+	}
+}
