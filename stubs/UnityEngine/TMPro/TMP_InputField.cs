@@ -94,12 +94,10 @@ namespace TMPro
 		public string text
 		{
 			get => _text;
-			set => SetText(value, true);
+			set => SetText(value);
 		}
 
-		public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-		void SetText(string value, bool notify)
+		void SetText(string value)
 		{
 			value ??= "";
 			if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
@@ -107,7 +105,7 @@ namespace TMPro
 			_text = value;
 			_anchor = Mathf.Min(_anchor, _text.Length);
 			_focus = Mathf.Min(_focus, _text.Length);
-			if (notify) onValueChanged.Invoke(_text);
+			onValueChanged.Invoke(_text);
 			UpdateLabel();
 		}
 
@@ -116,7 +114,6 @@ namespace TMPro
 		public int caretPosition { get => _focus; set => _anchor = _focus = Mathf.Clamp(value, 0, _text.Length); }
 		public int selectionAnchorPosition { get => _anchor; set => _anchor = Mathf.Clamp(value, 0, _text.Length); }
 		public int selectionFocusPosition { get => _focus; set => _focus = Mathf.Clamp(value, 0, _text.Length); }
-		public int stringPosition { get => caretPosition; set => caretPosition = value; }
 
 		//------------------------- Focus
 

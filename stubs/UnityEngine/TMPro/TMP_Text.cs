@@ -19,7 +19,7 @@ namespace TMPro
 		string _text = "";
 		TMP_FontAsset _font = TMP_FontAsset.defaultFont;
 		float _fontSize = 36f, _fontSizeBase = 36f, _fontSizeMin = 18f, _fontSizeMax = 72f;
-		float _lineSpacing, _wordSpacing, _characterSpacing, _paragraphSpacing;
+		float _lineSpacing, _wordSpacing, _characterSpacing;
 		bool _autoSizing, _richText = true, _parseCtrlCharacters = true;
 		FontStyles _fontStyle;
 		TextWrappingModes _textWrappingMode = TextWrappingModes.Normal;
@@ -46,7 +46,6 @@ namespace TMPro
 		}
 
 		public string text { get => _text; set => Change(ref _text, value ?? ""); }
-		public void SetText(string sourceText) => text = sourceText;
 
 		public TMP_FontAsset font { get => _font; set => Change(ref _font, value); }
 		public float fontSize
@@ -75,7 +74,6 @@ namespace TMPro
 		public float lineSpacing { get => _lineSpacing; set => Change(ref _lineSpacing, value); }
 		public float wordSpacing { get => _wordSpacing; set => Change(ref _wordSpacing, value); }
 		public float characterSpacing { get => _characterSpacing; set => Change(ref _characterSpacing, value); }
-		public float paragraphSpacing { get => _paragraphSpacing; set => Change(ref _paragraphSpacing, value); }
 
 		public override Color color
 		{
@@ -97,7 +95,7 @@ namespace TMPro
 		{
 			text = source ?? "", richText = _richText, parseCtrlCharacters = _parseCtrlCharacters, fontSize = size, fontStyle = _fontStyle,
 			color = color, wrap = wrapping, wrapWidth = wrapping ? wrapWidth : float.PositiveInfinity, areaWidth = areaWidth,
-			characterSpacing = _characterSpacing, wordSpacing = _wordSpacing, lineSpacing = _lineSpacing, paragraphSpacing = _paragraphSpacing,
+			characterSpacing = _characterSpacing, wordSpacing = _wordSpacing, lineSpacing = _lineSpacing,
 		}.Run();
 
 		// Width and height the text needs (margins included) when wrapped at the given width (infinite: no wrapping).
@@ -118,11 +116,8 @@ namespace TMPro
 		public void CalculateLayoutInputHorizontal() { }
 		public void CalculateLayoutInputVertical() { }
 
-		public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
 		public Vector2 GetPreferredValues(string text) => Preferred(text, float.PositiveInfinity);
-		public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(_text, width, height);
-		public Vector2 GetPreferredValues(string text, float width, float height)
-			=> new Vector2(Preferred(text, float.PositiveInfinity).x, Preferred(text, width).y);
+		public Vector2 GetPreferredValues(string text, float width, float height) => Preferred(text, width);
 
 		// From the last mesh update.
 		public Bounds textBounds => _textBounds;
@@ -130,8 +125,6 @@ namespace TMPro
 		public float renderedHeight => _textBounds.size.y;
 		public bool isTextTruncated => _isTextTruncated;
 		public TMP_TextInfo textInfo => _textInfo ??= new TMP_TextInfo(this);
-
-		public Vector2 GetRenderedValues() => GetRenderedValues(true);
 
 		// The size of the visible characters' boxes, or with false of every laid-out character (whitespace too).
 		public Vector2 GetRenderedValues(bool onlyVisibleCharacters)

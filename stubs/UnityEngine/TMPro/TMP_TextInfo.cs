@@ -47,7 +47,7 @@ namespace TMPro
 	public class TMP_TextInfo
 	{
 		public TMP_Text textComponent;
-		public int characterCount, lineCount, linkCount, materialCount = 1;
+		public int characterCount, lineCount, linkCount;
 		public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[8];
 		public TMP_LineInfo[] lineInfo = new TMP_LineInfo[2];
 		public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];

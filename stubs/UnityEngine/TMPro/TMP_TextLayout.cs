@@ -45,7 +45,7 @@ namespace TMPro
 		public string text = "";
 		public bool richText = true, parseCtrlCharacters = true, wrap;
 		public float fontSize = 36f, wrapWidth = float.PositiveInfinity, areaWidth;
-		public float characterSpacing, wordSpacing, lineSpacing, paragraphSpacing;
+		public float characterSpacing, wordSpacing, lineSpacing;
 		public FontStyles fontStyle;
 		public Color32 color = new Color32(255, 255, 255, 255);
 
@@ -368,7 +368,7 @@ namespace TMPro
 				line.baseline = top - line.ascender;
 				height = line.lineHeight - top;
 				width = Math.Max(width, line.width);
-				top -= line.lineHeight + lineSpacing * fontSize * 0.01f + (line.endsParagraph ? paragraphSpacing * fontSize * 0.01f : 0f);
+				top -= line.lineHeight + lineSpacing * fontSize * 0.01f;
 			}
 		}
 	}
