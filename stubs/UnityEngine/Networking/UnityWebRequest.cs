@@ -49,13 +49,16 @@ namespace UnityEngine.Networking
 			_url = url ?? "";
 			_method = method;
 			this.downloadHandler = downloadHandler;
-			if (_url.Contains("://")) Uri.TryCreate(_url, UriKind.Absolute, out _uri);
+			if (_url.Contains("://"))
+			{
+				Uri.TryCreate(_url, UriKind.Absolute, out _uri);
+				if (_uri != null && _uri.IsFile) _path = _uri.LocalPath;
+			}
 			else
 			{
 				_path = Path.GetFullPath(_url.Length == 0 ? "." : _url);
 				_uri = new Uri(_path);
 			}
-			if (_uri != null && _uri.IsFile) _path = _uri.LocalPath;
 		}
 
 		public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
