@@ -34,7 +34,6 @@ namespace UnityEngine.Video
 		public bool canSetPlaybackSpeed => true;
 		public float playbackSpeed { get; set; } = 1f;
 
-		public bool isPrepared => false;
 		public bool isPlaying => false;
 		public Texture texture => null;
 		public ushort audioTrackCount => 0;
