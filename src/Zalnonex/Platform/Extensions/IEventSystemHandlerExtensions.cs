@@ -7,7 +7,7 @@ using System;
 
 namespace Zalnonex.Platform.Extensions
 {
-  public static class IEventSystemHandlerExtensions
+  public static partial class IEventSystemHandlerExtensions
   {
     #region Propagate
 

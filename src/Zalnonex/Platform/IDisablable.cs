@@ -1,0 +1,7 @@
+namespace Zalnonex.Platform
+{
+  public interface IDisablable
+  {
+    void DisableInteractivity();
+  }
+}

@@ -1,0 +1,7 @@
+namespace Zalnonex.Platform
+{
+  public interface IEnablable
+  {
+    void EnableInteractivity();
+  }
+}

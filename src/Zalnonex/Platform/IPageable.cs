@@ -1,0 +1,8 @@
+namespace Zalnonex.Platform
+{
+  public interface IPageable
+  {
+    bool NavigateForward();
+    bool NavigateBack();
+  }
+}

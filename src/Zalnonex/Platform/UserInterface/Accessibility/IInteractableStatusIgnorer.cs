@@ -1,0 +1,6 @@
+namespace Zalnonex.Platform.UserInterface.Accessibility
+{
+  public interface IInteractableStatusIgnorer
+  {
+  }
+}

@@ -1,0 +1,6 @@
+namespace Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl
+{
+	public interface IScreenReaderOnlyFocusable
+	{
+	}
+}

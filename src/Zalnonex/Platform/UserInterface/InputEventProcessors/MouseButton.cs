@@ -1,0 +1,9 @@
+namespace Zalnonex.Platform.UserInterface.InputEventProcessors
+{
+    public enum MouseButton
+    {
+        Left = 0,
+        Middle,
+        Right
+    }
+}
