@@ -61,6 +61,11 @@ namespace Zalnonex.Platform.FileLoaders
 		{
 		}
 
+		public ImageFileLoader(MonoBehaviour coroutineTarget)
+			: this(coroutineTarget, false)
+		{
+		}
+
 		public ImageFileLoader(MonoBehaviour coroutineTarget, bool allowCache)
 		{
 			_coroutineTarget = coroutineTarget;
