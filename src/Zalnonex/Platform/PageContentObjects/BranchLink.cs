@@ -858,7 +858,7 @@ namespace Zalnonex.Platform.PageContentObjects
                 interactionInstruction.caption = displayText;
                 interactionInstruction.pointTo = point;
                 interactionInstruction.direction = direction;
-                interactionInstruction.flags = InteractionInstruction.Flags.BranchLink | (!_visited ? InteractionInstruction.Flags.ScreenTap : 0) | (isTutLink ? InteractionInstruction.Flags.BranchLinkTutorial : 0);
+                interactionInstruction.flags = InteractionInstruction.Flags.BranchLink | (!_visited ? InteractionInstruction.Flags.UnvisitedBranch : 0) | (isTutLink ? InteractionInstruction.Flags.BranchLinkTutorial : 0);
 
                 if (notAvailable)
                 {

@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zalnonex;
-using Zalnonex.Platform.Sound;
+using static Zalnonex.Platform.Sound;
 using Zalnonex.Platform.TextField;
 using Zalnonex.Platform.Theming;
 using Zalnonex.Platform.UserInterface.Accessibility;

@@ -14,7 +14,7 @@ using Zalnonex.Platform.Theming;
 using Zalnonex.Platform.UserInterface;
 using Zalnonex.Platform.UserInterface.Accessibility;
 using Zalnonex.Platform.Utilities;
-using Zalnonex.Platform.Sound;
+using static Zalnonex.Platform.Sound;
 
 namespace Zalnonex.Platform.PageContentObjects
 {

@@ -369,7 +369,7 @@ namespace Zalnonex.Platform.PageContentObjects
 		/// </summary>
 		protected void PlayVoice(XmlNode node, bool playImmediately)
 		{
-			string voice = node.GetVoice(Main.Instance.currentNarrator);
+			string voice = node.NodeExists("voice") ? node.GetVoice(Main.Instance.currentNarrator) : "";
 
 			if (voice == "")
 			{

@@ -366,7 +366,7 @@ namespace Zalnonex.Platform.PagePresenters {
 
 			string instructionText = this.localThemeXml.GetString("calculation_page/strings/remediation/review_buttons/display_text").CleanUp(false).Trim();
 			if (instructionText != "") {
-				InteractionInstruction.Directions direction = InteractionInstruction.Directions.Upper_Left;
+				int direction = 1; // upper left
 				float left = float.MaxValue;
 				float right = float.MinValue;
 				float bottom = float.MaxValue;
