@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
@@ -31,6 +32,32 @@ namespace Zalnonex.Platform.Extensions {
 			return component != null ? component : instance.AddComponent<T>();
 		}
 
+		public static bool TryGetComponentInParent<T>(this GameObject instance, out T component){
+			component = instance.GetComponentInParent<T>();
+			return component != null;
+		}
+
+		/// <summary>
+		/// Destroys the textures shown by the RawImages of the GameObject and its children (each owns its texture).
+		/// </summary>
+		public static void DestroyTextures(this GameObject instance){
+			foreach(RawImage rawImage in instance.GetComponentsInChildren<RawImage>(true)){
+				if(rawImage.texture != null){
+					UnityEngine.Object.Destroy(rawImage.texture);
+					rawImage.texture = null;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets the colour of every graphic of the GameObject and its children.
+		/// </summary>
+		public static void SetColor(this GameObject instance, Color color){
+			foreach(Graphic graphic in instance.GetComponentsInChildren<Graphic>(true)){
+				graphic.color = color;
+			}
+		}
+
 		#endregion
 
 		#region Children
@@ -42,6 +69,98 @@ namespace Zalnonex.Platform.Extensions {
 			foreach(Transform child in instance.transform){
 				UnityEngine.Object.Destroy(child.gameObject);
 			}
+		}
+
+		/// <summary>
+		/// Puts the children in the order of the comparison (stable).
+		/// </summary>
+		public static void SortChildOrder(this GameObject instance, Comparison<GameObject> comparison){
+			List<GameObject> children = new List<GameObject>();
+			foreach(Transform child in instance.transform){
+				children.Add(child.gameObject);
+			}
+			children.InsertionSort(comparison);
+			for(int i = 0; i < children.Count; i++){
+				children[i].transform.SetSiblingIndex(i);
+			}
+		}
+
+		/// <summary>
+		/// Orders the children by how many children each has.
+		/// </summary>
+		public static void SortByChildCount(this GameObject instance, bool ascending){
+			instance.SortChildOrder((a, b) => ascending
+				? a.transform.childCount.CompareTo(b.transform.childCount)
+				: b.transform.childCount.CompareTo(a.transform.childCount));
+		}
+
+		public static void RandomizeChildOrder(this GameObject instance){
+			List<Transform> children = new List<Transform>();
+			foreach(Transform child in instance.transform){
+				children.Add(child);
+			}
+			children.Shuffle();
+			for(int i = 0; i < children.Count; i++){
+				children[i].SetSiblingIndex(i);
+			}
+		}
+
+		#endregion
+
+		#region Making
+
+		/// <summary>
+		/// Shows the texture on the GameObject as an Image; the node (an image node) gives color and rect_transform.
+		/// </summary>
+		public static Image MakeImage(this GameObject instance, XmlNode xml, Texture2D texture){
+			Image image = instance.AddOrGetComponent<Image>();
+			image.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+			if(xml != null){
+				image.color = xml.GetColor("color", image.color);
+				if(xml.SelectSingleNode("rect_transform") != null){
+					ApplyRectTransform(instance.AddOrGetComponent<RectTransform>(), xml.SelectSingleNode("rect_transform"));
+				}
+			}
+			return image;
+		}
+
+		/// <summary>
+		/// Makes the early access notice of the main frame (theme: early_access/rect_transform, early_access/text_field_base).
+		/// </summary>
+		public static TextFieldBase MakeEarlyAccessText(this GameObject instance, XmlNode localThemeXml){
+			GameObject earlyAccess = new GameObject("Early Access");
+			earlyAccess.transform.SetParent(instance.transform, false);
+			earlyAccess.AddComponent<RectTransform>(localThemeXml.SelectSingleNode("early_access/rect_transform"));
+			return earlyAccess.AddComponent<TextFieldBase>(localThemeXml.SelectSingleNode("early_access/text_field_base"));
+		}
+
+		/// <summary>
+		/// Makes the GameObject a vertical scrollbar along the right edge of its parent: a rounded track and handle.
+		/// </summary>
+		public static Scrollbar MakeVerticalScrollBar(this GameObject instance, float width, float value){
+			RectTransform rectTransform = instance.AddOrGetComponent<RectTransform>();
+			rectTransform.anchorMin = new Vector2(1f, 0f);
+			rectTransform.anchorMax = new Vector2(1f, 1f);
+			rectTransform.pivot = new Vector2(1f, 0.5f);
+			rectTransform.sizeDelta = new Vector2(width, 0f);
+			RawImageRounded track = instance.AddComponent<RawImageRounded>();
+			track.color = new Color(0.9f, 0.9f, 0.9f, 1f);
+			track.radius = width * 0.5f;
+
+			GameObject handle = new GameObject("Handle");
+			handle.transform.SetParent(instance.transform, false);
+			RectTransform handleRectTransform = handle.AddComponent<RectTransform>();
+			handleRectTransform.sizeDelta = new Vector2(0f, 0f);
+			RawImageRounded handleImage = handle.AddComponent<RawImageRounded>();
+			handleImage.color = new Color(0.6f, 0.6f, 0.6f, 1f);
+			handleImage.radius = width * 0.5f;
+
+			Scrollbar scrollbar = instance.AddComponent<Scrollbar>();
+			scrollbar.handleRect = handleRectTransform;
+			scrollbar.targetGraphic = handleImage;
+			scrollbar.direction = Scrollbar.Direction.BottomToTop;
+			scrollbar.value = value;
+			return scrollbar;
 		}
 
 		#endregion
