@@ -322,6 +322,7 @@ namespace Zalnonex.Platform.UserInterface
 		#region Enums
 		public enum PanelSetAction
 		{
+			None,
 			ExpandAccordionPanel,
 			CollapseAccordionPanel
 		}

@@ -12,7 +12,6 @@ using Zalnonex.Platform.TextField;
 using Zalnonex.Platform.UserInterface.Buttons;
 using Zalnonex.Platform.UserInterface.InputEventProcessors;
 using Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl;
-using Zalnonex.Platform.UserInterface.TableOfContents;
 using Zalnonex.Platform.UserInterface.Widgets;
 using Zalnonex.Platform.UserInterface.Windows;
 using Zalnonex.Platform.Utility;

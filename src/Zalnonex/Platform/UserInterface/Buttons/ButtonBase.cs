@@ -12,7 +12,7 @@ using Zalnonex.Platform.UserInterface.InputEventProcessors;
 using Zalnonex.Platform.UserInterface.InputEventProcessors.CustomCursors;
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = Zalnonex.Platform.Logging.Debug;
+using Debug = UnityEngine.Debug;
 
 namespace Zalnonex.Platform.UserInterface.Buttons
 {

@@ -222,8 +222,8 @@ namespace Zalnonex.Platform.UserInterface.Windows {
 			if (_textFieldBaseComponent.linkCount > 0 && index >= 0 && index < _textFieldBaseComponent.linkCount)
 			{
 				Int32 _unused_ = 0;
-				Rect[] rects = _textFieldBaseComponent.GetFocusRects(index, out _unused_);
-				_scrollPanelComponent.ScrollTo(rects[0], withAnimation:true);
+				var rects = _textFieldBaseComponent.GetFocusRects(index, out _unused_);
+				_scrollPanelComponent.ScrollTo(rects[0], bringToCenter:true);
 			}
 		}
 

@@ -4,7 +4,7 @@ using System.Xml;
 using UnityEngine;
 using UnityEngine.UI;
 
-using GameObjectExtensions = Zalnonex.Platform.Extensions.GameObjectExtensions;
+using static Zalnonex.Platform.Extensions.GameObjectExtensions;
 using ButtonBase = Zalnonex.Platform.UserInterface.Buttons.ButtonBase;
 
 using TMPro;

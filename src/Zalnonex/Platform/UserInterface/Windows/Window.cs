@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Zalnonex.Platform.Extensions;
+using Zalnonex.Platform.Theming;
 using Zalnonex.Platform.UserInterface.Accessibility;
 using Zalnonex.Platform.UserInterface.InputEventProcessors;
 using UnityEngine;
@@ -15,7 +16,7 @@ namespace Zalnonex.Platform.UserInterface.Windows
 	/// content area, Enter/Escape through its own Keyable, fit to content or to a target, clamping and dismissal.
 	/// Its theme node is described in agent-notes/theme-schema.md ("window").
 	/// </summary>
-	public class Window : MonoBehaviour
+	public class Window : MonoBehaviour, IThemed
 	{
 		public enum ShowMode
 		{
@@ -233,7 +234,12 @@ namespace Zalnonex.Platform.UserInterface.Windows
 			UpdateLayout();
 		}
 
-		internal void ApplyTheme(XmlNode xml)
+		/// The window reads only its own node.
+		public XmlNode fullThemeXml { set { } }
+
+		public XmlNode localThemeXml { set { ApplyTheme(value); } }
+
+		private void ApplyTheme(XmlNode xml)
 		{
 			_width = xml.GetFloat("width", _width);
 			_height = xml.GetFloat("height", _height);
