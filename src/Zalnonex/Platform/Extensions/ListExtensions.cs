@@ -94,5 +94,20 @@ namespace Zalnonex.Platform.Extensions
 				instance[j] = item;
 			}
 		}
+
+		/// <summary>
+		/// Puts the items in a random order that is the same for the same seed.
+		/// </summary>
+		public static void Shuffle<T>(this List<T> instance, int seed)
+		{
+			System.Random random = new System.Random(seed);
+			for (int i = instance.Count - 1; i > 0; i--)
+			{
+				int j = random.Next(i + 1);
+				T item = instance[i];
+				instance[i] = instance[j];
+				instance[j] = item;
+			}
+		}
 	}
 }

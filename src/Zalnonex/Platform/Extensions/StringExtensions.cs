@@ -100,6 +100,14 @@ namespace Zalnonex.Platform.Extensions
 		}
 
 		/// <summary>
+		/// Joins two values to this string with the separator between them; empty parts are skipped.
+		/// </summary>
+		public static string Join(this string instance, string value1, string value2, string separator)
+		{
+			return instance.Join(value1, separator).Join(value2, separator);
+		}
+
+		/// <summary>
 		/// Splits a comma delimited list into its trimmed, non-empty items.
 		/// </summary>
 		public static string[] SplitCommaDelimitedList(this string instance)

@@ -787,7 +787,7 @@ namespace Zalnonex.Platform.InteractionTrapping
                     }
                     if(!interactionInstruction.isForTutLink)
                     {
-                        if(interactionInstruction.direction == ItemBranching.BranchLinkDirectionality.UP)
+                        if(interactionInstruction.direction == 2 /* Up */)
                         {
                             branchLinkDirectionalInstructions.Add(interactionInstruction);
                         }
