@@ -8,7 +8,6 @@ using UnityEngine.Video;
 using UnityEngine.Assertions;
 
 using Zalnonex.Platform.Extensions;
-using Zalnonex.Platform.Resources;
 using Zalnonex.Platform.HTTP;
 using Zalnonex.Platform.Utilities;
 using Zalnonex.Platform.Theming;
