@@ -1493,8 +1493,8 @@ namespace Zalnonex.Platform.Controls {
                 interactionInstructionComponent.pointTo = computedPointTo;
                 interactionInstructionComponent.direction = computedDirection;
                 interactionInstructionComponent.flags = hasInstructionText ? 0 :
-                        (branchNumber > 0 ? InteractionInstruction.Flags.Branch : 0) |
-                        (!_visited ? InteractionInstruction.Flags.Unvisited : 0);
+                        (branchNumber > 0 ? InteractionInstruction.Flags.BranchControl : 0) |
+                        (!_visited ? InteractionInstruction.Flags.UnvisitedBranch : 0);
 
                 interactionInstructionComponents.Add(interactionInstructionComponent);
 

@@ -115,9 +115,9 @@ namespace Zalnonex.Platform.Controls {
         #region Magnifier Drawing Functions
         private void DrawMagnifier() { //The way these are drawn ignored mask. So in the case that someone needs stuff to cut off outside the image, I now need to make the actual zoomlines image.
                                        // Add leader lines
-            if ((bool)GetBool(_xml, "@show_border", true) == true) {
-                if ((float)GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || (float)GetFloat(_xml, "@translate_y", 0.0f) != 0.0f) {
-                    if ((bool)GetBool(_xml, "@show_leader", false) == true) {
+            if ((bool)XmlNodeExtensions.GetBool(_xml, "@show_border", true) == true) {
+                if ((float)XmlNodeExtensions.GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || (float)XmlNodeExtensions.GetFloat(_xml, "@translate_y", 0.0f) != 0.0f) {
+                    if ((bool)XmlNodeExtensions.GetBool(_xml, "@show_leader", false) == true) {
                         _zoomLeaderLines = new GameObject("Zoom Leader Lines");
                         _zoomLeaderLines.transform.SetParent(gameObject.transform, false);
                         RectTransform zoomLeaderLinesRectTransform = _zoomLeaderLines.AddComponent<RectTransform>();
@@ -128,7 +128,7 @@ namespace Zalnonex.Platform.Controls {
                         _zoomLeaderLines.AddComponent<CanvasGroup>();
                     }
                     // Add ghost container
-                    if ((bool)GetBool(_xml, "@show_ghost", false) == true) {
+                    if ((bool)XmlNodeExtensions.GetBool(_xml, "@show_ghost", false) == true) {
                         _zoomLeaderGhostContainer = new GameObject("Zoom Leader Ghost Container");
                         _zoomLeaderGhostContainer.transform.SetParent(gameObject.transform, false);
                         RectTransform zoomLeaderGhostContainerRectTransform = _zoomLeaderGhostContainer.AddComponent<RectTransform>();
@@ -174,7 +174,7 @@ namespace Zalnonex.Platform.Controls {
                 _shadow.transform.SetAsFirstSibling();
             }
             // Add the border.
-            if ((bool)GetBool(_xml, "@show_border", true) == true) {
+            if ((bool)XmlNodeExtensions.GetBool(_xml, "@show_border", true) == true) {
                 _zoomContainerBorder = new GameObject("Border");
                 _zoomContainerBorder.transform.SetParent(_zoomContainer.transform, false);
                 RectTransform zoomContainerBorderRectTransform = _zoomContainerBorder.AddComponent<RectTransform>();
@@ -206,13 +206,13 @@ namespace Zalnonex.Platform.Controls {
             maskAndLayeringContainer.transform.SetParent(gameObject.transform, false);
             RectTransform maskAndLayeringContainerRectTransform = maskAndLayeringContainer.AddComponent<RectTransform>();
             maskAndLayeringContainerRectTransform.sizeDelta = new Vector2(_loadedMediaComponent.textureSize.x, _loadedMediaComponent.textureSize.y);
-            float oMaskAndLayeringContainerRectTransformXPosition = 0.0f - (float)GetFloat(_xml, "@x") - (float)GetFloat(_xml, "@width", 20) * 0.5f + _loadedMediaComponent.textureSize.x * 0.5f;
-            float oMaskAndLayeringContainerRectTransformYPosition = (float)GetFloat(_xml, "@y") + (float)GetFloat(_xml, "@height") * 0.5f - _loadedMediaComponent.textureSize.y * 0.5f;
+            float oMaskAndLayeringContainerRectTransformXPosition = 0.0f - (float)XmlNodeExtensions.GetFloat(_xml, "@x") - (float)XmlNodeExtensions.GetFloat(_xml, "@width", 20) * 0.5f + _loadedMediaComponent.textureSize.x * 0.5f;
+            float oMaskAndLayeringContainerRectTransformYPosition = (float)XmlNodeExtensions.GetFloat(_xml, "@y") + (float)XmlNodeExtensions.GetFloat(_xml, "@height") * 0.5f - _loadedMediaComponent.textureSize.y * 0.5f;
             _initialPositionOffset = new Vector2(0 - oMaskAndLayeringContainerRectTransformXPosition, 0 - oMaskAndLayeringContainerRectTransformYPosition);
             maskAndLayeringContainerRectTransform.anchoredPosition = new Vector2(oMaskAndLayeringContainerRectTransformXPosition, oMaskAndLayeringContainerRectTransformYPosition);
             _zoomContainer.transform.SetParent(maskAndLayeringContainer.transform, false);
             _zoomContainer.transform.localPosition = _initialPositionOffset;
-            if (GetBool(_xml, "@mask_to_graphic", true) == true) {
+            if (XmlNodeExtensions.GetBool(_xml, "@mask_to_graphic", true) == true) {
                 maskAndLayeringContainer.AddComponent<RawImage>().raycastTarget = false;
                 maskAndLayeringContainer.AddComponent<Mask>().showMaskGraphic = false;
             } else {
@@ -318,7 +318,7 @@ namespace Zalnonex.Platform.Controls {
                     node.ParentNode.RemoveChild(node);
                 }
             }
-            if (GetBool(_xml, "@show_labels", true) == false) {
+            if (XmlNodeExtensions.GetBool(_xml, "@show_labels", true) == false) {
                 foreach (XmlNode labelsNode in new List<XmlNode>(controlNodeCopy.SelectNodes("labels").OfType<XmlNode>())) {
                     labelsNode.ParentNode.RemoveChild(labelsNode);
                 }
@@ -470,11 +470,11 @@ namespace Zalnonex.Platform.Controls {
         private void StartTween3() {
             _tweenPhase = TweenPhase.ZoomIn;
             zoomContainerVisible = true;
-            zoomImageLoadedMediaVisible = (ZOOM_SCALE > 1.0f || ((GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || GetFloat(_xml, "@translate_y") != 0.0f)) == true);
+            zoomImageLoadedMediaVisible = (ZOOM_SCALE > 1.0f || ((XmlNodeExtensions.GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || XmlNodeExtensions.GetFloat(_xml, "@translate_y") != 0.0f)) == true);
             zoomLeaderGhostContainerVisible = true;
             zoomLeaderLinesVisible = true;
             SetImageVisibility();
-            if (ZOOM_TIME > 0.0f && (ZOOM_SCALE > 1.0f || GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || GetFloat(_xml, "@translate_y") != 0.0f)) {
+            if (ZOOM_TIME > 0.0f && (ZOOM_SCALE > 1.0f || XmlNodeExtensions.GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || XmlNodeExtensions.GetFloat(_xml, "@translate_y") != 0.0f)) {
                 _zoomTween = StartCoroutine(Tween3(ZOOM_TIME));
             } else {
                 UpdateZoom(1.0f);
@@ -547,8 +547,8 @@ namespace Zalnonex.Platform.Controls {
             }
             //Animate position if necessary.
             Vector2 zoomImageContainerPosition = _initialPositionOffset;
-            zoomImageContainerPosition.x += percentage * GetFloat(_xml, "@translate_x", 0.0f);
-            zoomImageContainerPosition.y += percentage * (0.0f - GetFloat(_xml, "@translate_y", 0.0f));
+            zoomImageContainerPosition.x += percentage * XmlNodeExtensions.GetFloat(_xml, "@translate_x", 0.0f);
+            zoomImageContainerPosition.y += percentage * (0.0f - XmlNodeExtensions.GetFloat(_xml, "@translate_y", 0.0f));
             _zoomContainer.GetComponent<RectTransform>().anchoredPosition = zoomImageContainerPosition;
 
             //Zoom Image
@@ -558,8 +558,8 @@ namespace Zalnonex.Platform.Controls {
                 float x1 = 0f;
                 float y1 = 0f;
                 float radius1 = Mathf.Min(XmlNodeExtensions.GetFloat(_xml, "@width"), XmlNodeExtensions.GetFloat(_xml, "@height")) * 0.5f;
-                float x2 = x1 + percentage * GetFloat(_xml, "@translate_x", 0.0f);
-                float y2 = y1 + percentage * GetFloat(_xml, "@translate_y", 0.0f);
+                float x2 = x1 + percentage * XmlNodeExtensions.GetFloat(_xml, "@translate_x", 0.0f);
+                float y2 = y1 + percentage * XmlNodeExtensions.GetFloat(_xml, "@translate_y", 0.0f);
                 float radius2 = Mathf.Lerp(radius1, radius1 * ZOOM_SCALE, percentage);
                 radius1 += ZOOM_BORDER_OUTLINE_THICKNESS * 2f;
                 radius2 += ZOOM_BORDER_OUTLINE_THICKNESS * 2f;
@@ -613,7 +613,7 @@ namespace Zalnonex.Platform.Controls {
                 if (PlatformSettings.screenshotMode == true) {
                     return 0f;
                 } else {
-                    return GetFloat(_xml, "@zoom_delay_time", 2f);
+                    return XmlNodeExtensions.GetFloat(_xml, "@zoom_delay_time", 2f);
                 }
             }
         }
@@ -622,7 +622,7 @@ namespace Zalnonex.Platform.Controls {
                 if (PlatformSettings.screenshotMode == true) {
                     return 0f;
                 } else {
-                    return GetFloat(_xml, "@zoom_border_time", 1f);
+                    return XmlNodeExtensions.GetFloat(_xml, "@zoom_border_time", 1f);
                 }
             }
         }
@@ -631,7 +631,7 @@ namespace Zalnonex.Platform.Controls {
                 if (PlatformSettings.screenshotMode == true) {
                     return "show";
                 } else {
-                    return GetString(_xml, "@zoom_image_animation", "show");
+                    return XmlNodeExtensions.GetString(_xml, "@zoom_image_animation", "show");
                 }
             }
         }
@@ -640,16 +640,16 @@ namespace Zalnonex.Platform.Controls {
                 if (PlatformSettings.screenshotMode == true) {
                     return 0f;
                 } else {
-                    return GetFloat(_xml, "@zoom_time", 1f);
+                    return XmlNodeExtensions.GetFloat(_xml, "@zoom_time", 1f);
                 }
             }
         }
-        private float ZOOM_BLUR_STRENGH { get { return GetFloat(_xml, "@zoom_blur_strength", 10); } }
-        private string ZOOM_BORDER_ANIMATION { get { return GetString(_xml, "@zoom_border_animation", "draw"); } }
+        private float ZOOM_BLUR_STRENGH { get { return XmlNodeExtensions.GetFloat(_xml, "@zoom_blur_strength", 10); } }
+        private string ZOOM_BORDER_ANIMATION { get { return XmlNodeExtensions.GetString(_xml, "@zoom_border_animation", "draw"); } }
         private float ZOOM_BORDER_OUTLINE_THICKNESS { get { return 1f; } }
         private float mediaAlphaAttributeValue { // Set the Zoom Images Alpha to the value that's in XML.
             get {
-                return Mathf.Clamp01((float)(GetInt(_xml, "@media_alpha", 100) / 100f));
+                return Mathf.Clamp01((float)(XmlNodeExtensions.GetInt(_xml, "@media_alpha", 100) / 100f));
             }
         }
         #endregion
