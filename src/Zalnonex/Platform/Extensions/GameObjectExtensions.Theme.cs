@@ -33,6 +33,35 @@ namespace Zalnonex.Platform.Extensions {
 			return earlyAccess.AddComponent<TextFieldBase>(localThemeXml.SelectSingleNode("early_access/text_field_base"));
 		}
 
+		/// <summary>
+		/// Makes the GameObject a vertical scrollbar along the right edge of its parent: a rounded track and handle.
+		/// </summary>
+		public static Scrollbar MakeVerticalScrollBar(this GameObject instance, float width, float value){
+			RectTransform rectTransform = instance.AddOrGetComponent<RectTransform>();
+			rectTransform.anchorMin = new Vector2(1f, 0f);
+			rectTransform.anchorMax = new Vector2(1f, 1f);
+			rectTransform.pivot = new Vector2(1f, 0.5f);
+			rectTransform.sizeDelta = new Vector2(width, 0f);
+			RawImageRounded track = instance.AddComponent<RawImageRounded>();
+			track.color = new Color(0.9f, 0.9f, 0.9f, 1f);
+			track.radius = width * 0.5f;
+
+			GameObject handle = new GameObject("Handle");
+			handle.transform.SetParent(instance.transform, false);
+			RectTransform handleRectTransform = handle.AddComponent<RectTransform>();
+			handleRectTransform.sizeDelta = new Vector2(0f, 0f);
+			RawImageRounded handleImage = handle.AddComponent<RawImageRounded>();
+			handleImage.color = new Color(0.6f, 0.6f, 0.6f, 1f);
+			handleImage.radius = width * 0.5f;
+
+			Scrollbar scrollbar = instance.AddComponent<Scrollbar>();
+			scrollbar.handleRect = handleRectTransform;
+			scrollbar.targetGraphic = handleImage;
+			scrollbar.direction = Scrollbar.Direction.BottomToTop;
+			scrollbar.value = value;
+			return scrollbar;
+		}
+
 		#endregion
 
 		#region Theme
