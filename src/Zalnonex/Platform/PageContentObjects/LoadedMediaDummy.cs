@@ -21,6 +21,11 @@ namespace Zalnonex.Platform.PageContentObjects
             get { return _loadedMediaToMatch != null ? _loadedMediaToMatch.maxSize : Vector2.zero; }
         }
 
+        public float aspectRatio
+        {
+            get { return _loadedMediaToMatch != null ? _loadedMediaToMatch.aspectRatio : 1f; }
+        }
+
         private void Awake()
         {
             gameObject.AddOrGetComponent<RectTransform>();
