@@ -141,7 +141,7 @@ namespace Zalnonex.Platform
 			try
 			{
 				XmlDocument document = new XmlDocument();
-				document.LoadXml(target.content);
+				document.LoadXml(target.content.TrimStart('\uFEFF'));
 				_xml = document.DocumentElement;
 			}
 			catch (XmlException exception)
