@@ -60,6 +60,7 @@ namespace Zalnonex.Platform.PageContentObjects
         private bool _controlsTrapReleased;
 
         private LoadedMediaDriver _loadedMediaDriverComponent;
+        private GameObject _content;
         private GameObject _container;
         private RawImage _containerRawImageComponent;
         private AspectRatioFitterForLoadedMedia _aspectRatioFitterForLoadedMediaComponent;
@@ -336,13 +337,9 @@ namespace Zalnonex.Platform.PageContentObjects
         {
             base.Awake();
 
-            _container = new GameObject("Container");
-            _container.transform.SetParent(gameObject.transform, false);
-            RectTransform containerRectTransform = _container.AddComponent<RectTransform>();
-            containerRectTransform.anchorMin = new Vector2(0f, 0f);
-            containerRectTransform.anchorMax = new Vector2(1f, 1f);
-            containerRectTransform.pivot = new Vector2(0.5f, 0.5f);
-            containerRectTransform.sizeDelta = new Vector2(0f, 0f);
+            // The content (inside the border, if any) holds the container, fitted to the texture, and the controls and callouts over it.
+            _content = MakeStretchedChild("Content", gameObject);
+            _container = MakeStretchedChild("Container", _content);
             _containerRawImageComponent = _container.AddComponent<RawImage>();
             _aspectRatioFitterForLoadedMediaComponent = _container.AddComponent<AspectRatioFitterForLoadedMedia>();
             _aspectRatioFitterForLoadedMediaComponent.aspectMode = AspectRatioFitterForLoadedMedia.AspectMode.FitInParent;
@@ -577,7 +574,7 @@ namespace Zalnonex.Platform.PageContentObjects
                 return false;
             }
             GameObject controlContainer = new GameObject("Control Container");
-            controlContainer.transform.SetParent(gameObject.transform, false);
+            controlContainer.transform.SetParent(_content.transform, false);
             _controlContainerComponent = controlContainer.AddComponent<ControlContainer>();
             _controlContainerComponent.fullThemeXml = fullThemeXml;
             _controlContainerComponent.localThemeXml = localThemeXml.SelectSingleNode("control_container");
@@ -609,7 +606,7 @@ namespace Zalnonex.Platform.PageContentObjects
                 return;
             }
             GameObject calloutContainer = new GameObject("Callout Container");
-            calloutContainer.transform.SetParent(gameObject.transform, false);
+            calloutContainer.transform.SetParent(_content.transform, false);
             _calloutContainerComponent = calloutContainer.AddComponent<CalloutContainer>();
             _calloutContainerComponent.fullThemeXml = fullThemeXml;
             _calloutContainerComponent.localThemeXml = localThemeXml;
@@ -834,7 +831,7 @@ namespace Zalnonex.Platform.PageContentObjects
         {
             if (_background == null)
             {
-                _background = MakeStretchedChild("Background", 0f);
+                _background = MakeStretchedChild("Background", gameObject);
                 _background.AddComponent<RawImage>().raycastTarget = false;
                 _background.transform.SetAsFirstSibling();
             }
@@ -843,23 +840,22 @@ namespace Zalnonex.Platform.PageContentObjects
 
         private void AddBorder()
         {
-            _border = MakeStretchedChild("Border", 0f);
+            _border = MakeStretchedChild("Border", gameObject);
             _border.AddComponent<RawImageRounded>(localThemeXml.SelectSingleNode("border/raw_image_rounded")).raycastTarget = false;
             _border.transform.SetAsFirstSibling();
-            RectTransform containerRectTransform = (RectTransform)_container.transform;
-            containerRectTransform.offsetMin = new Vector2(borderPadding, borderPadding);
-            containerRectTransform.offsetMax = new Vector2(-borderPadding, -borderPadding);
+            RectTransform contentRectTransform = (RectTransform)_content.transform;
+            contentRectTransform.offsetMin = new Vector2(borderPadding, borderPadding);
+            contentRectTransform.offsetMax = new Vector2(-borderPadding, -borderPadding);
         }
 
-        private GameObject MakeStretchedChild(string name, float inset)
+        private static GameObject MakeStretchedChild(string name, GameObject parent)
         {
             GameObject child = new GameObject(name);
-            child.transform.SetParent(gameObject.transform, false);
+            child.transform.SetParent(parent.transform, false);
             RectTransform childRectTransform = child.AddComponent<RectTransform>();
             childRectTransform.anchorMin = new Vector2(0f, 0f);
             childRectTransform.anchorMax = new Vector2(1f, 1f);
-            childRectTransform.offsetMin = new Vector2(inset, inset);
-            childRectTransform.offsetMax = new Vector2(-inset, -inset);
+            childRectTransform.sizeDelta = new Vector2(0f, 0f);
             return child;
         }
 

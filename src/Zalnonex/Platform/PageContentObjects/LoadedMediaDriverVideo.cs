@@ -78,7 +78,7 @@ namespace Zalnonex.Platform.PageContentObjects {
         private List<IScriptable> scriptables {
             get {
                 var result = new List<IScriptable>();
-                foreach (Transform child in transform) {
+                foreach (Transform child in container.transform.parent) {
                     IScriptable scriptable = child.GetComponent<IScriptable>();
                     if (scriptable != null) {
                         result.Add(scriptable);
