@@ -937,6 +937,10 @@ namespace Zalnonex.Platform.PageContentObjects
             _buttons = new GameObject("Buttons");
             _buttons.transform.SetParent(gameObject.transform, false);
             RectTransform buttonsRectTransform = _buttons.AddComponent<RectTransform>(buttonsThemeXml.SelectSingleNode("rect_transform"));
+            buttonsRectTransform.anchorMin = new Vector2(1f, 1f);
+            buttonsRectTransform.anchorMax = new Vector2(1f, 1f);
+            buttonsRectTransform.pivot = new Vector2(1f, 1f);
+            buttonsRectTransform.anchoredPosition = new Vector2(0f, 0f);
             _buttons.AddComponent<HorizontalLayoutGroup>(buttonsThemeXml.SelectSingleNode("horizontal_layout_group"));
             ContentSizeFitter contentSizeFitterComponent = _buttons.AddComponent<ContentSizeFitter>();
             contentSizeFitterComponent.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
