@@ -369,7 +369,7 @@ namespace UnityEngine.UI
             var perpendicularCount = (axis == 0 ? _columnCount : _rowCount);
             for (int i = 0; i < parallelCount; i++)
             {
-                var startOffset = (axis == 0 ? padding.left : padding.top);
+                float startOffset = (axis == 0 ? padding.left : padding.top);
 
                 for (int j = 0; j < perpendicularCount; j++)
                 {

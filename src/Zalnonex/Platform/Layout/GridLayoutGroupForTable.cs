@@ -236,7 +236,7 @@ namespace Zalnonex.Platform.Layout
 				// Vertical axis calculations -- We just need to set the position and size of each row
 				
 				totalActualHeight = padding.vertical;
-                var yPos = padding.top;
+                float yPos = padding.top;
 				
                 for (int j = 0; j < rowCount; j++) {
                     for (int i = 0; i < columnCount; i++) {
@@ -316,7 +316,7 @@ namespace Zalnonex.Platform.Layout
 		/// <param name="column">The index of the column.</param>
 		private float GetCellPositionX(int column)
 		{
-			var position  = padding.left;
+			float position  = padding.left;
 			
 			for (int i = 0; (i < m_ColumnCount && i < column); ++i) {
 				position += _columnWidths [i] + spacing.x;

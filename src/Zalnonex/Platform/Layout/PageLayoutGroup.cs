@@ -137,9 +137,9 @@ namespace Zalnonex.Platform.Layout
 			_verifyTooTallValueCoroutine = StartCoroutine( WaitForFirstPass() );
 		}
 		
-		protected void StartVerifyTooTallValueCoroutine( bool verifyTooTallTrue, bool finalPass )
+		protected void StartVerifyTooTallValueCoroutine( bool increasing, bool finish )
 		{
-			_verifyTooTallValueCoroutine = StartCoroutine( VerifyTooTallValueCoroutine( verifyTooTallTrue, finalPass ) );
+			_verifyTooTallValueCoroutine = StartCoroutine( VerifyTooTallValueCoroutine( increasing, finish ) );
 		}
 
 		private IEnumerator WaitForFirstPass()

@@ -123,7 +123,7 @@ namespace Zalnonex.Platform.UserInterface.Buttons
 					break;
 				case ButtonState.Disabled:
 					buttonColor = buttonColor.Desaturate();
-					buttonColor = buttonColor.Blend("0xFFFFFF");
+					buttonColor = buttonColor.Blend("0xFFFFFF", 0.5f);
 					break;
 				default:
 					break;
