@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.Theming;
 using Zalnonex.Platform.UserInterface.Accessibility;
 using Zalnonex.Platform.UserInterface.InputEventProcessors;
+using Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -61,6 +63,7 @@ namespace Zalnonex.Platform.UserInterface.Windows
 		private float _height = 600f;
 		private float _windowX;
 		private float _windowY;
+		private bool _hasPosition;
 		private bool _fitToContent = true;
 		private bool _modal = true;
 		private bool _movable;
@@ -131,8 +134,9 @@ namespace Zalnonex.Platform.UserInterface.Windows
 
 		public float width { get { return _width; } set { _width = value; } }
 		public float height { get { return _height; } set { _height = value; } }
-		public float windowX { get { return _windowX; } set { _windowX = value; } }
-		public float windowY { get { return _windowY; } set { _windowY = value; } }
+		/// The window's centre in its parent's space; the screen centre until set.
+		public float windowX { get { return _windowX; } set { _windowX = value; _hasPosition = true; } }
+		public float windowY { get { return _windowY; } set { _windowY = value; _hasPosition = true; } }
 		public bool fitToContent { get { return _fitToContent; } set { _fitToContent = value; } }
 		public bool modal { get { return _modal; } set { _modal = value; } }
 		public bool movable { get { return _movable; } set { _movable = value; } }
@@ -226,12 +230,15 @@ namespace Zalnonex.Platform.UserInterface.Windows
 
 		public void SetPositionToScreenCenter()
 		{
-			Vector3 localCenter = _rectTransformComponent.parent != null
-				? _rectTransformComponent.parent.InverseTransformPoint(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f))
-				: new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
-			_windowX = localCenter.x;
-			_windowY = localCenter.y;
+			Vector3 localCenter = ToParentSpace(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+			windowX = localCenter.x;
+			windowY = localCenter.y;
 			UpdateLayout();
+		}
+
+		private Vector3 ToParentSpace(Vector3 worldPoint)
+		{
+			return transform.parent != null ? transform.parent.InverseTransformPoint(worldPoint) : worldPoint;
 		}
 
 		/// The window reads only its own node.
@@ -258,6 +265,8 @@ namespace Zalnonex.Platform.UserInterface.Windows
 			_padding = xml.GetRectOffset("padding/rect_offset", _padding);
 			_blockerColor = xml.GetColor("blocker/color", _blockerColor);
 			_backgroundGlowSize = xml.GetFloat("background_glow/size", _backgroundGlowSize);
+			foreach (HorizontalLayoutGroup layout in new[] { _contentArea, _titleArea, _leftButtonArea, _rightButtonArea }.Select(area => area.GetComponent<HorizontalLayoutGroup>()))
+				layout.spacing = _buttonAreaSpacing;
 			UpdateLayout();
 		}
 
@@ -288,6 +297,7 @@ namespace Zalnonex.Platform.UserInterface.Windows
 
 			_glowComponent = MakeChild("Background Glow").gameObject.AddComponent<RawImageRounded>();
 			_glowComponent.raycastTarget = false;
+			MakeChild("Body").gameObject.AddComponent<RawImage>().color = Color.clear;  // takes the clicks on the frame
 
 			GameObject frame = new GameObject("Frame");
 			frame.transform.SetParent(transform, false);
@@ -319,6 +329,7 @@ namespace Zalnonex.Platform.UserInterface.Windows
 				RawImage blocker = _blockerRectTransformComponent.gameObject.AddComponent<RawImage>();
 				blocker.color = _blockerColor;
 				_blockerRectTransformComponent.gameObject.AddComponent<Clickable>().OnClick += OnClickableClickOutside;
+				_blockerRectTransformComponent.gameObject.AddComponent<KeyboardNavigationIgnorer>();
 			}
 			else if (_clickOutsideWindowEqualsEscapeKeyPressed)
 			{
@@ -394,7 +405,7 @@ namespace Zalnonex.Platform.UserInterface.Windows
 				Vector3 lossyScale = transform.parent != null ? transform.parent.lossyScale : Vector3.one;
 				_width = targetRect.width / lossyScale.x;
 				_height = targetRect.height / lossyScale.y;
-				Vector3 localCenter = transform.parent != null ? transform.parent.InverseTransformPoint(targetRect.center) : (Vector3)targetRect.center;
+				Vector3 localCenter = ToParentSpace(targetRect.center);
 				_windowX = localCenter.x;
 				_windowY = localCenter.y;
 			}
@@ -408,8 +419,14 @@ namespace Zalnonex.Platform.UserInterface.Windows
 				_height = Mathf.Min(_height, screenHeight - _clampPadding * 2f);
 			}
 
+			if (!_hasPosition && _fitToTarget == null)
+			{
+				Vector3 localCenter = ToParentSpace(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+				_windowX = localCenter.x;
+				_windowY = localCenter.y;
+			}
 			_rectTransformComponent.sizeDelta = new Vector2(_width, _height);
-			_rectTransformComponent.anchoredPosition = new Vector2(_windowX, _windowY);
+			_rectTransformComponent.localPosition = new Vector3(_windowX, _windowY, 0f);
 
 			if (_fitToTarget == null)
 			{
@@ -534,11 +551,9 @@ namespace Zalnonex.Platform.UserInterface.Windows
 
 		private void OnDraggableDrag(Draggable target)
 		{
-			Vector3 localPosition = transform.parent != null
-				? transform.parent.InverseTransformPoint((Vector3)target.eventData.position + _dragOffset)
-				: (Vector3)target.eventData.position + _dragOffset;
-			_windowX = localPosition.x;
-			_windowY = localPosition.y;
+			Vector3 localPosition = ToParentSpace((Vector3)target.eventData.position + _dragOffset);
+			windowX = localPosition.x;
+			windowY = localPosition.y;
 			UpdateLayout();
 		}
 

@@ -1,0 +1,142 @@
+// Windows opened by the GameObject openers with the fallback theme: they show their texts and buttons, Enter,
+// Escape and clicks dismiss them with the right callback, they take the keys before the page behind them, and
+// keyboard navigation moves the focus between their buttons. A themed AddComponent applies rect_transform.
+using System.Linq;
+using System.Xml;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Zalnonex.Platform.Extensions;
+using Zalnonex.Platform.TextField;
+using Zalnonex.Platform.UserInterface.Buttons;
+using Zalnonex.Platform.UserInterface.InputEventProcessors;
+using Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl;
+using Zalnonex.Platform.UserInterface.Windows;
+
+namespace Zalnonex.Platform.Tests.UserInterface
+{
+	public class WindowTests
+	{
+		readonly GameObject _main;
+		readonly XmlNode _theme;
+		string _calls = "";
+
+		public WindowTests()
+		{
+			Host.Reset();
+			var cameraObject = new GameObject("Main Camera");
+			cameraObject.tag = "MainCamera";
+			Camera camera = cameraObject.AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.orthographicSize = Screen.height / 2f;
+			cameraObject.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -1f);
+			var eventSystem = new GameObject("EventSystem");
+			eventSystem.AddComponent<EventSystem>();
+			eventSystem.AddComponent<StandaloneInputModule>();
+			_main = new GameObject("Main");
+			_main.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+			_main.AddComponent<GraphicRaycaster>();
+			_theme = XmlNodeExtensions.Create(Resources.Load<TextAsset>("modern_v2").text, false);
+		}
+
+		void OpenOkCancelWindow()
+		{
+			_main.ShowOkCancelWindow(_theme, "Leave", "Leave the course?", target => _calls += "ok ", target => _calls += "cancel ");
+			Host.RunFrames(5);
+		}
+
+		GameObject Button(string caption) =>
+			_main.GetComponentsInChildren<ButtonBase>().First(b => b.GetComponentInChildren<TextFieldBase>().text == caption).gameObject;
+
+		[Fact]
+		public void OkCancelWindowShowsItsTextsAndButtonsAndCallsBackOnEnterEscapeAndClick()
+		{
+			OpenOkCancelWindow();
+			string screen = Host.DescribeScreen();
+			Assert.Contains("Leave the course?", screen);
+			Assert.Contains("Cancel", screen);
+			Assert.NotNull(Window.GetFocusedWindow());
+
+			Host.Key(KeyCode.Return);
+			Host.RunFrames(3);
+			Assert.Equal("ok ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+			Assert.DoesNotContain("Leave the course?", Host.DescribeScreen());
+
+			OpenOkCancelWindow();
+			Host.Key(KeyCode.Escape);
+			Host.RunFrames(3);
+			OpenOkCancelWindow();
+			Host.Click(Button("Cancel"));
+			Host.RunFrames(3);
+			Assert.Equal("ok cancel cancel ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
+		public void AnOpenWindowTakesTheKeysAndClicksBeforeThePageBehindIt()
+		{
+			int pageEnters = 0, pageClicks = 0;
+			var page = new GameObject("Page");
+			page.transform.SetParent(_main.transform, false);
+			var pageRectTransform = page.AddComponent<RectTransform>();
+			pageRectTransform.anchorMin = Vector2.zero;
+			pageRectTransform.anchorMax = Vector2.one;
+			pageRectTransform.sizeDelta = Vector2.zero;
+			page.AddComponent<RawImage>();
+			page.AddComponent<Keyable>().OnEnterKeyDown += target => pageEnters++;
+			page.AddComponent<Clickable>().OnLeftClick += target => pageClicks++;
+			OpenOkCancelWindow();
+
+			Host.Click(new Vector2(20f, 20f));
+			Host.Key(KeyCode.Return);
+			Host.RunFrames(3);
+			Assert.Equal("ok ", _calls);
+			Assert.Equal((0, 0), (pageEnters, pageClicks));
+
+			Host.Click(new Vector2(20f, 20f));
+			Host.Key(KeyCode.Return);
+			Host.RunFrames(3);
+			Assert.Equal((1, 1), (pageEnters, pageClicks));
+		}
+
+		[Fact]
+		public void KeyboardNavigationMovesTheFocusBetweenTheButtonsAndEnterClicksTheFocusedOne()
+		{
+			_main.AddComponent<KeyboardNavigation>();
+			OpenOkCancelWindow();
+			GameObject cancel = Button("Cancel"), ok = Button("Ok");
+
+			Host.Key(KeyCode.Tab);
+			Host.RunFrames(2);
+			Assert.Equal(cancel, EventSystem.current.currentSelectedGameObject);
+			Host.Key(KeyCode.Tab);
+			Host.RunFrames(2);
+			Assert.Equal(ok, EventSystem.current.currentSelectedGameObject);
+			Host.Key(KeyCode.LeftArrow);
+			Host.RunFrames(2);
+			Assert.Equal(cancel, EventSystem.current.currentSelectedGameObject);
+
+			Host.Key(KeyCode.Return);
+			Host.RunFrames(3);
+			Assert.Equal("cancel ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
+		public void ThemedAddComponentAppliesRectTransform()
+		{
+			var item = new GameObject("Item");
+			item.transform.SetParent(_main.transform, false);
+			RectTransform rectTransform = item.AddComponent<RectTransform>(XmlNodeExtensions.Create(
+				"<rect_transform><anchor_min><x>0.5</x><y>0.5</y></anchor_min><anchor_max><x>0.5</x><y>0.5</y></anchor_max>" +
+				"<pivot><x>0</x><y>1</y></pivot><anchored_position><x>100</x><y>-50</y></anchored_position>" +
+				"<width>300</width><height>40</height></rect_transform>", false));
+
+			Assert.Equal(new Vector2(0f, 1f), rectTransform.pivot);
+			Assert.Equal(new Rect(0f, -40f, 300f, 40f), rectTransform.rect);
+			Assert.Equal(new Vector3(Screen.width / 2f + 100f, Screen.height / 2f - 50f, 0f), rectTransform.position);
+		}
+	}
+}
