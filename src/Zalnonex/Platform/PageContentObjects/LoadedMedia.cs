@@ -28,19 +28,8 @@ namespace Zalnonex.Platform.PageContentObjects
     {
         public const string IS_FOR_SCREENSHOT_ATTRIBUTE_NAME = "is_for_screenshot";
 
-        private static readonly Dictionary<string, string> DRIVER_NAMES_BY_TYPE = new Dictionary<string, string>
-        {
-            { "formula", "Formula" }, { "slideshow", "Slideshow" }, { "tabs", "Tabs" }, { "collage", "Collage" },
-            { "xray", "Xray" }, { "reveal", "Reveal" }, { "table", "Table" }, { "interaction", "Interaction" },
-            { "qr", "QRCode" }, { "3d", "3D" }, { "blank", "Blank" }, { "reference", "Blank" }
-        };
-
-        private static readonly Dictionary<string, string> DRIVER_NAMES_BY_EXTENSION = new Dictionary<string, string>
-        {
-            { ".png", "Raster" }, { ".jpg", "Raster" }, { ".jpeg", "Raster" }, { ".gif", "Raster" }, { ".bmp", "Raster" },
-            { ".tga", "Raster" }, { ".svg", "Svg" }, { ".mp4", "Video" }, { ".mjpg", "Video" }, { ".mov", "Video" },
-            { ".m4v", "Video" }, { ".webm", "Video" }
-        };
+        private static readonly string[] RASTER_EXTENSIONS = { ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".tga" };
+        private static readonly string[] VIDEO_EXTENSIONS = { ".mp4", ".mjpg", ".mov", ".m4v", ".webm" };
 
         private string _graphicsPath;
         private string _xmlsPath;
@@ -436,48 +425,64 @@ namespace Zalnonex.Platform.PageContentObjects
 
         #region Driver
         // Chooses the driver: placeholders by their file name, then by @type, else by the file's extension. A file of the
-        // graphics folder that is not there gives the error driver; a type without a driver class, the not-implemented one.
+        // graphics folder that is not there gives the error driver; an unknown type or extension, the not-implemented one.
         private LoadedMediaDriver AddDriver()
         {
             string type = xml.GetString("@type");
             string file = xml.GetString("file");
-            string extension = Path.GetExtension(file).ToLowerInvariant();
-            string driverName;
 
             if (file == LoadedMediaDriverPlaceholder.PLACEHOLDER_FILE_NAME || file.StartsWith(LoadedMediaDriverPlaceholder.PLACEHOLDER_PREFIX))
             {
-                driverName = "Placeholder";
+                return gameObject.AddComponent<LoadedMediaDriverPlaceholder>();
             }
-            else if (type != "")
+            switch (type)
             {
-                DRIVER_NAMES_BY_TYPE.TryGetValue(type, out driverName);
-            }
-            else
-            {
-                DRIVER_NAMES_BY_EXTENSION.TryGetValue(extension, out driverName);
-                string path = Path.Combine(_graphicsPath, file);
-                if (driverName != null && !path.Contains("://") && !File.Exists(path))
-                {
-                    LoadedMediaDriverError error = gameObject.AddComponent<LoadedMediaDriverError>();
-                    error.fileName = file;
-                    error.message = "File not found.";
-                    return error;
-                }
+                case "formula": return gameObject.AddComponent<LoadedMediaDriverFormula>();
+                case "slideshow": return gameObject.AddComponent<LoadedMediaDriverSlideshow>();
+                case "tabs": return gameObject.AddComponent<LoadedMediaDriverTabs>();
+                case "collage": return gameObject.AddComponent<LoadedMediaDriverCollage>();
+                case "xray": return gameObject.AddComponent<LoadedMediaDriverXray>();
+                case "reveal": return gameObject.AddComponent<LoadedMediaDriverReveal>();
+                case "table": return gameObject.AddComponent<LoadedMediaDriverTable>();
+                case "interaction": return gameObject.AddComponent<LoadedMediaDriverInteraction>();
+                case "qr": return gameObject.AddComponent<LoadedMediaDriverQRCode>();
+                case "3d": return gameObject.AddComponent<LoadedMediaDriver3D>();
+                case "blank":
+                case "reference": return gameObject.AddComponent<LoadedMediaDriverBlank>();
+                case "": break;
+                default: return gameObject.AddComponent<LoadedMediaDriverNotImplemented>();
             }
 
-            // Looked up by name, so that a driver class not in the build leaves only its media type not implemented.
-            Type driverType = driverName != null ? Type.GetType(typeof(LoadedMediaDriver).Namespace + ".LoadedMediaDriver" + driverName) : null;
-            if (driverType == null)
+            string extension = Path.GetExtension(file).ToLowerInvariant();
+            bool isRaster = Array.IndexOf(RASTER_EXTENSIONS, extension) >= 0;
+            bool isVideo = Array.IndexOf(VIDEO_EXTENSIONS, extension) >= 0;
+            if (!isRaster && !isVideo && extension != ".svg")
             {
                 return gameObject.AddComponent<LoadedMediaDriverNotImplemented>();
             }
-            return (LoadedMediaDriver)gameObject.AddComponent(driverType);
+            string path = Path.Combine(_graphicsPath, file);
+            if (!path.Contains("://") && !File.Exists(path))
+            {
+                LoadedMediaDriverError error = gameObject.AddComponent<LoadedMediaDriverError>();
+                error.fileName = file;
+                error.message = "File not found.";
+                return error;
+            }
+            if (isRaster)
+            {
+                return gameObject.AddComponent<LoadedMediaDriverRaster>();
+            }
+            if (isVideo)
+            {
+                return gameObject.AddComponent<LoadedMediaDriverVideo>();
+            }
+            return gameObject.AddComponent<LoadedMediaDriverSvg>();
         }
 
         // The theme node of the driver: template_component/content/formula for formulas, else the graphic node's child named after the type.
         private XmlNode DriverThemeXml()
         {
-            if (xml.GetString("@type") == "formula")
+            if (_loadedMediaDriverComponent is LoadedMediaDriverFormula)
             {
                 return fullThemeXml.SelectSingleNode("template_component/content/formula");
             }
