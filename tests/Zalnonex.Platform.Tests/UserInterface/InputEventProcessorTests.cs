@@ -85,14 +85,15 @@ namespace Zalnonex.Platform.Tests.UserInterface
 			Assert.Equal((1, 1), (begun, ended));
 
 			Hide(front);
-			Host.Drag(new Vector2(500f, 350f), new Vector2(450f, 250f));
+			Host.Drag(new Vector2(580f, 430f), new Vector2(620f, 480f));
 			Host.RunFrames(10);
 			Assert.Equal(new Vector3(500f, 350f, 0f), front.transform.position);
 			Assert.Equal(new Vector3(400f, 300f, 0f), back.transform.position);
 
-			Host.Drag(new Vector2(400f, 300f), new Vector2(300f, 200f));
+			Host.Drag(new Vector2(450f, 320f), new Vector2(350f, 220f));
 			Host.RunFrames(10);
 			Assert.Equal(new Vector3(300f, 200f, 0f), back.transform.position);
+			Assert.Equal(new Vector3(500f, 350f, 0f), front.transform.position);
 		}
 
 		[Fact]

@@ -75,6 +75,28 @@ namespace Zalnonex.Platform.Tests.UserInterface
 		}
 
 		[Fact]
+		public void TrapAndRemediationWindowsShowTheirTextsAndCallBack()
+		{
+			_main.ShowInteractionTrapWindow(_theme, target => _calls += "continue ", target => _calls += "return ");
+			Host.RunFrames(5);
+			Assert.Contains("This interaction is not finished yet.", Host.DescribeScreen());
+			Host.Key(KeyCode.Return);
+			Host.RunFrames(3);
+			_main.ShowInteractionTrapWindow(_theme, target => _calls += "continue ", target => _calls += "return ");
+			Host.RunFrames(5);
+			Host.Key(KeyCode.Escape);
+			Host.RunFrames(3);
+
+			_main.ShowRemediationWindow(_theme, null, "Not quite.", false, target => _calls += "dismissed ");
+			Host.RunFrames(5);
+			Assert.Contains("Not quite.", Host.DescribeScreen());
+			Host.Click(Button("Close"));
+			Host.RunFrames(3);
+			Assert.Equal("continue return dismissed ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
 		public void AnOpenWindowTakesTheKeysAndClicksBeforeThePageBehindIt()
 		{
 			int pageEnters = 0, pageClicks = 0;
@@ -105,8 +127,10 @@ namespace Zalnonex.Platform.Tests.UserInterface
 		public void KeyboardNavigationMovesTheFocusBetweenTheButtonsAndEnterClicksTheFocusedOne()
 		{
 			_main.AddComponent<KeyboardNavigation>();
-			OpenOkCancelWindow();
-			GameObject cancel = Button("Cancel"), ok = Button("Ok");
+			_main.ShowUnthemedOkCancelWindow("Leave", "Leave the course?", target => _calls += "ok ", target => _calls += "cancel ");
+			Host.RunFrames(5);
+			Clickable[] buttons = _main.GetComponentsInChildren<Clickable>();
+			GameObject cancel = buttons.First(b => b.name == "Button (Cancel)").gameObject, ok = buttons.First(b => b.name == "Button (Ok)").gameObject;
 
 			Host.Key(KeyCode.Tab);
 			Host.RunFrames(2);
