@@ -434,8 +434,8 @@ namespace Zalnonex.Platform.PageContentObjects
 					case "%":
 						steps--;
 						CheckForRequiredOperands(returnValue, 1, tempString, inputString);
-						tempString =		returnValue.Pop();
-						returnValue.Push((tempString.ToDouble() / 100).ToString("R") + tempString3);
+						tempString2 =		returnValue.Pop();
+						returnValue.Push(tempString2.IsNaN() ? tempString2 + " " + tempString + tempString3 : (tempString2.ToDouble() / 100).ToString("R") + tempString3);
 						break;
 					// funcitons that operate on 1 value and produce 1 value
 					case "#sin":
@@ -600,7 +600,7 @@ namespace Zalnonex.Platform.PageContentObjects
 						for (var i = 0; i < tempString1.ToInt(); i++)
 						{
 							tempString2 =	returnValue.Pop();
-							nanString +=	tempString2 + " ";
+							nanString =		tempString2 + " " + nanString;
 							if (tempString2.IsNaN())
 							{
 								findExtreams = false;
@@ -625,7 +625,7 @@ namespace Zalnonex.Platform.PageContentObjects
 						}
 						else
 						{
-							returnValue.Push(tempString1 + " " + nanString + " " + tempString + tempString3);
+							returnValue.Push(nanString + tempString1 + " " + tempString + tempString3);
 						}
 						break;
 					// notations (most literally just concatenate)

@@ -18,7 +18,7 @@ namespace Zalnonex.Platform.PageContentObjects
     /// they're different to the computer, but we want similar (or the same in some limited cases) behavior
     /// to users.
     /// </summary>
-    public class LoadedMediaDriverFormula : LoadedMediaDriver
+    public partial class LoadedMediaDriverFormula : LoadedMediaDriver
     {
        public GameObject ParseEquation(string rpn, bool addAccesibleComponent = false)
         {
