@@ -641,20 +641,18 @@ namespace Zalnonex.Platform.PageContentObjects
             }
         }
 
+        /// <summary>
+        /// Releases the trap of the media (the driver's and the controls' alike).
+        /// </summary>
         public void ReleaseTrap()
         {
-            if (_loadedMediaDriverComponent != null)
+            _driverTrapReleased = true;
+            _controlsTrapReleased = true;
+            Action<ITrappable> onTrapReleased = _onTrapReleased;
+            _onTrapReleased = null;
+            if (onTrapReleased != null)
             {
-                _loadedMediaDriverComponent.ReleaseTrap();
-            }
-            if (_controlContainerComponent != null)
-            {
-                _controlContainerComponent.ReleaseTrap();
-            }
-            if (_onTrapReleased != null)
-            {
-                _onTrapReleased(this);
-                _onTrapReleased = null;
+                onTrapReleased(this);
             }
         }
 
