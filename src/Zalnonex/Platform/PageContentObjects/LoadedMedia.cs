@@ -519,15 +519,11 @@ namespace Zalnonex.Platform.PageContentObjects
             CheckTrapReleased();
         }
 
-        // The texture is known: size the media, lay the controls and callouts over it, then the media is ready to display.
+        // The texture is known: lay the controls and callouts over it; once they have started, the media is ready.
         private void OnReadyToShow()
         {
             _ready = true;
             _aspectRatioFitterForLoadedMediaComponent.aspectRatio = aspectRatio;
-            if (rectTransformComponent.anchorMin == rectTransformComponent.anchorMax)
-            {
-                rectTransformComponent.sizeDelta = maxSize;
-            }
             if (_showBorder)
             {
                 AddBorder();
@@ -537,12 +533,23 @@ namespace Zalnonex.Platform.PageContentObjects
             {
                 _controlsTrapReleased = true;
                 CheckTrapReleased();
-                Ready();
+                StartCoroutine(ReadyNextFrame());
             }
         }
 
+        private IEnumerator ReadyNextFrame()
+        {
+            yield return null;
+            Ready();
+        }
+
+        // Sized now, the media's change reaches the controls and callouts, which follow the container from their start on.
         private void Ready()
         {
+            if (rectTransformComponent.anchorMin == rectTransformComponent.anchorMax)
+            {
+                rectTransformComponent.sizeDelta = maxSize;
+            }
             if (!isForScreenshot)
             {
                 AddButtons();
