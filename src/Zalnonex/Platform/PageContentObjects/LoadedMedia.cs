@@ -54,7 +54,6 @@ namespace Zalnonex.Platform.PageContentObjects
         private RawImage _containerRawImageComponent;
         private AspectRatioFitterForLoadedMedia _aspectRatioFitterForLoadedMediaComponent;
         private GameObject _scaledContainer;
-        private GameObject _border;
         private GameObject _background;
         private GameObject _buttons;
         private ControlContainer _controlContainerComponent;
@@ -850,9 +849,9 @@ namespace Zalnonex.Platform.PageContentObjects
 
         private void AddBorder()
         {
-            _border = MakeStretchedChild("Border", gameObject);
-            _border.AddComponent<RawImageRounded>(localThemeXml.SelectSingleNode("border/raw_image_rounded")).raycastTarget = false;
-            _border.transform.SetAsFirstSibling();
+            GameObject border = MakeStretchedChild("Border", gameObject);
+            border.AddComponent<RawImageRounded>(localThemeXml.SelectSingleNode("border/raw_image_rounded")).raycastTarget = false;
+            border.transform.SetAsFirstSibling();
             RectTransform contentRectTransform = (RectTransform)_content.transform;
             contentRectTransform.offsetMin = new Vector2(borderPadding, borderPadding);
             contentRectTransform.offsetMax = new Vector2(-borderPadding, -borderPadding);
