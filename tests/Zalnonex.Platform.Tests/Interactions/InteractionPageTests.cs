@@ -1,0 +1,250 @@
+// Interaction pages behind the licence check (set up as Pages/PageTests does: Main runs to the refused check, the chrome is
+// loaded as Main loads it after the check, and a Page made as Main makes it loads the page's XML): drag and drop, step
+// sequence, steps page navigation, find and fix.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using Zalnonex.Platform.Controls;
+using Zalnonex.Platform.Extensions;
+using Zalnonex.Platform.PageContentObjects;
+using Zalnonex.Platform.UserInterface.Windows;
+
+namespace Zalnonex.Platform.Tests.Interactions
+{
+	public class InteractionPageTests
+	{
+		readonly Main _main;
+		readonly XmlNode _theme;
+
+		public InteractionPageTests()
+		{
+			Host.Reset();
+			string course = Path.Combine(Path.GetTempPath(), "interactions-" + Guid.NewGuid().ToString("N")) + "/";
+			Directory.CreateDirectory(course + "xmls");
+			Directory.CreateDirectory(course + "themes/modern_v2/graphics");
+			foreach (string mark in new[] { "checkmark.png", "xmark.png" }) // the drag and drop marks the theme names
+			{
+				File.WriteAllBytes(course + "themes/modern_v2/graphics/" + mark, new Texture2D(16, 16).EncodeToPNG());
+			}
+			Host.platform = RuntimePlatform.WebGLPlayer;
+			Host.absoluteURL = "http://localhost/index.html?unit=demo&version=aa&edition=1&lap=1&contentUrl=" + course;
+			_main = new GameObject("Main").AddComponent<Main>();
+			Assert.True(Host.RunUntil(() => Stage() == 9 && _main.GetComponentInChildren<OkCancelWindow>() != null));
+			_main.GetComponentInChildren<OkCancelWindow>().DoSimulatedOnCancel(); // the licence refused
+			typeof(Main).GetField("_stageBeingInitialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_main, 19);
+			typeof(Main).GetMethod("LoadMainChrome", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_main, null);
+			Assert.True(Host.RunUntil(() => Stage() == 20));
+			_theme = Theming.Theme.Instance.xml;
+			Location.ClearCompletedLocations();
+		}
+
+		int Stage() => (int)typeof(Main).GetField("_stageBeingInitialized", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_main);
+
+		// As Main.CreatePageObject makes its page; displayed once laid out.
+		Page LoadPage(string xml)
+		{
+			var document = new XmlDocument();
+			document.LoadXml(xml);
+			GameObject gameObject = new GameObject();
+			gameObject.transform.SetParent(_main.transform, false);
+			Page page = gameObject.AddComponent<Page>();
+			page.fullThemeXml = _theme;
+			page.localThemeXml = _theme.SelectSingleNode("template_component/content");
+			page.showMediaPanelBackground = false;
+			page.OnReadyToDisplay += target => target.BeginDisplay();
+			page.Load(document.DocumentElement, false, true);
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			return page;
+		}
+
+		static bool Shows(string text) => Host.DescribeScreen().Contains(text);
+
+		void Click(string text)
+		{
+			foreach (TMP_Text label in _main.GetComponentsInChildren<TMP_Text>())
+			{
+				if (label.text == text)
+				{
+					Host.Click(label.gameObject);
+					Host.RunFrames(2);
+					return;
+				}
+			}
+			throw new ArgumentException("no text " + text);
+		}
+
+		static Vector2 Centre(Component item) => ((RectTransform)item.transform).GetWorldRect().center;
+
+		//------------------------- Drag and drop
+
+		const string DND = "<page interaction_type=\"dnd\"><title>Parts</title><TB><text>Drag each part to its place.</text></TB>"
+			+ "<dnd checkAnswersWhenDropped=\"true\" useRemediationDialog=\"false\" draggersLayout=\"horizontal\" dropTargetsLayout=\"horizontal\">"
+			+ "<dropTargets textSafeAreaX=\"100\" textSafeAreaY=\"80\" textSafeAreaWidth=\"600\" textSafeAreaHeight=\"100\">"
+			+ "<dropTarget id=\"1\" width=\"100\" height=\"40\"><caption><text>Suction</text></caption></dropTarget>"
+			+ "<dropTarget id=\"2\" width=\"100\" height=\"40\"><caption><text>Discharge</text></caption></dropTarget></dropTargets>"
+			+ "<draggers textSafeAreaX=\"100\" textSafeAreaY=\"400\" textSafeAreaWidth=\"600\" textSafeAreaHeight=\"100\">"
+			+ "<dragger><caption><text>Strainer</text></caption><dropLocations><dropLocation dropTargetId=\"1\" correct=\"true\"/></dropLocations></dragger>"
+			+ "<dragger><caption><text>Check valve</text></caption><dropLocations><dropLocation dropTargetId=\"2\" correct=\"true\"/></dropLocations></dragger>"
+			+ "</draggers></dnd></page>";
+
+		[Fact]
+		public void DraggerDroppedOnItsTargetIsMarkedCorrectAndOnAnotherIncorrectUntilAllArePlaced()
+		{
+			Page page = LoadPage(DND);
+			var draggers = new Dictionary<string, DragAndDropItemDragger>();
+			foreach (DragAndDropItemDragger dragger in page.GetComponentsInChildren<DragAndDropItemDragger>())
+			{
+				draggers[dragger.xml.GetString("caption/text")] = dragger;
+			}
+			var targets = new List<DragAndDropItemDropTarget>(page.GetComponentsInChildren<DragAndDropItemDropTarget>());
+			DragAndDropItemDropTarget suction = targets.Find(t => t.id == 1), discharge = targets.Find(t => t.id == 2);
+
+			void Drop(string dragger, DragAndDropItemDropTarget target)
+			{
+				Host.Drag(Centre(draggers[dragger]), Centre(target), 10);
+				Host.RunFrames(60);
+			}
+
+			Drop("Strainer", discharge);
+			Assert.Same(discharge, draggers["Strainer"].currentDropTarget);
+			Assert.True(draggers["Strainer"].marked && !draggers["Strainer"].isInCorrectDropTarget);
+			Assert.True(Vector2.Distance(Centre(draggers["Strainer"]), Centre(discharge)) < 1f); // it glided into place
+			Assert.False(page.trapReleased);
+
+			Drop("Strainer", suction);
+			Assert.Same(suction, draggers["Strainer"].currentDropTarget);
+			Assert.Equal(0, discharge.numberOfDraggers);
+			Assert.True(draggers["Strainer"].marked && draggers["Strainer"].isInCorrectDropTarget);
+			Assert.False(page.trapReleased);
+
+			Drop("Check valve", suction); // full: it goes back where it came from
+			Assert.Null(draggers["Check valve"].currentDropTarget);
+			Drop("Check valve", discharge);
+			Assert.True(draggers["Check valve"].isInCorrectDropTarget);
+			Assert.True(page.trapReleased);
+		}
+
+		//------------------------- Step sequence
+
+		[Fact]
+		public void StepsPutInOrderAndCheckedArePlayedBackAndCompleteThePage()
+		{
+			Page page = LoadPage("<page interaction_type=\"step_sequence\"><title>Start-up</title><TB><text>Put the steps in order.</text></TB>"
+				+ "<branch><title>Open the suction valve</title></branch><branch><title>Prime the pump</title></branch>"
+				+ "<branch><title>Start the motor</title></branch><branch><title>Open the discharge valve</title></branch></page>");
+			var items = new List<StepSequenceItem>(page.GetComponentsInChildren<StepSequenceItem>());
+			items.Sort((a, b) => a.transform.GetSiblingIndex().CompareTo(b.transform.GetSiblingIndex()));
+
+			// Each step in turn is dragged to just above the step now in its place.
+			for (int place = 0; place < items.Count; place++)
+			{
+				items.Sort((a, b) => a.transform.GetSiblingIndex().CompareTo(b.transform.GetSiblingIndex()));
+				StepSequenceItem step = items.Find(item => item.sequenceOrder == place);
+				if (items[place] != step)
+				{
+					Host.Drag(Centre(step), Centre(items[place]) + new Vector2(0f, 2f), 10);
+					Host.RunFrames(15); // the drag's frames and a layout pass
+				}
+			}
+			items.Sort((a, b) => a.transform.GetSiblingIndex().CompareTo(b.transform.GetSiblingIndex()));
+			Assert.Equal(new[] { 0, 1, 2, 3 }, items.ConvertAll(item => item.sequenceOrder));
+			Assert.False(page.trapReleased);
+
+			Click("Check answers");
+			Assert.True(items.TrueForAll(item => item.marked && item.isInCorrectPlace));
+			Host.RunFrames(35, 0.1f); // the text gives way to the media (3 s), then the steps are played back one after another
+			Assert.Equal(new List<int> { 0 }, items.FindAll(item => item.alpha == 1f).ConvertAll(item => item.sequenceOrder));
+			Assert.False(page.trapReleased);
+			Host.RunFrames(60, 0.1f);
+			Assert.True(page.trapReleased && items.TrueForAll(item => item.alpha == 1f));
+		}
+
+		[Fact]
+		public void StepSequenceCheckedOutOfOrderMarksTheMisplacedStepsAndStaysTrapped()
+		{
+			Page page = LoadPage("<page interaction_type=\"step_sequence\"><title>Start-up</title>"
+				+ "<branch><title>Prime the pump</title></branch><branch><title>Start the motor</title></branch><branch><title>Open the discharge valve</title></branch></page>");
+			var items = new List<StepSequenceItem>(page.GetComponentsInChildren<StepSequenceItem>());
+			void MoveToTop(int sequenceOrder)
+			{
+				StepSequenceItem step = items.Find(item => item.sequenceOrder == sequenceOrder);
+				StepSequenceItem top = items.Find(item => item.transform.GetSiblingIndex() == 0);
+				if (step != top)
+				{
+					Host.Drag(Centre(step), Centre(top) + new Vector2(0f, 2f), 10);
+					Host.RunFrames(15); // the drag's frames and a layout pass
+				}
+			}
+			MoveToTop(2);
+			MoveToTop(1); // 1, 2, 0: every step out of place
+
+			Click("Check answers");
+			Assert.True(items.TrueForAll(item => item.marked && !item.isInCorrectPlace));
+			Host.RunFrames(120);
+			Assert.False(page.trapReleased);
+
+			MoveToTop(0);
+			Assert.True(items.TrueForAll(item => !item.marked && item.isInCorrectPlace)); // moving a step clears the marks
+		}
+
+		//------------------------- Steps page
+
+		[Fact]
+		public void StepsPageGoesThroughItsStepsAndPartsBeforeLeavingThePage()
+		{
+			Page page = LoadPage("<page interaction_type=\"steps\"><title>Priming</title><TB><text>Prime the pump before starting it.</text></TB>"
+				+ "<branch><title>Fill</title><content><TB><text>Open the fill plug.</text></TB></content><content><TB><text>Fill the casing.</text></TB></content></branch>"
+				+ "<branch><title>Vent</title><content><TB><text>Open the vent until water flows.</text></TB></content></branch></page>");
+			int displays = 0;
+			page.OnDisplayComplete += target => displays++;
+			Assert.True(Shows("Prime the pump before starting it.") && Shows("Start"));
+			Assert.False(page.NavigateBack()); // before the first step: the owner goes back a page
+
+			string[] steps = { "Open the fill plug.", "Fill the casing.", "Open the vent until water flows." };
+			string[] headers = { "Step 1", "Step 1a", "Step 2" };
+			for (int i = 0; i < steps.Length; i++)
+			{
+				Assert.False(page.trapReleased);
+				Assert.True(page.NavigateForward());
+				Assert.True(Host.RunUntil(() => displays == i + 1));
+				Assert.True(Shows(steps[i]) && Shows(headers[i]));
+				Assert.False(Shows("Prime the pump before starting it."));
+			}
+			Assert.True(page.trapReleased); // every step shown
+
+			Assert.False(page.NavigateForward()); // after the last step: the owner goes on a page
+			Assert.True(page.NavigateBack());
+			Assert.True(Host.RunUntil(() => displays == 4));
+			Assert.True(Shows("Fill the casing."));
+		}
+
+		//------------------------- Find and fix
+
+		[Fact]
+		public void EachFaultFoundIsFixedAndFindingAllCompletesThePage()
+		{
+			Page page = LoadPage("<page interaction_type=\"find_and_fix\"><title>Faults</title><TB><text>Find the two faults.</text></TB>"
+				+ "<media type=\"blank\" width=\"400\" height=\"300\">"
+				+ "<control type=\"find_and_fix_target\" ID=\"1\" x=\"20\" y=\"20\" width=\"80\" height=\"60\"><caption><text>Worn belt</text></caption></control>"
+				+ "<control type=\"find_and_fix_target\" ID=\"2\" x=\"250\" y=\"180\" width=\"80\" height=\"60\"/></media></page>");
+			var faults = new List<Control>(page.GetComponentsInChildren<Control>());
+			faults.Sort((a, b) => a.idNumber.CompareTo(b.idNumber));
+
+			Host.Click(faults[0].gameObject);
+			Host.RunFrames(5);
+			Assert.True(faults[0].visited && !faults[1].visited);
+			Host.Click(faults[0].gameObject); // found already
+			Host.RunFrames(5);
+			Assert.False(page.trapReleased);
+
+			Host.Click(faults[1].gameObject);
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+			Assert.True(faults[1].visited);
+		}
+	}
+}
