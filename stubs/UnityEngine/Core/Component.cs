@@ -59,6 +59,8 @@ namespace UnityEngine
 			if (!_awoken)
 			{
 				_awoken = true;
+				// Unity queues Start before Awake runs: components added inside Awake start after this one.
+				if (enabledFlag && !_started) Host.QueueStart(this);
 				Host.Call(this, Life.Awake);
 				if (_destroyed || _gameObject == null || !_gameObject._activeInHierarchy) return;
 			}
