@@ -17,6 +17,10 @@ namespace Zalnonex.Platform.Extensions {
 			return component != null ? component : instance.AddComponent<T>();
 		}
 
+		public static void SetName(this GameObject instance, string name){
+			instance.name = name;
+		}
+
 		public static bool TryGetComponentInParent<T>(this GameObject instance, out T component){
 			component = instance.GetComponentInParent<T>();
 			return component != null;
