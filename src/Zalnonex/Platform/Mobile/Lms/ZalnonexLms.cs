@@ -30,7 +30,7 @@ namespace Zalnonex.Platform.Mobile.Lms
 
         public static string prelaunchUrl { get { return _prelaunchUrl; } }
 
-        public string serverUrl { get { return SERVER_URL; } }
+        public string serverUrl { get { return Environment.GetEnvironmentVariable("ZALNONEX_LMS_URL") ?? SERVER_URL; } }
 
         // Given a collection_id we can use the chatbot module without logging on. Intended to be
         // used in mobile apps that allow an administrator to determine which collections they
