@@ -481,7 +481,7 @@ namespace Zalnonex.Platform {
 		private bool _soundOn = true;
 		
 		public void HandleInteractionButtonMessage(InteractionButtonMessage message) {
-			if (message.action == InteractionButtonMessage.Actions.Announce) {
+			if (message.action == InteractionButtonMessage.Actions.Anounce) {
 				AnnounceButtons();
 			} else if (message.action == InteractionButtonMessage.Actions.Show) {
 				if (message.type == InteractionButtonMessage.Types.CheckAnswers) {

@@ -71,7 +71,7 @@ namespace Zalnonex.Platform.Devplat.UserInterface.Menus
 			floatValue.begin = currentPositionY;
 			floatValue.finish = targetPositionY;
 			floatValue.duration = duration;
-			floatValue.ease = Easing.Ease.EaseInOutQuad;
+			floatValue.ease = Tweening.Easing.Ease.EaseInOutQuad;
 			floatValue.OnMotionChange += (target) =>
 			{
 				Vector2 newPosition = _rectTransformComponent.anchoredPosition;

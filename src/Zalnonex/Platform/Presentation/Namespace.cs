@@ -1,0 +1,1 @@
+namespace Zalnonex.Platform.Presentation { }

@@ -1,0 +1,1 @@
+namespace Zalnonex.Platform.UserInterface.Keyboards { }
