@@ -7,7 +7,7 @@ using Xunit;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.Utilities;
 
-namespace Zalnonex.Platform.Tests.Theming
+namespace Zalnonex.Platform.Tests.ThemingTests
 {
 	public class GlossaryTests
 	{

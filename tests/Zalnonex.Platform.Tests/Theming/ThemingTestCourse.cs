@@ -1,10 +1,9 @@
-// PENDING (not compiled): XmlFile, Theme, Glossary and Sound come into the build only with Location (License, ZalnonexLms), XmlNodeExtensions (PlatformSettings -> ScreenReader) and Main; rename to .cs then.
 // A course folder on disk (xmls/ and themes/) made for one test, and the MonoBehaviour that runs the loaders.
 using System;
 using System.IO;
 using UnityEngine;
 
-namespace Zalnonex.Platform.Tests.Theming
+namespace Zalnonex.Platform.Tests.ThemingTests
 {
 	sealed class ThemingTestCourse : IDisposable
 	{

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using Zalnonex.Platform.Theming;
 
-namespace Zalnonex.Platform.Tests.Theming
+namespace Zalnonex.Platform.Tests.ThemingTests
 {
 	public class ThemeTests
 	{

@@ -3,7 +3,7 @@
 using UnityEngine;
 using Xunit;
 
-namespace Zalnonex.Platform.Tests.Theming
+namespace Zalnonex.Platform.Tests.ThemingTests
 {
 	public class XmlFileTests
 	{

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Zalnonex.Platform.Extensions;
 
-namespace Zalnonex.Platform.Tests.Theming
+namespace Zalnonex.Platform.Tests.ThemingTests
 {
 	public class SoundTests
 	{
