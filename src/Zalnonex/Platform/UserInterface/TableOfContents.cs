@@ -249,9 +249,11 @@ namespace Zalnonex.Platform.UserInterface
 
 		private void MakeTitle()
 		{
+			GameObject titleArea = new GameObject("Title Area");
+			titleArea.transform.SetParent(_interface.transform, false);
+			titleArea.AddComponent<RectTransform>(localThemeXml.SelectSingleNode(TITLE_RECT_TRANSFORM_XPATH));
 			GameObject title = new GameObject("Title");
-			title.transform.SetParent(_interface.transform, false);
-			title.AddComponent<RectTransform>(localThemeXml.SelectSingleNode(TITLE_RECT_TRANSFORM_XPATH));
+			title.transform.SetParent(titleArea.transform, false);
 			TextFieldBase textFieldBase = title.AddComponent<TextFieldBase>(localThemeXml.SelectSingleNode(TITLE_TEXT_FIELD_BASE_XPATH));
 			textFieldBase.text = _moduleTitle.CleanUp();
 			title.AddAccessible(IAccessible.ObjectType.StaticText, localThemeXml.SelectSingleNode("title"), value: textFieldBase.text);
@@ -259,9 +261,11 @@ namespace Zalnonex.Platform.UserInterface
 
 		private void MakeList()
 		{
+			GameObject listArea = new GameObject("Segments Area");
+			listArea.transform.SetParent(_interface.transform, false);
+			listArea.AddComponent<RectTransform>(localThemeXml.SelectSingleNode(LIST_RECT_TRANSFORM_XPATH));
 			GameObject list = new GameObject("Segments");
-			list.transform.SetParent(_interface.transform, false);
-			list.AddComponent<RectTransform>(localThemeXml.SelectSingleNode(LIST_RECT_TRANSFORM_XPATH));
+			list.transform.SetParent(listArea.transform, false);
 			Accordion accordion = list.AddComponent<Accordion>();
 			accordion.fullThemeXml = fullThemeXml;
 			accordion.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content/accordion");
