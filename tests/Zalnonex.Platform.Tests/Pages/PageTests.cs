@@ -1,0 +1,149 @@
+// Pages behind the licence check (MainRun: the check refuses, the chrome is loaded as Main loads it after the check);
+// each test makes a Page as Main.CreatePageObject makes it and loads a page's XML: the title page, a normal content
+// page, inline questions, multiple choice from its file, and the page's trap and navigation rules.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+using Zalnonex.Platform.UserInterface.Windows;
+
+namespace Zalnonex.Platform.Tests.Pages
+{
+	public class PageTests : IDisposable
+	{
+		const string QUESTION = "<question><TB><text>Which valve isolates a line?</text></TB><answers maxTries=\"2\" randomized=\"false\">"
+			+ "<answer ID=\"a\"><TB><text>Check valve</text></TB></answer><answer ID=\"b\" correct=\"true\"><TB><text>Gate valve</text></TB></answer></answers>";
+
+		MainRun _run;
+
+		public void Dispose() => _run.Dispose();
+
+		// Main behind the licence: the main chrome only, or the sample course up to its table of contents.
+		void Boot(bool sampleCourse = false)
+		{
+			_run = new MainRun(sampleCourse);
+			_run.BootToTheRefusedLicence();
+			if (sampleCourse)
+			{
+				_run.GoBehindTheLicence();
+				Assert.True(Host.RunUntil(() => _run.stage == 20, 30));
+			}
+			else
+			{
+				_run.LoadChrome();
+			}
+			Location.ClearCompletedLocations();
+		}
+
+		// As Main.CreatePageObject makes its page, then loaded as Main.Load loads one.
+		Page LoadPage(string xml)
+		{
+			var document = new XmlDocument();
+			document.LoadXml(xml);
+			Page page = new GameObject().AddComponent<Page>();
+			page.transform.SetParent(_run.main.transform, false);
+			page.fullThemeXml = MainRun.theme;
+			page.localThemeXml = MainRun.theme.SelectSingleNode("template_component/content");
+			page.showMediaPanelBackground = false;
+			page.OnReadyToDisplay += target => target.BeginDisplay();
+			page.transform.SetAsLastSibling(); // over the table of contents
+			page.Load(document.DocumentElement.LocalName == "soa" ? document.DocumentElement.SelectSingleNode("header") : document.DocumentElement, false, true);
+			return page;
+		}
+
+		// Clicks the answer and closes the remediation window it opens.
+		void Answer(string text)
+		{
+			MainRun.Click(text);
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<RemediationWindow>() != null));
+			Host.RunFrames(5);
+			Host.Key(KeyCode.Return);
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<RemediationWindow>() == null));
+		}
+
+		[Fact]
+		public void TitlePageListsThePageTitlesAndAClickOnOneAsksToNavigateThere()
+		{
+			Boot(true); // the title page plays the narrator's voice of the table of contents
+			Page page = LoadPage("<soa><header><title>Valve Basics</title></header><page><title>Gate valves</title></page><page><title>Globe valves</title></page></soa>");
+			NavigationTarget target = null;
+			page.OnNavigate += t => target = t;
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			Assert.True(MainRun.Shows("Valve Basics") && MainRun.Shows("Gate valves") && MainRun.Shows("Globe valves"));
+
+			MainRun.Click("Globe valves");
+			Assert.Equal(3, target.pageNumber); // page 1 is the title page
+		}
+
+		[Fact]
+		public void NormalContentPageBecomesReadyThenDisplaysItsItemsOneAfterAnother()
+		{
+			Boot();
+			Page page = LoadPage("<page><title>Gate valves</title><H2><text>Parts</text></H2><TB><text>A gate valve opens fully.</text></TB>"
+				+ "<bulletedtextbox><bullet><text>Wedge</text></bullet><bullet><text>Stem</text></bullet></bulletedtextbox></page>");
+			Assert.True(Host.RunUntil(() => page.visible));
+			string[] texts = { "Parts", "A gate valve opens fully.", "Wedge", "Stem" };
+			var appeared = new List<string>();
+			var frames = new List<int>();
+			for (int frame = 0; frame < 600 && !page.displayComplete; frame++)
+			{
+				foreach (string text in texts)
+				{
+					if (!appeared.Contains(text) && MainRun.Shows(text))
+					{
+						appeared.Add(text);
+						frames.Add(frame);
+					}
+				}
+				Host.Frame();
+			}
+			Assert.True(page.displayComplete);
+			Assert.Equal(texts, appeared);
+			Assert.True(frames[0] < frames[1] && frames[1] < frames[2] && frames[2] < frames[3]);
+			Assert.True(page.trapReleased); // nothing to answer
+		}
+
+		[Fact]
+		public void InlineQuestionAnsweredWrongThenRightReleasesThePageTrap()
+		{
+			Boot();
+			Page page = LoadPage("<page><title>Check</title><TB><text>Answer the question.</text></TB><questions randomized=\"false\">" + QUESTION + "</question></questions></page>");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Gate valve")));
+			Assert.False(page.trapReleased);
+			Assert.False(page.displayComplete); // the page waits for the answer
+
+			Answer("Check valve");
+			Assert.False(page.trapReleased);
+			Answer("Gate valve");
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
+		public void MultipleChoiceFromItsFileEndsWithTheQuestionsRemediation()
+		{
+			Boot();
+			File.WriteAllText(_run.course + "xmls/mc1.xml", "<multiple_choice><questions randomized=\"false\">" + QUESTION
+				+ "<remediation><TB><text>Gate valves isolate lines.</text></TB></remediation></question></questions></multiple_choice>");
+			Page page = LoadPage("<page interaction_type=\"multiple_choice\"><title>MC</title><media><parameters><value>mc1.xml</value></parameters></media></page>");
+			Assert.True(Host.RunUntil(() => page.displayComplete && MainRun.Shows("Which valve isolates a line?")));
+
+			Answer("Check valve");
+			Assert.False(page.trapReleased);
+			Answer("Gate valve");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Gate valves isolate lines.") && page.trapReleased));
+		}
+
+		[Fact]
+		public void PageWithoutTrapIsReleasedAtOnceAndLeavesNavigationToItsOwner()
+		{
+			Boot();
+			Page page = LoadPage("<page interaction_trap=\"false\"><title>Check</title><questions randomized=\"false\">" + QUESTION + "</question></questions></page>");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Gate valve")));
+			Assert.True(page.trapReleased); // unanswered
+			Assert.False(page.NavigateForward());
+			Assert.False(page.NavigateBack());
+		}
+	}
+}
