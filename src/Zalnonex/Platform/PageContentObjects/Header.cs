@@ -1,5 +1,3 @@
-using UnityEngine;
-using UnityEngine.UI;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.TextField;
 using Zalnonex.Platform.UserInterface.Accessibility;
@@ -15,15 +13,7 @@ namespace Zalnonex.Platform.PageContentObjects
 		{
 			base.Start();
 
-			VerticalLayoutGroup verticalLayoutGroupComponent = gameObject.AddComponent<VerticalLayoutGroup>();
-			verticalLayoutGroupComponent.childControlWidth = true;
-			verticalLayoutGroupComponent.childControlHeight = true;
-			verticalLayoutGroupComponent.childForceExpandWidth = true;
-			verticalLayoutGroupComponent.childForceExpandHeight = false;
-
-			GameObject textField = new GameObject("Text");
-			textField.transform.SetParent(gameObject.transform, false);
-			TextFieldBase textFieldBaseComponent = textField.AddComponent<TextFieldBase>(localThemeXml.SelectSingleNode(xml.LocalName.ToLower() + "/text_field_base"));
+			TextFieldBase textFieldBaseComponent = AddTextField(localThemeXml.SelectSingleNode(xml.LocalName.ToLower() + "/text_field_base"));
 			textFieldBaseComponent.text = xml.GetString("text").CleanUp();
 
 			gameObject.AddAccessible(IAccessible.ObjectType.Heading, xml, null, textFieldBaseComponent.text);

@@ -438,6 +438,22 @@ namespace Zalnonex.Platform.PageContentObjects
 		}
 
 		/// <summary>
+		/// Fills the item with one text field, styled by the theme node, that takes the item's width.
+		/// </summary>
+		protected TextFieldBase AddTextField(XmlNode textFieldBaseThemeXml)
+		{
+			VerticalLayoutGroup verticalLayoutGroupComponent = gameObject.AddComponent<VerticalLayoutGroup>();
+			verticalLayoutGroupComponent.childControlWidth = true;
+			verticalLayoutGroupComponent.childControlHeight = true;
+			verticalLayoutGroupComponent.childForceExpandWidth = true;
+			verticalLayoutGroupComponent.childForceExpandHeight = false;
+
+			GameObject textField = new GameObject("Text");
+			textField.transform.SetParent(gameObject.transform, false);
+			return textField.AddComponent<TextFieldBase>(textFieldBaseThemeXml);
+		}
+
+		/// <summary>
 		/// Scales maxSize down to the @width and @height of the item's XML.
 		/// </summary>
 		protected Vector2 AdjustMaxSize(Vector2 maxSize)

@@ -1,5 +1,3 @@
-using UnityEngine;
-using UnityEngine.UI;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.TextField;
 using Zalnonex.Platform.UserInterface.Accessibility;
@@ -14,8 +12,6 @@ namespace Zalnonex.Platform.PageContentObjects
 	public class TextBox : PageContentObject
 	{
 		private string _themeGraphicsPath;
-
-		private TextFieldBase _textFieldBaseComponent;
 
 		public string themeGraphicsPath
 		{
@@ -36,29 +32,21 @@ namespace Zalnonex.Platform.PageContentObjects
 		{
 			base.Start();
 
-			VerticalLayoutGroup verticalLayoutGroupComponent = gameObject.AddComponent<VerticalLayoutGroup>();
-			verticalLayoutGroupComponent.childControlWidth = true;
-			verticalLayoutGroupComponent.childControlHeight = true;
-			verticalLayoutGroupComponent.childForceExpandWidth = true;
-			verticalLayoutGroupComponent.childForceExpandHeight = false;
-
-			GameObject textField = new GameObject("Text");
-			textField.transform.SetParent(gameObject.transform, false);
-			_textFieldBaseComponent = textField.AddComponent<TextFieldBase>(localThemeXml.SelectSingleNode("text_field_base"));
+			TextFieldBase textFieldBaseComponent = AddTextField(localThemeXml.SelectSingleNode("text_field_base"));
 
 			string text = xml.GetString("text").CleanUp();
 			if (!xml.NodeShouldHaveGlossaryHighlightingDisabled())
 			{
 				text = Glossary.Instance.HighlightGlossaryTerms(text, "", xml.GetString("@disableTerm").CleanUp());
-				textField.AddComponent<FingerCursorForLink>();
+				textFieldBaseComponent.gameObject.AddComponent<FingerCursorForLink>();
 			}
 			else if (text.HasHyperlinkMarkdown())
 			{
-				textField.AddComponent<FingerCursorForLink>();
+				textFieldBaseComponent.gameObject.AddComponent<FingerCursorForLink>();
 			}
-			_textFieldBaseComponent.text = text;
+			textFieldBaseComponent.text = text;
 
-			gameObject.AddAccessible(IAccessible.ObjectType.TextBox, xml, null, _textFieldBaseComponent.text);
+			gameObject.AddAccessible(IAccessible.ObjectType.TextBox, xml, null, textFieldBaseComponent.text);
 
 			DispatchReadyToDisplay();
 		}
