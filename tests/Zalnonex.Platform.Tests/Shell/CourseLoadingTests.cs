@@ -12,7 +12,7 @@ namespace Zalnonex.Platform.Tests.Shell
 {
 	public class CourseLoadingTests : IDisposable
 	{
-		readonly MainRun _run = new MainRun();
+		readonly MainRun _run = ShellCourse.Make();
 
 		public void Dispose() => _run.Dispose();
 
@@ -33,7 +33,7 @@ namespace Zalnonex.Platform.Tests.Shell
 			Assert.Equal(2, toc.GetSegmentNumberFromSoaNumber(2));
 			Assert.Equal(1, toc.GetSoaNumberWithinSegment(2));
 			Assert.Equal("Skill 1", TableOfContents.GetSoaDescriptionAndCounter(toc.loadedSoaFiles, "demoaalap1skill1.xml"));
-			Assert.StartsWith("Putting a lock", Glossary.Instance.GetDefinitionsList("lockout")[0].GetString("text"));
+			Assert.StartsWith("Putting a lock on", Glossary.Instance.GetDefinitionsList("lockout")[0].GetString("text"));
 		}
 
 		[Theory]

@@ -12,7 +12,7 @@ namespace Zalnonex.Platform.Tests.Shell
 {
 	public class StartUpTests : IDisposable
 	{
-		readonly MainRun _run = new MainRun();
+		readonly MainRun _run = ShellCourse.Make();
 		readonly List<string> _log = new List<string>();
 
 		public StartUpTests() => Application.logMessageReceived += (condition, stackTrace, type) => _log.Add(condition);
