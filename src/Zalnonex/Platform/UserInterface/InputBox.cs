@@ -274,6 +274,7 @@ namespace Zalnonex.Platform.UserInterface
             RectTransform rectTransform = child.AddComponent<RectTransform>();
             rectTransform.anchorMin = Vector2.zero;
             rectTransform.anchorMax = Vector2.one;
+            rectTransform.anchoredPosition = Vector2.zero;
             rectTransform.sizeDelta = Vector2.zero;
             return child;
         }
