@@ -31,8 +31,6 @@ namespace Zalnonex.Platform.Mobile
 
 		private static BookmarkUtilities.Bookmark _jumpLocation = null;
 
-		private MobilePlatformLoginScreen _loginScreen;
-
 		private readonly List<ListingScreenBase> _screens = new List<ListingScreenBase>();
 
 		private readonly List<QuestionScreen> _questionScreens = new List<QuestionScreen>();
@@ -198,10 +196,10 @@ namespace Zalnonex.Platform.Mobile
 		{
 			GameObject loginGameObject = new GameObject("Login Screen");
 			loginGameObject.transform.SetParent(gameObject.transform, false);
-			_loginScreen = loginGameObject.AddComponent<MobilePlatformLoginScreen>();
-			_loginScreen.fullThemeXml = fullThemeXml;
-			_loginScreen.localThemeXml = localThemeXml;
-			_loginScreen.OnLoginSubmitted += OnLoginSubmitted;
+			MobilePlatformLoginScreen loginScreen = loginGameObject.AddComponent<MobilePlatformLoginScreen>();
+			loginScreen.fullThemeXml = fullThemeXml;
+			loginScreen.localThemeXml = localThemeXml;
+			loginScreen.OnLoginSubmitted += OnLoginSubmitted;
 		}
 
 		private void OnLoginSubmitted(MobilePlatformLoginScreen target)
@@ -303,7 +301,7 @@ namespace Zalnonex.Platform.Mobile
 					PushScreen<SearchScreen>(navOption.title);
 					break;
 				default:
-					// Any other option is a collection, named by its id.
+					// The other options are the collections (type "collection"), named by their id.
 					PushScreen<CollectionLibrariesListingScreen>(navOption.title).collectionId = navOption.id;
 					break;
 			}
