@@ -103,10 +103,8 @@ namespace UnityEngine
 		void OnEnable()
 		{
 			if (!s_enabled.Contains(this)) s_enabled.Add(this);
-			UpdateRootRect();
 		}
 
 		void OnDisable() => s_enabled.Remove(this);
-		void OnTransformParentChanged() => UpdateRootRect();
 	}
 }
