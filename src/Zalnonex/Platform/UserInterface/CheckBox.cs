@@ -58,8 +58,8 @@ namespace Zalnonex.Platform.UserInterface
             box.transform.SetParent(transform, false);
             box.AddComponent<RectTransform>();
             LayoutElement boxLayoutElement = box.AddComponent<LayoutElement>();
-            boxLayoutElement.preferredWidth = BOX_SIZE;
-            boxLayoutElement.preferredHeight = BOX_SIZE;
+            boxLayoutElement.minWidth = BOX_SIZE;
+            boxLayoutElement.minHeight = BOX_SIZE;
             _boxComponent = box.AddComponent<RawImageCheckBox>();
             _boxComponent.color = Color.white;
             _boxComponent.strokeColor = "0x282828".ToColor();

@@ -36,8 +36,8 @@ namespace Zalnonex.Platform.UserInterface
 			textFieldBaseComponent.text = _showFullHeader ? stepHeaderCombined : stepHeaderNumber;
 
 			LayoutElement layoutElementComponent = gameObject.AddComponent<LayoutElement>();
-			layoutElementComponent.preferredWidth = _showFullHeader ? Mathf.Max(size, textFieldBaseComponent.widthOnOneLine + size * 0.5f) : size;
-			layoutElementComponent.preferredHeight = size;
+			layoutElementComponent.minWidth = _showFullHeader ? Mathf.Max(size, textFieldBaseComponent.widthOnOneLine + size * 0.5f) : size;
+			layoutElementComponent.minHeight = size;
 		}
 	}
 }

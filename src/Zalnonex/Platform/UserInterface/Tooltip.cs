@@ -40,6 +40,12 @@ namespace Zalnonex.Platform.UserInterface
             set { _localThemeXml = value; }
         }
 
+        // The tooltip's own node, or the theme's default button tooltip for a button that has none.
+        private XmlNode theme
+        {
+            get { return _localThemeXml ?? (_fullThemeXml != null ? _fullThemeXml.SelectSingleNode("template_component/content/button/tooltip") : null); }
+        }
+
         public string text
         {
             set { _text = value ?? ""; }
@@ -81,7 +87,7 @@ namespace Zalnonex.Platform.UserInterface
 
         private IEnumerator ShowAfterDelay()
         {
-            yield return new WaitForSeconds(_localThemeXml != null ? _localThemeXml.GetFloat("delay", 1f) : 1f);
+            yield return new WaitForSeconds(theme != null ? theme.GetFloat("delay", 1f) : 1f);
             _showCoroutine = null;
             Show();
         }
@@ -93,6 +99,7 @@ namespace Zalnonex.Platform.UserInterface
             {
                 return;
             }
+            XmlNode theme = this.theme;
 
             _popup = new GameObject("Tooltip");
             _popup.transform.SetParent(canvas.rootCanvas.transform, false);
@@ -101,8 +108,8 @@ namespace Zalnonex.Platform.UserInterface
             popupCanvas.overrideSorting = true;
             popupCanvas.sortingOrder = Mathf.Max(SortingOrder.TOOLTIPS, transform.GetMaxSortingOrder() + 1);  // above a window it is in
             _popup.AddComponent<CanvasGroup>().blocksRaycasts = false;
-            _popup.AddComponent<RawImageRounded>(_localThemeXml != null ? _localThemeXml.SelectSingleNode("raw_image_rounded") : null);
-            _popup.AddComponent<VerticalLayoutGroup>(_localThemeXml != null ? _localThemeXml.SelectSingleNode("vertical_layout_group") : null);
+            _popup.AddComponent<RawImageRounded>(theme != null ? theme.SelectSingleNode("raw_image_rounded") : null);
+            _popup.AddComponent<VerticalLayoutGroup>(theme != null ? theme.SelectSingleNode("vertical_layout_group") : null);
             ContentSizeFitter contentSizeFitterComponent = _popup.AddComponent<ContentSizeFitter>();
             contentSizeFitterComponent.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
             contentSizeFitterComponent.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
@@ -116,7 +123,7 @@ namespace Zalnonex.Platform.UserInterface
             {
                 GameObject textObject = new GameObject("Text");
                 textObject.transform.SetParent(_popup.transform, false);
-                textObject.AddComponent<TextFieldBase>(_localThemeXml != null ? _localThemeXml.SelectSingleNode("text_field_base") : null).text = _text;
+                textObject.AddComponent<TextFieldBase>(theme != null ? theme.SelectSingleNode("text_field_base") : null).text = _text;
             }
 
             // Under the object, centred, kept on the screen.
