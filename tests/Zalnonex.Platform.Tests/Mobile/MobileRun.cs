@@ -34,6 +34,8 @@ namespace Zalnonex.Platform.Tests.Mobile
 			Directory.CreateDirectory(_temp);
 			Host.persistentDataPath = _temp;
 			MobilePlatformLoginScreen.ClearSavedLogin();
+			MobilePlatformStartScreen.restarting = false;
+			MobilePlatformStartScreen.jumpLocation = null;
 			string dataDirectory = data;
 			if (changeSettings != null)
 			{
