@@ -486,7 +486,7 @@ namespace Zalnonex.Platform.PageContentObjects
                 return fullThemeXml.SelectSingleNode("template_component/content/formula");
             }
             string type = xml.GetString("@type");
-            XmlNode node = type != "" ? localThemeXml.SelectSingleNode(type) : null;
+            XmlNode node = type != "" ? localThemeXml.SelectSingleNode("*[local-name()='" + type + "']") : null;
             return node != null ? node : localThemeXml;
         }
 
