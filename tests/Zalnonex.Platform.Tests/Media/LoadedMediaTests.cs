@@ -49,14 +49,16 @@ namespace Zalnonex.Platform.Tests.Media
 		public void Dispose() => Directory.Delete(_folder, true);
 
 		// As PagePresenterBase makes a media item of a page.
-		LoadedMedia Media(string mediaXml)
+		LoadedMedia Media(string mediaXml) => Media(XmlNodeExtensions.Create(mediaXml));
+
+		LoadedMedia Media(System.Xml.XmlNode mediaXml)
 		{
 			var gameObject = new GameObject("LoadedMedia");
 			gameObject.transform.SetParent(_canvas, false);
 			LoadedMedia media = gameObject.AddComponent<LoadedMedia>();
 			media.fullThemeXml = Theme.Instance.xml;
 			media.localThemeXml = Theme.Instance.xml.SelectSingleNode("template_component/content/graphic");
-			media.xml = XmlNodeExtensions.Create(mediaXml);
+			media.xml = mediaXml;
 			media.graphicsPath = Location.graphicsPath;
 			media.xmlsPath = Location.xmlsPath;
 			media.allowShowAltText = true;
@@ -258,6 +260,28 @@ namespace Zalnonex.Platform.Tests.Media
 
 			Assert.False(red.visible);
 			Assert.True(blue.visible);
+		}
+
+		[Fact]
+		public void PicflipOfAPageShowsTheImageOfTheHighlightedBranch()
+		{
+			foreach (string name in new[] { "red", "blue", "green" })
+				WriteImage(name + ".png", 4, 4, (x, y) => RED);
+			LoadedMedia media = Media(XmlNodeExtensions.Create("<page interaction_type=\"picflip\" picflip_type=\"none\"><media><file>red.png</file></media>" +
+				"<branch><media><file>blue.png</file></media></branch><branch><media><file>green.png</file></media></branch></page>").SelectSingleNode("media"));
+			Assert.True(Ready(media));
+			Assert.IsType<LoadedMediaDriverPicflip>(media.GetComponent<LoadedMediaDriver>());
+			LoadedMedia[] images = media.GetComponentsInChildren<LoadedMedia>().Where(image => image != media).ToArray();
+			string Shown() => string.Join(" ", images.Where(image => image.visible).Select(image => image.xml.GetString("file")));
+			Assert.Equal(3, images.Length);
+			Assert.Equal("red.png", Shown());
+
+			media.HighlightBranch(2, false);
+			Host.Frame();
+			Assert.Equal("green.png", Shown());
+			media.UnhighlightAllBranches();
+			Host.Frame();
+			Assert.Equal("red.png", Shown());
 		}
 
 		[Fact]

@@ -430,6 +430,10 @@ namespace Zalnonex.Platform.PageContentObjects
             string type = xml.GetString("@type");
             string file = xml.GetString("file");
 
+            if (xml.ParentNode != null && xml.ParentNode.GetInteractionType().IsFlipType() && GetComponentInParent<LoadedMediaDriverPicflip>() == null)
+            {
+                return gameObject.AddComponent<LoadedMediaDriverPicflip>();
+            }
             if (file == LoadedMediaDriverPlaceholder.PLACEHOLDER_FILE_NAME || file.StartsWith(LoadedMediaDriverPlaceholder.PLACEHOLDER_PREFIX))
             {
                 return gameObject.AddComponent<LoadedMediaDriverPlaceholder>();
@@ -494,7 +498,7 @@ namespace Zalnonex.Platform.PageContentObjects
         {
             driver.fullThemeXml = fullThemeXml;
             driver.localThemeXml = driverThemeXml != null ? driverThemeXml : localThemeXml;
-            driver.xml = xml;
+            driver.xml = driver is LoadedMediaDriverPicflip ? xml.ParentNode : xml;
             driver.graphicsPath = _graphicsPath;
             driver.xmlsPath = _xmlsPath;
             driver.container = _container;
