@@ -161,6 +161,8 @@ namespace Zalnonex.Platform.Mobile
 
 			MakeContainers();
 			_mainContentContainer.AddComponent<LayoutElement>().flexibleHeight = 1;
+			// The top bar keeps its height: its button rows' default force-expand would make it share the free height.
+			_topBarLeftButtonContainer.transform.parent.GetComponent<LayoutElement>().flexibleHeight = 0;
 			AddTopBarButton(_topBarLeftButtonContainer, "back", OnBackClick);
 			AddTopBarButton(_topBarRightButtonContainer, "logout", OnLogoutClick);
 			_quizButtons.Add(AddTopBarButton(_topBarRightButtonContainer, "flag", OnFlagClick));
@@ -181,7 +183,8 @@ namespace Zalnonex.Platform.Mobile
 			{
 				zalnonexLms.CheckSiteMaintenanceStatus(() =>
 				{
-					zalnonexLms.InitializeForPrelaunch(ShowLoginScreen, OnStartupCheckError);
+					// Main set the location before the prelaunch URL was known: set it again (the theme's sounds are there).
+					zalnonexLms.InitializeForPrelaunch(() => { Location.Initialize(); ShowLoginScreen(); }, OnStartupCheckError);
 				}, OnStartupCheckError);
 			}, OnStartupCheckError);
 		}

@@ -431,6 +431,7 @@ namespace Zalnonex.Platform.UserInterface.Buttons
         {
             this._preferredWidth = Mathf.Max(this._preferredWidth, width);
             this._preferredHeight = Mathf.Max(this._preferredHeight, height);
+            LayoutRebuilder.MarkLayoutForRebuild(this.transform as RectTransform);
         }
         protected void DispatchInitializedEvent()
         {
