@@ -1,5 +1,3 @@
-// PENDING: rename to FormulaTests.cs once LoadedMediaDriverFormula*.cs are in the build (they wait for LoadedMedia,
-// TextFieldBase, Accordion and Main to come in); until then this file is not compiled.
 // The formula driver: it evaluates RPN formulas with the variables' values put in (the calculation page's answers and
 // anticipated miscalculations), reduces them step by step, lays them out with parentheses where precedence needs
 // them, and builds one accordion panel per step of the formula XML.
