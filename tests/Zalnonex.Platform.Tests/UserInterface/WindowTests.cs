@@ -9,6 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.TextField;
+using Zalnonex.Platform.UserInterface;
 using Zalnonex.Platform.UserInterface.Buttons;
 using Zalnonex.Platform.UserInterface.InputEventProcessors;
 using Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl;
@@ -146,6 +147,62 @@ namespace Zalnonex.Platform.Tests.UserInterface
 			Host.RunFrames(3);
 			Assert.Equal("cancel ", _calls);
 			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
+		public void EarlyAccessWindowShowsItsNoticeAndOkCallsBack()
+		{
+			_main.ShowEarlyAccessWindow(_theme, target => _calls += "ok ");
+			Host.RunFrames(5);
+			Assert.Contains("This content is an early access version", Host.DescribeScreen());
+			Host.Click(Button("Ok"));
+			Host.RunFrames(3);
+			Assert.Equal("ok ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
+		public void AccessibilitySettingsWindowAppliesTheSliderValuesOnOkOnly()
+		{
+			AccessibilitySettingsWindow Open()
+			{
+				var window = new GameObject("Settings").AddComponent<AccessibilitySettingsWindow>();
+				window.transform.SetParent(_main.transform, false);
+				window.fullThemeXml = _theme;
+				window.localThemeXml = _theme.SelectSingleNode("accessibility/settings_window");
+				window.OnOk += target => _calls += "ok ";
+				window.OnCancel += target => _calls += "cancel ";
+				Host.RunFrames(5);
+				Host.Click(((RectTransform)window.GetComponentInChildren<SliderControl>().transform).GetWorldRect().center + new Vector2(370f, 0f));
+				Host.RunFrames(3);
+				return window;
+			}
+			try
+			{
+				Open();
+				Host.Click(Button("Cancel"));
+				Host.RunFrames(3);
+				Assert.Equal(0, TextFieldBase.scaleSetting);
+				AccessibilitySettingsWindow window = Open();
+				Host.Click(Button("Ok"));
+				Host.RunFrames(3);
+				Assert.Equal(TextFieldBase.maximumScaleSettingValue, TextFieldBase.scaleSetting);
+				Assert.True(window.settingsChanged);
+				Assert.Equal("cancel ok ", _calls);
+			}
+			finally { TextFieldBase.scaleSetting = 0; }
+		}
+
+		[Fact]
+		public void CounterWindowShowsItsHeaderAndCount()
+		{
+			var counter = new GameObject("Counter").AddComponent<CounterWindow>();
+			counter.transform.SetParent(_main.transform, false);
+			counter.fullThemeXml = _theme;
+			counter.localThemeXml = _theme.SelectSingleNode("template_component/content/classification_page/question_counter");
+			Host.RunFrames(3);
+			counter.count = 4;
+			Assert.Equal(new[] { "Items left", "4" }, counter.GetComponentsInChildren<TextFieldBase>().Select(field => field.text));
 		}
 
 		[Fact]
