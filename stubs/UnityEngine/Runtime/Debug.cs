@@ -1,5 +1,5 @@
-// Stand-in for Unity: Debug and its logger. Every log goes to Debug.unityLogger.logHandler (settable; null
-// falls back to the default handler, which writes to standard error) and then to
+// Stand-in for Unity: Debug and its logger. Every log goes to Debug.unityLogger.logHandler (at first, as in Unity,
+// the default handler, which writes to standard error; settable; null falls back to the default) and then to
 // Application.logMessageReceived; an exception arrives there as "ExceptionType: message".
 using System;
 
@@ -20,7 +20,7 @@ namespace UnityEngine
 
 	public class Logger : ILogger
 	{
-		static readonly ILogHandler s_default = new DefaultLogHandler();
+		internal static readonly ILogHandler s_default = new DefaultLogHandler();
 		ILogHandler _logHandler;
 
 		public Logger(ILogHandler logHandler) { _logHandler = logHandler; }
@@ -58,7 +58,7 @@ namespace UnityEngine
 
 	public static partial class Debug
 	{
-		static readonly Logger s_logger = new Logger(null);
+		static readonly Logger s_logger = new Logger(Logger.s_default);
 
 		public static ILogger unityLogger => s_logger;
 

@@ -126,7 +126,7 @@ namespace UnityEngine
 			s_frame = 0;
 			Time.Restart();
 			SetDefaults();
-			Debug.unityLogger.logHandler = null;
+			Debug.unityLogger.logHandler = Logger.s_default;
 			Application.ClearLogCallbacks();
 			PlayerPrefs.Forget();
 		}
