@@ -10,8 +10,11 @@ using Zalnonex.Platform.Theming;
 
 namespace Zalnonex.Platform.Tests.ThemingTests
 {
-	public class ThemeTests
+	public class ThemeTests : IDisposable
 	{
+		// Theme is a static singleton: the next test starts again from the fallback theme.
+		public void Dispose() => typeof(Theme).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
 		[Fact]
 		public void TheFallbackThemeComesFromTheProgramsResources()
 		{
