@@ -106,6 +106,36 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void BranchLinkUnderTheChromeOpensItsPopupAndVisitingEveryPartReleasesThePageTrap()
+		{
+			Boot();
+			Page page = LoadPage("<page><title>Energy</title><TB><text>Open each branch.</text></TB><branch><title>Electrical</title>"
+				+ "<content><TB><text>Open the switch.</text></TB></content><content><TB><text>Test the circuit.</text></TB></content></branch>"
+				+ "<branch><title>Stored</title><content><TB><text>Bleed the lines.</text></TB></content></branch></page>");
+			page.transform.SetAsFirstSibling(); // under the main chrome and its full-screen frame, as Main's page is
+			_run.main.GetComponentInChildren<FrameMain>().visible = true;
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+
+			bool PartShown(string text) => Host.RunUntil(() => MainRun.Shows(text) && _run.main.GetComponentInChildren<PageBranchPopup>().GetComponentInChildren<Page>().trapReleased);
+			MainRun.Click("Electrical");
+			Assert.True(PartShown("Open the switch."));
+			MainRun.Press(_run.main.GetComponentInChildren<PageBranchPopup>(), "close"); // part 2 not seen: the trap window
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() != null));
+			_run.main.GetComponentInChildren<TrapWindow>().DoSimulatedOnReturn();
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() == null));
+			MainRun.Press(_run.main.GetComponentInChildren<PageBranchPopup>(), "forward");
+			Assert.True(PartShown("Test the circuit."));
+			MainRun.Press(_run.main.GetComponentInChildren<PageBranchPopup>(), "close");
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchPopup>() == null));
+			Assert.False(page.trapReleased);
+
+			MainRun.Click("Stored");
+			Assert.True(PartShown("Bleed the lines."));
+			Host.Key(KeyCode.Return);
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
 		public void InlineQuestionAnsweredWrongThenRightReleasesThePageTrap()
 		{
 			Boot();

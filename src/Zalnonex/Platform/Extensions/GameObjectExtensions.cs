@@ -104,6 +104,7 @@ namespace Zalnonex.Platform.Extensions {
 		public static Image MakeImage(this GameObject instance, XmlNode xml, Texture2D texture){
 			Image image = instance.AddOrGetComponent<Image>();
 			image.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+			image.raycastTarget = false; // art (frames) drawn over the content it surrounds must not catch the content's clicks
 			if(xml != null){
 				image.color = xml.GetColor("color", image.color);
 				if(xml.SelectSingleNode("rect_transform") != null){

@@ -1,6 +1,9 @@
 using System.Xml;
 using UnityEngine;
+using Zalnonex.Platform.Controls;
+using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.InteractionTrapping;
+using Zalnonex.Platform.PageContentObjects;
 
 namespace Zalnonex.Platform.PagePresenters
 {
@@ -11,6 +14,7 @@ namespace Zalnonex.Platform.PagePresenters
 	public class NormalContentPage : PagePresenterBase
 	{
 		private TrappableTracker _trappableTrackerComponent;
+		private PageBranchZonepopPopup _zonepopPopup;
 
 		protected override void Awake()
 		{
@@ -32,11 +36,68 @@ namespace Zalnonex.Platform.PagePresenters
 			base.OnDestroy();
 
 			Destroy(_trappableTrackerComponent);
+			if (_zonepopPopup != null)
+			{
+				_zonepopPopup.Dismiss();
+			}
 		}
 
 		protected override void PostProcessNode(XmlNode child, GameObject currentObject)
 		{
 			_trappableTrackerComponent.Add(currentObject);
+
+			if (currentObject != null && currentObject.TryGetComponent(out BranchLink branchLink))
+			{
+				branchLink.OnClick += target => OpenBranch(target.branchNumber, null);
+			}
+			else if (currentObject != null && currentObject.TryGetComponent(out LoadedMedia loadedMedia))
+			{
+				loadedMedia.OnControlClickBranch += target => OpenBranch(target.branchNumber, target);
+			}
+		}
+
+		// Shows the branch in a popup window, or in a zonepop bubble at the control on a zonepop page. A branch whose parts
+		// have all been completed is visited once its popup is dismissed.
+		private void OpenBranch(int branchNumber, Control control)
+		{
+			XmlNode branch = xml.SelectSingleNode("branch[" + branchNumber + "]");
+			GameObject popupGameObject = new GameObject();
+			popupGameObject.transform.SetParent(Main.Instance.transform, false);
+			if (_zonepopPopup != null)
+			{
+				_zonepopPopup.Dismiss();
+			}
+
+			if (control != null && xml.GetInteractionType().IsZonepopType())
+			{
+				_zonepopPopup = popupGameObject.AddComponent<PageBranchZonepopPopup>();
+				_zonepopPopup.fullThemeXml = fullThemeXml;
+				_zonepopPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content/zonepop_popup");
+				_zonepopPopup.xml = branch;
+				_zonepopPopup.target = control;
+				_zonepopPopup.targetRectangle = layoutPanelMediaComponent.ControlRectBranch(branchNumber);
+				_zonepopPopup.zonepopAngle = branch.GetString("@zone_pop_angle");
+				_zonepopPopup.zonepopLocation = "";
+				return;
+			}
+
+			PageBranchPopup pageBranchPopup = popupGameObject.AddComponent<PageBranchPopup>();
+			pageBranchPopup.fullThemeXml = fullThemeXml;
+			pageBranchPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content");
+			pageBranchPopup.xml = branch;
+			pageBranchPopup.OnDismissed += target =>
+			{
+				foreach (XmlNode content in branch.SelectNodes("content"))
+				{
+					if (!Location.HasBeenCompleted(content))
+					{
+						return;
+					}
+				}
+				layoutPanelTextComponent.MarkBranchAsVisited(branchNumber);
+				layoutPanelTextComponent2?.MarkBranchAsVisited(branchNumber);
+				layoutPanelMediaComponent.MarkBranchAsVisited(branchNumber);
+			};
 		}
 
 		protected override void AllItemsDisplayed()
