@@ -156,6 +156,8 @@ namespace Zalnonex.Platform.Mobile
 			fullThemeXml = Theme.Instance.xml;
 			localThemeXml = Theme.Instance.xml.SelectSingleNode("mobile");
 			zalnonexLms = GetComponentInParent<ZalnonexLms>();
+			// As the desktop StartScreen does: clickable parts click with the theme's sound before Main's stage 7.
+			UserInterface.InputEventProcessors.ClickableSound.Initialize(fullThemeXml);
 
 			base.Start();
 
@@ -354,11 +356,16 @@ namespace Zalnonex.Platform.Mobile
 			return screen;
 		}
 
-		private void PopScreen()
+		// The screen below is enabled again once it shows: a launch screen then fetches its details (the grade) anew.
+		private void PopScreen(bool reveal = true)
 		{
 			Destroy(_screens[_screens.Count - 1].gameObject);
 			_screens.RemoveAt(_screens.Count - 1);
-			_screens[_screens.Count - 1].gameObject.SetActive(true);
+			if (reveal)
+			{
+				_screens[_screens.Count - 1].gameObject.SetActive(true);
+				_screens[_screens.Count - 1].interactable = true;
+			}
 		}
 
 		private void ClearScreens()
@@ -475,7 +482,6 @@ namespace Zalnonex.Platform.Mobile
 		{
 			if (hasGrade)
 			{
-				target.interactable = true;
 				ShowReview(target.courseId, target.contentId, quizType);
 			}
 			else
@@ -522,7 +528,6 @@ namespace Zalnonex.Platform.Mobile
 						}
 						else
 						{
-							from.interactable = true;
 							ShowQuiz(courseId, contentId, quizType, totalQuestions);
 						}
 					}, (ZalnonexLmsError error) => ReportError(error, reenable));
@@ -628,6 +633,7 @@ namespace Zalnonex.Platform.Mobile
 			if (_quizButtons[0].activeSelf)
 			{
 				EndQuiz();
+				_screens[_screens.Count - 1].interactable = true;
 			}
 			else if (_screens.Count > 1)
 			{
@@ -685,7 +691,7 @@ namespace Zalnonex.Platform.Mobile
 				EndQuiz();
 				if (_screens[_screens.Count - 1] is AssessmentReviewScreen)
 				{
-					PopScreen();
+					PopScreen(false);
 				}
 				ShowReview(courseId, contentId, quizType);
 			}, OnListingScreenError);
