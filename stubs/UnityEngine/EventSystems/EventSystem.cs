@@ -1,6 +1,6 @@
 // Stand-in for Unity: EventSystem (the current one, the selected object, raycasts over all raycasters sorted
-// topmost first) and BaseRaycaster. The input module runs each frame in Host's beforeUpdate phase with the input
-// the host queued (Host.Input.cs), as Unity runs it from EventSystem.Update.
+// topmost first) and BaseRaycaster. The current one runs its input module in its Update, as Unity does (after the
+// pending Start calls: what a click creates starts next frame), with the input the host queued (Host.Input.cs).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -116,11 +116,11 @@ namespace UnityEngine.EventSystems
 			base.OnDisable();
 		}
 
-		// One frame of input: the active module processes it (called from the host's beforeUpdate phase).
-		internal void ProcessInput()
+		// One frame of input: the active module processes it.
+		protected virtual void Update()
 		{
 			BaseInputModule module = currentInputModule;
-			if (module != null) module.Process();
+			if (current == this && module != null) module.Process();
 		}
 
 		internal static void ResetAll() => s_systems.Clear();

@@ -1,6 +1,6 @@
 // NOT part of Unity's API: the host's input and screen entry points of the Unity stand-in. Each call queues one or
 // more frames of input; every Host.Frame takes the next queued frame: at its start (beforeUpdate) Input's state is
-// set and the EventSystem's input module delivers pointer events; in the OnGUI phase each of the frame's IMGUI
+// set (the EventSystem delivers pointer events in its Update); in the OnGUI phase each of the frame's IMGUI
 // events (between a Layout and a Repaint event) is made Event.current and OnGUI runs once per event.
 // DescribeScreen tells what the canvases show, one visible graphic a line, in draw order.
 using System;
@@ -207,8 +207,6 @@ namespace UnityEngine
 				foreach (Event e in f.events)
 					if (e.isKey) Event.s_popQueue.Enqueue(new Event(e));
 			}
-			EventSystem current = EventSystem.current;
-			if (current != null && current.isActiveAndEnabled) current.ProcessInput();
 		}
 
 		// Layout, each queued event, Repaint: OnGUI runs once per event with Event.current set.

@@ -130,13 +130,14 @@ namespace Zalnonex.Platform.Tests.Shell
 			StartSoa("Skill 1");
 			Press("forward", "Each worker puts a personal lock");
 			Assert.True(Host.RunUntil(() => _run.Get<Page>("_pageComponent").trapReleased));
-			// What the chrome's forward button calls (a click's own mouse-up would reach the splash at once).
-			_run.Call("OnPlatformButtonClickForward");
+			MainRun.Press(chrome, "forward"); // the click's own mouse-up does not dismiss the splash it opens
 			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<SplashScreenEnd>() != null && MainRun.Shows("2024")));
 			string message = MainRun.theme.SelectSingleNode("template_component/splash_screen_end/end_message/display_text").InnerText;
 			Assert.True(MainRun.Shows(message));
 
-			_run.main.GetComponentInChildren<SplashScreenEnd>().DoSimulatedOnGlobalClickableClick();
+			Host.RunFrames(60);
+			Assert.True(MainRun.Shows(message));
+			MainRun.Click(message);
 			Assert.True(Host.RunUntil(() => MainRun.Shows("Segment 1") || MainRun.Shows("Take the quiz")), Host.DescribeScreen());
 		}
 	}
