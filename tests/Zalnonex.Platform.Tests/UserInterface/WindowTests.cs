@@ -206,6 +206,32 @@ namespace Zalnonex.Platform.Tests.UserInterface
 		}
 
 		[Fact]
+		public void MediaWindowShowsItsMediaAndCloses()
+		{
+			var media = new GameObject("Media").AddComponent<Zalnonex.Platform.PageContentObjects.LoadedMedia>();
+			media.fullThemeXml = _theme;
+			media.localThemeXml = _theme.SelectSingleNode("template_component/content/graphic");
+			media.xml = XmlNodeExtensions.Create("<media type=\"blank\" color=\"0xFFFFFF\" width=\"100\" height=\"50\"/>");
+			media.graphicsPath = media.xmlsPath = "";
+			media.startVisible = true;
+			media.OnReadyToDisplay += target => target.Display();
+			var window = new GameObject("Media Window").AddComponent<MediaWindow>();
+			window.transform.SetParent(_main.transform, false);
+			window.fullThemeXml = _theme;
+			window.localThemeXml = _theme.SelectSingleNode("template_component/media_window");
+			window.loadedMedia = media;
+			window.OnDismissed += target => _calls += "closed ";
+			Host.RunFrames(10);
+			Assert.Same(window, media.GetComponentInParent<MediaWindow>());
+			Assert.True(((RectTransform)media.transform).GetWorldRect().width > 100f);
+
+			Host.Click(Button("Close"));
+			Host.RunFrames(3);
+			Assert.Equal("closed ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
 		public void ThemedAddComponentAppliesRectTransform()
 		{
 			var item = new GameObject("Item");
