@@ -827,6 +827,7 @@ namespace Zalnonex.Platform.PageContentObjects
         public void AddToScaledContainer(GameObject item)
         {
             item.transform.SetParent(_scaledContainer.transform, false);
+            gameObject.AddOrGetComponent<UserInterface.InputEventProcessors.KeyboardControl.KeyboardNavigationIgnorer>(); // a click on an item in the picture focuses the item, not the picture
         }
 
         // The scaled container sits at the top left corner of the texture; one of its units is one XML unit of the media.

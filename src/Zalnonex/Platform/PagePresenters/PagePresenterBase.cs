@@ -222,6 +222,7 @@ namespace Zalnonex.Platform.PagePresenters
 		{
 			VerifyDependencies();
 
+			_removeItems(false, false); // the items of the page shown before (a presenter may append to the page without a reset)
 			_setLayout(_xml);
 		}
 

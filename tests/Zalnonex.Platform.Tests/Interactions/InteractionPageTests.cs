@@ -4,46 +4,35 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Xml;
-using TMPro;
 using UnityEngine;
 using Xunit;
 using Zalnonex.Platform.Controls;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.PageContentObjects;
+using Zalnonex.Platform.UserInterface;
 using Zalnonex.Platform.UserInterface.Windows;
 
 namespace Zalnonex.Platform.Tests.Interactions
 {
-	public class InteractionPageTests
+	public class InteractionPageTests : IDisposable
 	{
+		readonly MainRun _run = new MainRun(false);
 		readonly Main _main;
 		readonly XmlNode _theme;
 
 		public InteractionPageTests()
 		{
-			Host.Reset();
-			string course = Path.Combine(Path.GetTempPath(), "interactions-" + Guid.NewGuid().ToString("N")) + "/";
-			Directory.CreateDirectory(course + "xmls");
-			Directory.CreateDirectory(course + "themes/modern_v2/graphics");
-			foreach (string mark in new[] { "checkmark.png", "xmark.png" }) // the drag and drop marks the theme names
-			{
-				File.WriteAllBytes(course + "themes/modern_v2/graphics/" + mark, new Texture2D(16, 16).EncodeToPNG());
-			}
-			Host.platform = RuntimePlatform.WebGLPlayer;
-			Host.absoluteURL = "http://localhost/index.html?unit=demo&version=aa&edition=1&lap=1&contentUrl=" + course;
-			_main = new GameObject("Main").AddComponent<Main>();
-			Assert.True(Host.RunUntil(() => Stage() == 9 && _main.GetComponentInChildren<OkCancelWindow>() != null));
-			_main.GetComponentInChildren<OkCancelWindow>().DoSimulatedOnCancel(); // the licence refused
-			typeof(Main).GetField("_stageBeingInitialized", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_main, 19);
-			typeof(Main).GetMethod("LoadMainChrome", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_main, null);
-			Assert.True(Host.RunUntil(() => Stage() == 20));
-			_theme = Theming.Theme.Instance.xml;
+			_run.BootToTheRefusedLicence();
+			_run.LoadChrome();
+			_main = _run.main;
+			_main.GetComponentInChildren<FrameMain>().visible = true; // its interaction buttons
+
+			_theme = MainRun.theme;
 			Location.ClearCompletedLocations();
 		}
 
-		int Stage() => (int)typeof(Main).GetField("_stageBeingInitialized", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_main);
+		public void Dispose() => _run.Dispose();
 
 		// As Main.CreatePageObject makes its page; displayed once laid out.
 		Page LoadPage(string xml)
@@ -52,6 +41,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 			document.LoadXml(xml);
 			GameObject gameObject = new GameObject();
 			gameObject.transform.SetParent(_main.transform, false);
+			gameObject.transform.SetAsFirstSibling(); // under the main chrome, as Main's page is
 			Page page = gameObject.AddComponent<Page>();
 			page.fullThemeXml = _theme;
 			page.localThemeXml = _theme.SelectSingleNode("template_component/content");
@@ -63,20 +53,6 @@ namespace Zalnonex.Platform.Tests.Interactions
 		}
 
 		static bool Shows(string text) => Host.DescribeScreen().Contains(text);
-
-		void Click(string text)
-		{
-			foreach (TMP_Text label in _main.GetComponentsInChildren<TMP_Text>())
-			{
-				if (label.text == text)
-				{
-					Host.Click(label.gameObject);
-					Host.RunFrames(2);
-					return;
-				}
-			}
-			throw new ArgumentException("no text " + text);
-		}
 
 		static Vector2 Centre(Component item) => ((RectTransform)item.transform).GetWorldRect().center;
 
@@ -129,6 +105,52 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.True(page.trapReleased);
 		}
 
+		//------------------------- Combo box and calculation
+
+		void Picture()
+		{
+			Directory.CreateDirectory(_run.course + "graphics");
+			File.WriteAllBytes(_run.course + "graphics/pump.png", new Texture2D(320, 240).EncodeToPNG());
+		}
+
+		[Fact]
+		public void ComboAnswerTypedIntoThePictureAndOneChosenFromTheListAreCheckedAndCompleteThePage()
+		{
+			Picture();
+			Page page = LoadPage("<page interaction_type=\"combo\"><title>Parts</title><media width=\"320\" height=\"240\"><file>pump.png</file></media>"
+				+ "<combo numberOfTries=\"2\"><dropdowns><dropdown type=\"combo\" x=\"180\" y=\"30\" width=\"120\" height=\"24\"><name>d1</name><correctValue>Casing</correctValue></dropdown>"
+				+ "<dropdown type=\"input\" x=\"60\" y=\"200\" width=\"120\" height=\"24\"><name>d2</name><correctValue>Base</correctValue></dropdown></dropdowns>"
+				+ "<list><item>Casing</item><item>Motor</item></list></combo></page>");
+			Host.Click(page.GetComponentInChildren<InputBox>().gameObject); // inside the picture: the box, not the picture, takes the typing
+			Host.RunFrames(2);
+			Host.Type("Base");
+			Host.Click(page.GetComponentInChildren<ComboBox>().gameObject);
+			Host.RunFrames(5);
+			MainRun.Click("Casing");
+			Assert.Equal("Base", page.GetComponentInChildren<InputBox>().text);
+
+			MainRun.Click("Check answers");
+			Assert.True(Host.RunUntil(() => _main.GetComponentInChildren<RemediationWindow>() != null));
+			Host.RunFrames(5);
+			Host.Key(KeyCode.Return);
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
+		public void CalculationLoadedAfterAnotherPageShowsOnlyItsOwnItems()
+		{
+			Picture();
+			Page page = LoadPage("<page><title>Intro</title><TB><text>Pistons turn pressure into force.</text></TB></page>");
+			var document = new XmlDocument();
+			document.LoadXml("<page interaction_type=\"calculation\"><title>Force</title><TB><text>Compute the force.</text></TB><media mediaID=\"1\" width=\"320\" height=\"240\"><file>pump.png</file></media><calculation decimalPlaces=\"1\" maxTries=\"2\">"
+				+ "<formulaDisplay><steps><step><command>showGivens(1)</command></step><step><command>showFormula(1)</command></step><step><command>showSubstitution(1)</command></step></steps><formulas><formula ID=\"1\"><rpnEquation>F p A * =</rpnEquation>"
+				+ "<variable ID=\"1\"><name>F</name><value></value><unit>N</unit></variable><variable ID=\"2\"><name>p</name><value>200</value><unit>Pa</unit></variable>"
+				+ "<variable ID=\"3\"><name>A</name><value>0.5</value><unit>m²</unit></variable></formula></formulas></formulaDisplay></calculation></page>");
+			page.Load(document.DocumentElement, false, true);
+			Assert.True(Host.RunUntil(() => page.displayComplete && Shows("Compute the force.")));
+			Assert.False(Shows("Pistons turn pressure into force."));
+		}
+
 		//------------------------- Step sequence
 
 		[Fact]
@@ -155,7 +177,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.Equal(new[] { 0, 1, 2, 3 }, items.ConvertAll(item => item.sequenceOrder));
 			Assert.False(page.trapReleased);
 
-			Click("Check answers");
+			MainRun.Click("Check answers");
 			Assert.True(items.TrueForAll(item => item.marked && item.isInCorrectPlace));
 			Host.RunFrames(35, 0.1f); // the text gives way to the media (3 s), then the steps are played back one after another
 			Assert.Equal(new List<int> { 0 }, items.FindAll(item => item.alpha == 1f).ConvertAll(item => item.sequenceOrder));
@@ -183,7 +205,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 			MoveToTop(2);
 			MoveToTop(1); // 1, 2, 0: every step out of place
 
-			Click("Check answers");
+			MainRun.Click("Check answers");
 			Assert.True(items.TrueForAll(item => item.marked && !item.isInCorrectPlace));
 			Host.RunFrames(120);
 			Assert.False(page.trapReleased);
