@@ -22,16 +22,18 @@ namespace Zalnonex.Platform.Tests.UserInterface
 			Assert.True(Host.RunUntil(() => ready && page.displayComplete, 20));
 
 			run.ClickLink("lockout");
-			Assert.True(MainRun.Shows("Putting a lock on an energy-isolating device"));
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Putting a lock on an energy-isolating device")));
 			Host.Key(KeyCode.Return);
-			Host.RunFrames(3);
+			Assert.True(Host.RunUntil(() => !MainRun.Shows("Putting a lock on")));
 
 			MainRun.Click("Menu");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Glossary")));
 			MainRun.Click("Glossary");
-			TextFieldBase terms = run.main.GetComponentInChildren<GlossaryMainWindow>().GetComponentsInChildren<TextFieldBase>().Single(field => field.linkCount == 4);
+			TextFieldBase terms = null;
+			Assert.True(Host.RunUntil(() => (terms = run.main.GetComponentsInChildren<TextFieldBase>().FirstOrDefault(field => field.linkCount == 4 && field.GetComponentInParent<GlossaryMainWindow>())) != null));
+			Host.RunFrames(30);
 			Host.Click(terms.GetFocusRects(3, out int sortingOrder)[0].center);
-			Host.RunFrames(3);
-			Assert.True(MainRun.Shows("Putting a tag on an energy-isolating device"));
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Putting a tag on an energy-isolating device")));
 		}
 	}
 }
