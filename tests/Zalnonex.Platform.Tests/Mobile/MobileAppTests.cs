@@ -6,6 +6,7 @@ using Xunit;
 using Zalnonex.Platform.Mobile;
 using Zalnonex.Platform.Mobile.ListingScreens;
 using Zalnonex.Platform.UserInterface;
+using Zalnonex.Platform.UserInterface.Buttons;
 using Zalnonex.Platform.UserInterface.Windows;
 using static Zalnonex.Platform.Tests.Mobile.MobileRun;
 
@@ -28,6 +29,7 @@ namespace Zalnonex.Platform.Tests.Mobile
 			using (var run = new MobileRun())
 			{
 				run.Start();
+				Assert.Equal(run.lms.url + "course/themes/modern_v2/sounds/", Location.themeSoundsPath);
 				Click("Remember me");
 				LogIn(EMAIL, "wrong");
 				WaitFor("Invalid Email/Password");
@@ -122,6 +124,15 @@ namespace Zalnonex.Platform.Tests.Mobile
 
 				Click("Back");
 				ClickAndWaitFor("1 Lockout and Tagout", "Testing for absence of voltage");
+				// The screen sits under the top bar; its buttons stand side by side, laid out again once they have their size.
+				Host.RunFrames(5);
+				Vector3[] screen = new Vector3[4], launch = new Vector3[4], quiz = new Vector3[4];
+				((RectTransform)run.main.GetComponentInChildren<ContentLaunchScreen>().transform).GetWorldCorners(screen);
+				TextButton[] buttons = run.main.GetComponentInChildren<ContentLaunchScreen>().GetComponentsInChildren<TextButton>();
+				((RectTransform)buttons[0].transform).GetWorldCorners(launch);
+				((RectTransform)buttons[1].transform).GetWorldCorners(quiz);
+				Assert.Equal((1140f, 0f), (screen[1].y, screen[0].y));
+				Assert.True(launch[2].x <= quiz[0].x && launch[0].y == quiz[0].y, launch[0] + " " + quiz[0]);
 				string launched = null;
 				run.startScreen.OnLapSelected += target => launched = string.Join("|", target.courseId, target.contentId, target.userName,
 					target.selectedUnitName, target.selectedLetterVersion, target.selectedEditionNumber, target.selectedLapNumber, target.selectedXtype,
@@ -163,12 +174,15 @@ namespace Zalnonex.Platform.Tests.Mobile
 
 				ClickAndWaitFor("Submit", "Your Grade:");
 				Assert.Contains("(2/3) = <b>67%</b>", run.main.GetComponentInChildren<AssessmentReviewScreen>().GetComponentsInChildren<TextField.TextFieldBase>().Select(t => t.text).First(t => t.Contains("Your Grade:")));
+				Host.RunFrames(5);
 				Host.Scroll(new Vector2(1000f, 600f), -5000f);
 				ClickAndWaitFor("Retake Quiz", "Return");
 				ClickAndWaitFor("Retake", "Who may remove a personal lock");
 				Assert.False(run.main.GetComponentInChildren<QuestionScreen>().answerSelected);
 
+				// Back to the content: it shows its details again (fetched once it shows, not while the quiz hid it).
 				Click("Back");
+				ClickAndWaitFor("Back", "Testing for absence of voltage");
 				ClickAndWaitFor("eAssessments", "eAssessments are not supported on mobile devices");
 			}
 		}
