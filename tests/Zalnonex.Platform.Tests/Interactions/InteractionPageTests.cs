@@ -151,6 +151,34 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.False(Shows("Pistons turn pressure into force."));
 		}
 
+		//------------------------- Classification
+
+		[Fact]
+		public void ClassificationItemsDroppedOnTheirBinsEmptyThePoolAndCompleteThePage()
+		{
+			Picture();
+			var errors = new List<string>();
+			Application.logMessageReceived += (message, stack, type) => { if (type != LogType.Log) errors.Add(message); };
+			Page page = LoadPage("<page interaction_type=\"classification\"><title>Sort</title><TB><text>Sort the parts.</text></TB>"
+				+ "<branch><title>Rotating</title><TB><text>Parts that turn</text></TB><content><TB><text>Impeller</text></TB><TB><text>Right.</text></TB><TB><text>It turns.</text></TB>"
+				+ "<media width=\"320\" height=\"240\"><file>pump.png</file></media></content></branch>"
+				+ "<branch><title>Fixed</title><TB><text>Parts that stay</text></TB><content><TB><text>Casing</text></TB><TB><text>Right.</text></TB><TB><text>It stays.</text></TB></content></branch></page>");
+			void Drop(string item, string bin)
+			{
+				Host.Drag(Centre(Array.Find(page.GetComponentsInChildren<ClassificationItem>(), i => i.xml.GetString("TB/text") == item)),
+					Centre(Array.Find(page.GetComponentsInChildren<ClassificationBin>(), b => b.xml.GetString("title") == bin)), 10);
+				Host.RunFrames(60);
+			}
+
+			Drop("Casing", "Rotating");
+			Assert.Equal(2, page.GetComponentsInChildren<ClassificationItem>().Length); // back in the pool
+			Drop("Impeller", "Rotating"); // the item with a picture
+			Assert.False(page.trapReleased);
+			Drop("Casing", "Fixed");
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+			Assert.Empty(errors);
+		}
+
 		//------------------------- Step sequence
 
 		[Fact]

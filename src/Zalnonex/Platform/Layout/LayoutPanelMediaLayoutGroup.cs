@@ -84,6 +84,10 @@ namespace Zalnonex.Platform.Layout
       for (int i = 0; i < count; i++)
       {
         sizes[i] = GetItemSize(rectChildren[i]);
+        if (LayoutUtility.GetFlexibleSize(rectChildren[i], along) > 0f) // e.g. the classification bins' row: it takes the line
+        {
+          sizes[i][along] = Mathf.Max(sizes[i][along], inner[along] - totalSpacing);
+        }
         if (sizes[i][across] > inner[across] && sizes[i][across] > 0)
         {
           sizes[i] *= Mathf.Max(0f, inner[across]) / sizes[i][across];

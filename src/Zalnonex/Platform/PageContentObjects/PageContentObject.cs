@@ -119,7 +119,7 @@ namespace Zalnonex.Platform.PageContentObjects
 		{
 			get
 			{
-				return _startVisible.Value;
+				return _startVisible.GetValueOrDefault(); // false until set, as a serialized bool
 			}
 			set
 			{
@@ -131,7 +131,7 @@ namespace Zalnonex.Platform.PageContentObjects
 		{
 			get
 			{
-				return _useTransition.Value;
+				return _useTransition.GetValueOrDefault(); // false until set, as a serialized bool
 			}
 			set
 			{
