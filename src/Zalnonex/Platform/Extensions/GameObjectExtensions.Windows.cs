@@ -62,7 +62,7 @@ namespace Zalnonex.Platform.Extensions {
 			OkCancelWindow window = MakeWindow<OkCancelWindow>(instance, "Ok Cancel Window");
 			window.fullThemeXml = theme;
 			window.localThemeXml = theme.SelectSingleNode(OK_CANCEL_WINDOW_XPATH);
-			window.title = title;
+			window.title = title ?? "";
 			window.message = message;
 			window.OnOk += onOk;
 			window.OnCancel += onCancel;
@@ -85,7 +85,7 @@ namespace Zalnonex.Platform.Extensions {
 			window.fullThemeXml = theme;
 			window.localThemeXml = theme.SelectSingleNode(REMEDIATION_WINDOW_XPATH);
 			window.title = title ?? "";
-			window.message = message;
+			window.message = message ?? "";
 			window.correct = correct;
 			window.OnDismissed += onDismissed;
 			return window;
