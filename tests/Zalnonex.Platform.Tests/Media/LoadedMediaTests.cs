@@ -305,6 +305,27 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
+		public void RevealDividerDraggedShiftsTheMasksBetweenTheViews()
+		{
+			WriteImage("outside.png", 200, 100, (x, y) => RED);
+			WriteImage("inside.png", 200, 100, (x, y) => BLUE);
+			File.WriteAllText(Location.xmlsPath + "engine.xml", "<tabsDisplay><tabs>" +
+				"<tab><title>Outside</title><media><file>outside.png</file></media></tab>" +
+				"<tab><title>Inside</title><media><file>inside.png</file></media></tab></tabs></tabsDisplay>");
+			LoadedMedia media = Media("<media type=\"reveal\" width=\"200\" height=\"100\" reveal_x=\"100\" reveal_movable=\"true\"><file>engine.xml</file></media>");
+			Assert.True(Ready(media));
+			Host.RunFrames(2);
+			RawImage inside = media.GetComponentsInChildren<RawImage>().Single(image => image.name == "Interior View Mask");
+			Transform divider = media.GetComponentInChildren<LoadedMediaDriverRevealSlider>().transform;
+			float dividerX = divider.position.x, maskX = inside.uvRect.x;
+
+			Host.Drag(new Vector2(dividerX, 600f), new Vector2(dividerX - 100f, 600f));
+			Host.RunFrames(5);
+			Assert.InRange(divider.position.x, dividerX - 100f, dividerX - 50f);
+			Assert.True(inside.uvRect.x > maskX);
+		}
+
+		[Fact]
 		public void TableLaysOutItsCellsInRowsAndColumnsWithSpans()
 		{
 			File.WriteAllText(Location.xmlsPath + "prices.xml",
