@@ -285,6 +285,24 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
+		public void ZoompanZoomsToTheTargetOfTheHighlightedBranchAndBack()
+		{
+			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
+			LoadedMedia media = Media(XmlNodeExtensions.Create("<page interaction_type=\"zoompan\"><media width=\"200\" height=\"100\"><file>machine.png</file>" +
+				"<control type=\"zoom_target\" branch=\"1\" x=\"20\" y=\"10\" width=\"50\" height=\"40\"/></media>" +
+				"<branch zoom_scale=\"3\"><title>Pump</title></branch></page>").SelectSingleNode("media"));
+			Assert.True(Ready(media));
+			Transform container = media.GetComponentsInChildren<Transform>().First(t => t.name == "Container");
+
+			media.HighlightBranch(1, false);
+			Host.RunFrames(30);
+			Assert.Equal(3f, container.localScale.x, 2);
+			media.UnhighlightAllBranches();
+			Host.RunFrames(30);
+			Assert.Equal(1f, container.localScale.x, 2);
+		}
+
+		[Fact]
 		public void XrayLaysTheInsideViewUnderAWindowOverTheOutsideView()
 		{
 			WriteImage("outside.png", 200, 100, (x, y) => RED);
@@ -323,6 +341,32 @@ namespace Zalnonex.Platform.Tests.Media
 			Host.RunFrames(5);
 			Assert.InRange(divider.position.x, dividerX - 100f, dividerX - 50f);
 			Assert.True(inside.uvRect.x > maskX);
+		}
+
+		[Fact]
+		public void CollageShowsEachImageWithItsCaption()
+		{
+			WriteImage("red.png", 4, 4, (x, y) => RED);
+			WriteImage("blue.png", 4, 4, (x, y) => BLUE);
+			File.WriteAllText(Location.xmlsPath + "parts.xml", "<tabsDisplay><tabs>" +
+				"<tab><title>Casing</title><media><file>red.png</file></media></tab>" +
+				"<tab><title>Impeller</title><media><file>blue.png</file></media></tab></tabs></tabsDisplay>");
+			LoadedMedia media = Media("<media type=\"collage\" width=\"400\" height=\"200\"><file>parts.xml</file></media>");
+			Assert.True(Ready(media));
+
+			Assert.Equal(new[] { "red.png", "blue.png" }, media.GetComponentsInChildren<LoadedMedia>().Where(cell => cell != media).Select(cell => cell.xml.GetString("file")));
+			Assert.Equal(new[] { "Casing", "Impeller" }, media.GetComponentsInChildren<TextFieldBase>().Select(field => field.text).Where(text => text != ""));
+		}
+
+		[Fact]
+		public void ThreeDModelTheStandInCannotLoadShowsYellow()
+		{
+			Directory.CreateDirectory(Location.graphicsPath + "pump3d/win");
+			File.WriteAllBytes(Location.graphicsPath + "pump3d/win/pump3d", new byte[] { 1, 2, 3 });
+			LoadedMedia media = Media("<media type=\"3d\" width=\"100\" height=\"125\"><file>pump3d</file></media>");
+			Assert.True(Ready(media));
+
+			AssertColor(new Color32(255, 235, 4, 255), ((Texture2D)media.texture).GetPixel(10, 10), 1);
 		}
 
 		[Fact]
