@@ -454,6 +454,26 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
+		public void MagnifierZoomsInOnAClickAndOutOnTheNext()
+		{
+			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
+			LoadedMedia media = Media("<media width=\"200\" height=\"100\"><file>machine.png</file><control type=\"magnifier\" shape=\"circle\" x=\"20\" y=\"10\" " +
+				"width=\"40\" height=\"40\" zoom_scale=\"2\" zoom_in_trigger=\"clicked\" zoom_out_trigger=\"clicked\" zoom_delay_time=\"0\" zoom_border_time=\"0.1\" zoom_time=\"0.1\" visibility=\"always\"/></media>");
+			Assert.True(Ready(media));
+			Host.Frame();
+			Transform zoom = media.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Zoom Container");
+			Assert.Equal(0f, zoom.GetComponent<CanvasGroup>().alpha);
+
+			Host.Click(media.GetComponentInChildren<Control>().gameObject);
+			Host.RunFrames(30);
+			Assert.Equal(1f, zoom.GetComponent<CanvasGroup>().alpha);
+			Assert.True(zoom.localScale.x > 0f);
+			Host.Click(media.GetComponentInChildren<Control>().gameObject);
+			Host.RunFrames(30);
+			Assert.Equal(0f, zoom.GetComponent<CanvasGroup>().alpha);
+		}
+
+		[Fact]
 		public void CalloutsOfTheMediaAppearWithTheirText()
 		{
 			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
