@@ -303,6 +303,19 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
+		public void FocusZoomsIntoItsControlAndFadesTheRest()
+		{
+			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
+			LoadedMedia media = Media("<media width=\"200\" height=\"100\"><file>machine.png</file><control type=\"focus\" ID=\"1\" x=\"50\" y=\"25\" width=\"50\" height=\"25\"/></media>");
+			Assert.True(Ready(media));
+			Host.RunFrames(10);
+
+			Assert.NotNull(media.GetComponent<LoadedMediaDriverFocusZoom>());
+			Assert.True(media.GetComponentsInChildren<Transform>().First(t => t.name == "Container").localScale.x > 1.5f);
+			Assert.True(media.material.GetFloat("_rectMaskWidth") > 0f);
+		}
+
+		[Fact]
 		public void XrayLaysTheInsideViewUnderAWindowOverTheOutsideView()
 		{
 			WriteImage("outside.png", 200, 100, (x, y) => RED);

@@ -369,10 +369,6 @@ namespace Zalnonex.Platform.PageContentObjects
                 zoompan.isZoompop = interactionType == PageInteractionTypeValue.ZOOM_POP;
                 Inject(zoompan, localThemeXml.SelectSingleNode("zoompan"));
             }
-            if (LoadedMediaDriverFocusZoom.HasFocusControl(xml))
-            {
-                Inject(gameObject.AddComponent<LoadedMediaDriverFocusZoom>(), localThemeXml);
-            }
         }
 
         private void LateUpdate()
@@ -512,6 +508,10 @@ namespace Zalnonex.Platform.PageContentObjects
             _containerRawImageComponent.texture = _texture;
             if (!_ready)
             {
+                if (LoadedMediaDriverFocusZoom.HasFocusControl(xml))
+                {
+                    Inject(gameObject.AddComponent<LoadedMediaDriverFocusZoom>(), localThemeXml); // it sizes its zoom from the texture
+                }
                 OnReadyToShow();
             }
         }
