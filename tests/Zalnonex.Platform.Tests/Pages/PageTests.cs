@@ -166,6 +166,26 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void TrappedPageShowsItsInstructionsWhichTheIconHidesAndAsksBeforeLeaving()
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", 1, 4, false, false, false); // the sample course's inline question
+			Page page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Choose an answer.")));
+
+			InteractionTrapping.InteractionIcon icon = page.GetComponentInChildren<InteractionTrapping.InteractionIcon>();
+			Host.Click(Array.Find(icon.GetComponentsInChildren<RectTransform>(), item => item.name == "Icon").gameObject);
+			Assert.True(Host.RunUntil(() => !MainRun.Shows("Choose an answer.")));
+
+			MainRun.Press(_run.Get<FrameMain>("_frameMainComponent"), "forward");
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() != null));
+			_run.main.GetComponentInChildren<TrapWindow>().DoSimulatedOnReturn();
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() == null));
+			Assert.True(MainRun.Shows("Which device keeps a switch from being turned on?")); // still on the page
+		}
+
+		[Fact]
 		public void PageWithoutTrapIsReleasedAtOnceAndLeavesNavigationToItsOwner()
 		{
 			Boot();
