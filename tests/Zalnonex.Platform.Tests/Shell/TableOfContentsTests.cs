@@ -13,7 +13,14 @@ namespace Zalnonex.Platform.Tests.Shell
 	{
 		readonly MainRun _run = ShellCourse.Make();
 
-		public void Dispose() => _run.Dispose();
+		public void Dispose()
+		{
+			_run.Dispose();
+			// What Main's exit leaves for the restarted scene (program statics survive, as in Unity).
+			Platform.Mobile.MobilePlatformStartScreen.restarting = false;
+			Platform.Mobile.MobilePlatformStartScreen.jumpLocation = null;
+			StartScreen.restarting = false;
+		}
 
 		TableOfContents toc => _run.main.GetComponentInChildren<TableOfContents>();
 
