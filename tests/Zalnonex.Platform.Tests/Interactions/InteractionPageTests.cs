@@ -48,7 +48,14 @@ namespace Zalnonex.Platform.Tests.Interactions
 			page.showMediaPanelBackground = false;
 			page.OnReadyToDisplay += target => target.BeginDisplay();
 			page.Load(document.DocumentElement, false, true);
-			Assert.True(Host.RunUntil(() => page.displayComplete));
+			Assert.True(Host.RunUntil(() =>
+			{
+				if (page.selfReviewSplashScreenVisible)
+				{
+					page.RemoveSelfReviewSplashScreen(); // as the forward button does
+				}
+				return page.displayComplete;
+			}));
 			return page;
 		}
 
@@ -177,6 +184,24 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Drop("Casing", "Fixed");
 			Assert.True(Host.RunUntil(() => page.trapReleased));
 			Assert.Empty(errors);
+		}
+
+		//------------------------- Self review
+
+		[Fact]
+		public void SelfReviewAnswerDraggedIntoItsBlankIsCountedWhenChecked()
+		{
+			Page page = LoadPage("<self_review><header><title>Words</title></header><question>Water boils at [1] degrees.</question>"
+				+ "<question>Ice melts at [2] degrees.</question><answer>100</answer><answer>0</answer><answer>50</answer></self_review>");
+			TextField.TextFieldBase Field(string text) => Array.Find(page.GetComponentsInChildren<TextField.TextFieldBase>(), field => field.text.Contains(text));
+			Host.Drag(Centre(Field("100")), Centre(Field("Water boils")), 10);
+			Host.RunFrames(30);
+			Assert.True(Shows("Water boils at 100 degrees."));
+
+			MainRun.Click("Check answers");
+			Assert.True(Host.RunUntil(() => _main.GetComponentInChildren<RemediationWindow>() != null));
+			Assert.True(Shows("1 of 2")); // one of two right
+			Assert.False(page.trapReleased);
 		}
 
 		//------------------------- Step sequence
