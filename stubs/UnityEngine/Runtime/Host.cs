@@ -75,6 +75,7 @@ namespace UnityEngine
 				RunCoroutines(false);
 				RunInvokes();
 				CallEach(l => l.LateUpdate);
+				RunDestroys(); // as Unity: objects destroyed in the frame are gone before the canvases are laid out and drawn
 				Raise(afterLateUpdate);
 				Raise(onGUI);
 				RunCoroutines(true);
