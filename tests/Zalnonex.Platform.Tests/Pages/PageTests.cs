@@ -136,6 +136,23 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void HoveringABranchLinkHighlightsTheMediaControlOfItsBranch()
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", 1, 2, false, false, false); // the sample course's page with branch links and controls
+			Page page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			Assert.False(MainRun.Shows("Casing")); // the caption of branch 1's control
+
+			PageContentObjects.BranchLink link = Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), item => item.branchNumber == 1);
+			Host.MoveMouse(link.rectText.center);
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Casing")));
+			Host.MoveMouse(Vector2.zero);
+			Assert.True(Host.RunUntil(() => !MainRun.Shows("Casing")));
+		}
+
+		[Fact]
 		public void InlineQuestionAnsweredWrongThenRightReleasesThePageTrap()
 		{
 			Boot();

@@ -49,10 +49,27 @@ namespace Zalnonex.Platform.PagePresenters
 			if (currentObject != null && currentObject.TryGetComponent(out BranchLink branchLink))
 			{
 				branchLink.OnClick += target => OpenBranch(target.branchNumber, null);
+				branchLink.OnEnter += target => HighlightBranch(target.branchNumber, false);
+				branchLink.OnExit += target => HighlightBranch(0, false);
 			}
 			else if (currentObject != null && currentObject.TryGetComponent(out LoadedMedia loadedMedia))
 			{
 				loadedMedia.OnControlClickBranch += target => OpenBranch(target.branchNumber, target);
+				loadedMedia.OnControlEnterBranch += target => HighlightBranch(target.branchNumber, true);
+				loadedMedia.OnControlExitBranch += target => HighlightBranch(0, true);
+			}
+		}
+
+		// A branch link and the media controls of the same branch are highlighted together while one of them is hovered
+		// (0: none).
+		private void HighlightBranch(int branchNumber, bool respondingToControl)
+		{
+			layoutPanelTextComponent.UnhighlightAllBranches();
+			layoutPanelMediaComponent.UnhighlightAllBranches();
+			if (branchNumber > 0)
+			{
+				layoutPanelTextComponent.HighlightBranch(branchNumber, respondingToControl);
+				layoutPanelMediaComponent.HighlightBranch(branchNumber, respondingToControl);
 			}
 		}
 
