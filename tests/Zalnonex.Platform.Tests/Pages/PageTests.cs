@@ -153,6 +153,27 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void PicflipLinkHoveredShowsItsBranchPictureAndChoosingEachReleasesThePageTrap()
+		{
+			Boot();
+			Directory.CreateDirectory(_run.course + "graphics");
+			File.WriteAllBytes(_run.course + "graphics/valve.png", new Texture2D(8, 8).EncodeToPNG());
+			string media = "<media width=\"240\" height=\"160\"><file>valve.png</file></media>";
+			Page page = LoadPage("<page interaction_type=\"picflip\" list_type=\"post_list\"><title>Valve</title><TB><text>Select each state.</text></TB>" + media
+				+ "<branch><title>Shut</title>" + media + "</branch><branch><title>Flowing</title>" + media + "</branch></page>");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			bool Flipped(string title) => Array.Exists(page.GetComponentsInChildren<PageContentObjects.LoadedMedia>(), image => image.visible && image.xml.ParentNode.SelectSingleNode("title")?.InnerText == title);
+			Assert.False(Flipped("Shut"));
+
+			Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == 1).rectText.center);
+			Assert.True(Host.RunUntil(() => Flipped("Shut")));
+			MainRun.Click("Shut");
+			Assert.False(page.trapReleased);
+			MainRun.Click("Flowing");
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
 		public void InlineQuestionAnsweredWrongThenRightReleasesThePageTrap()
 		{
 			Boot();

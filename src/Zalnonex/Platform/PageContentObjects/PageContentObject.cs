@@ -408,13 +408,15 @@ namespace Zalnonex.Platform.PageContentObjects
 
 		//-------------------------
 		/// <summary>
-		/// A branch without any content part cannot be opened: it is shown, but not available.
+		/// A branch without any content part cannot be opened: it is shown, but not available (unless the page's media
+		/// shows its branches: picflip, zoompan).
 		/// </summary>
 		public bool notAvailable
 		{
 			get
 			{
-				return _xml != null && _xml.LocalName == "branch" && _xml.SelectNodes("content").Count == 0;
+				return _xml != null && _xml.LocalName == "branch" && _xml.SelectNodes("content").Count == 0
+					&& !_xml.ParentNode.GetInteractionType().IsFlipType() && _xml.ParentNode.GetInteractionType() != PageInteractionTypeValue.ZOOM_PAN;
 			}
 		}
 

@@ -73,13 +73,12 @@ namespace Zalnonex.Platform.PagePresenters
 			}
 		}
 
-		// Shows the branch in a popup window, or in a zonepop bubble at the control on a zonepop page. A branch whose parts
-		// have all been completed is visited once its popup is dismissed.
+		// Shows the branch in a popup window, or in a zonepop bubble at the control on a zonepop page. A branch without parts
+		// (picflip, zoompan: the media shows it while its link is hovered) is visited when chosen, one with parts once its
+		// popup is dismissed with all of them completed.
 		private void OpenBranch(int branchNumber, Control control)
 		{
 			XmlNode branch = xml.SelectSingleNode("branch[" + branchNumber + "]");
-			GameObject popupGameObject = new GameObject();
-			popupGameObject.transform.SetParent(Main.Instance.transform, false);
 			if (_zonepopPopup != null)
 			{
 				_zonepopPopup.Dismiss();
@@ -87,7 +86,7 @@ namespace Zalnonex.Platform.PagePresenters
 
 			if (control != null && xml.GetInteractionType().IsZonepopType())
 			{
-				_zonepopPopup = popupGameObject.AddComponent<PageBranchZonepopPopup>();
+				_zonepopPopup = MakePopup<PageBranchZonepopPopup>();
 				_zonepopPopup.fullThemeXml = fullThemeXml;
 				_zonepopPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content/zonepop_popup");
 				_zonepopPopup.xml = branch;
@@ -95,26 +94,40 @@ namespace Zalnonex.Platform.PagePresenters
 				_zonepopPopup.targetRectangle = layoutPanelMediaComponent.ControlRectBranch(branchNumber);
 				_zonepopPopup.zonepopAngle = branch.GetString("@zone_pop_angle");
 				_zonepopPopup.zonepopLocation = "";
-				return;
 			}
-
-			PageBranchPopup pageBranchPopup = popupGameObject.AddComponent<PageBranchPopup>();
-			pageBranchPopup.fullThemeXml = fullThemeXml;
-			pageBranchPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content");
-			pageBranchPopup.xml = branch;
-			pageBranchPopup.OnDismissed += target =>
+			else if (branch.SelectSingleNode("content") == null)
 			{
-				foreach (XmlNode content in branch.SelectNodes("content"))
+				MarkBranchAsVisited(branch, branchNumber);
+			}
+			else
+			{
+				PageBranchPopup pageBranchPopup = MakePopup<PageBranchPopup>();
+				pageBranchPopup.fullThemeXml = fullThemeXml;
+				pageBranchPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content");
+				pageBranchPopup.xml = branch;
+				pageBranchPopup.OnDismissed += target => MarkBranchAsVisited(branch, branchNumber);
+			}
+		}
+
+		private T MakePopup<T>() where T : Component
+		{
+			GameObject popupGameObject = new GameObject();
+			popupGameObject.transform.SetParent(Main.Instance.transform, false);
+			return popupGameObject.AddComponent<T>();
+		}
+
+		private void MarkBranchAsVisited(XmlNode branch, int branchNumber)
+		{
+			foreach (XmlNode content in branch.SelectNodes("content"))
+			{
+				if (!Location.HasBeenCompleted(content))
 				{
-					if (!Location.HasBeenCompleted(content))
-					{
-						return;
-					}
+					return;
 				}
-				layoutPanelTextComponent.MarkBranchAsVisited(branchNumber);
-				layoutPanelTextComponent2?.MarkBranchAsVisited(branchNumber);
-				layoutPanelMediaComponent.MarkBranchAsVisited(branchNumber);
-			};
+			}
+			layoutPanelTextComponent.MarkBranchAsVisited(branchNumber);
+			layoutPanelTextComponent2?.MarkBranchAsVisited(branchNumber);
+			layoutPanelMediaComponent.MarkBranchAsVisited(branchNumber);
 		}
 
 		protected override void AllItemsDisplayed()
