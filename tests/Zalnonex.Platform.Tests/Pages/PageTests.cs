@@ -153,6 +153,21 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void ZoompopLinkHoveredZoomsInThenShowsItsBranchInABubbleThatGoesAsItZoomsOut()
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", 1, 7, false, false, false); // the sample course's zoompop page
+			Page page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+
+			Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == 1).rectText.center);
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchZonepopPopup>() != null && MainRun.Shows("The casing is cast iron.")));
+			Host.MoveMouse(Vector2.zero);
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchZonepopPopup>() == null));
+		}
+
+		[Fact]
 		public void PicflipLinkHoveredShowsItsBranchPictureAndChoosingEachReleasesThePageTrap()
 		{
 			Boot();

@@ -71,6 +71,12 @@ namespace Zalnonex.Platform.PageContentObjects
         private event Action<Control> _onControlExitBranch;
         public event Action<Control> OnControlExitBranch { add { _onControlExitBranch += value; } remove { _onControlExitBranch -= value; } }
 
+        private event Action<XmlNode, Rect> _onRequestZoompopOpen;
+        public event Action<XmlNode, Rect> OnRequestZoompopOpen { add { _onRequestZoompopOpen += value; } remove { _onRequestZoompopOpen -= value; } }
+
+        private event Action _onRequestZoompopClose;
+        public event Action OnRequestZoompopClose { add { _onRequestZoompopClose += value; } remove { _onRequestZoompopClose -= value; } }
+
         private event Action<Control> _onControlClickHotspot;
         public event Action<Control> OnControlClickHotspot { add { _onControlClickHotspot += value; } remove { _onControlClickHotspot -= value; } }
 
@@ -367,6 +373,8 @@ namespace Zalnonex.Platform.PageContentObjects
             {
                 LoadedMediaDriverZoompan zoompan = gameObject.AddComponent<LoadedMediaDriverZoompan>();
                 zoompan.isZoompop = interactionType == PageInteractionTypeValue.ZOOM_POP;
+                zoompan.OnRequestZoompopOpen += (branch, targetRectangle) => _onRequestZoompopOpen?.Invoke(branch, targetRectangle);
+                zoompan.OnRequestZoompopClose += () => _onRequestZoompopClose?.Invoke();
                 Inject(zoompan, localThemeXml.SelectSingleNode("zoompan"));
             }
         }

@@ -57,6 +57,16 @@ namespace Zalnonex.Platform.PagePresenters
 				loadedMedia.OnControlClickBranch += target => OpenBranch(target.branchNumber, target);
 				loadedMedia.OnControlEnterBranch += target => HighlightBranch(target.branchNumber, true);
 				loadedMedia.OnControlExitBranch += target => HighlightBranch(0, true);
+				// A zoompop page's media asks for the branch's bubble once it has zoomed in on the branch, and for it to go as it zooms out.
+				loadedMedia.OnRequestZoompopOpen += (branch, targetRectangle) =>
+					OpenZonepopPopup(branch, layoutPanelMediaComponent.ControlsForBranch(branch.SelectNodes("preceding-sibling::branch").Count + 1), targetRectangle);
+				loadedMedia.OnRequestZoompopClose += () =>
+				{
+					if (_zonepopPopup != null)
+					{
+						_zonepopPopup.Dismiss();
+					}
+				};
 			}
 		}
 
@@ -86,14 +96,7 @@ namespace Zalnonex.Platform.PagePresenters
 
 			if (control != null && xml.GetInteractionType().IsZonepopType())
 			{
-				_zonepopPopup = MakePopup<PageBranchZonepopPopup>();
-				_zonepopPopup.fullThemeXml = fullThemeXml;
-				_zonepopPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content/zonepop_popup");
-				_zonepopPopup.xml = branch;
-				_zonepopPopup.target = control;
-				_zonepopPopup.targetRectangle = layoutPanelMediaComponent.ControlRectBranch(branchNumber);
-				_zonepopPopup.zonepopAngle = branch.GetString("@zone_pop_angle");
-				_zonepopPopup.zonepopLocation = "";
+				OpenZonepopPopup(branch, control, layoutPanelMediaComponent.ControlRectBranch(branchNumber));
 			}
 			else if (branch.SelectSingleNode("content") == null)
 			{
@@ -107,6 +110,22 @@ namespace Zalnonex.Platform.PagePresenters
 				pageBranchPopup.xml = branch;
 				pageBranchPopup.OnDismissed += target => MarkBranchAsVisited(branch, branchNumber);
 			}
+		}
+
+		private void OpenZonepopPopup(XmlNode branch, object target, Rect targetRectangle)
+		{
+			if (_zonepopPopup != null)
+			{
+				_zonepopPopup.Dismiss();
+			}
+			_zonepopPopup = MakePopup<PageBranchZonepopPopup>();
+			_zonepopPopup.fullThemeXml = fullThemeXml;
+			_zonepopPopup.localThemeXml = fullThemeXml.SelectSingleNode("template_component/content/zonepop_popup");
+			_zonepopPopup.xml = branch;
+			_zonepopPopup.target = target;
+			_zonepopPopup.targetRectangle = targetRectangle;
+			_zonepopPopup.zonepopAngle = branch.GetString("@zone_pop_angle");
+			_zonepopPopup.zonepopLocation = "";
 		}
 
 		private T MakePopup<T>() where T : Component
