@@ -4,6 +4,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.SplashScreens;
 using Zalnonex.Platform.UserInterface;
 using Zalnonex.Platform.UserInterface.Windows;
@@ -43,6 +44,11 @@ namespace Zalnonex.Platform.Tests.Shell
 
 			Press("forward", "Page 2 of 2");
 			Assert.True(Host.RunUntil(() => chrome.currentPageTitle == "Sources of energy"));
+			// The theme places the titles and the page counter apart, above the page (a text field fills its parent otherwise).
+			Rect[] places = Array.ConvertAll(Array.FindAll(chrome.GetComponentsInChildren<TextField.TextFieldBase>(), field => field.transform.parent == chrome.transform), field => field.rectTransform.GetWorldRect());
+			for (int i = 0; i < places.Length; i++)
+				for (int j = i + 1; j < places.Length; j++)
+					Assert.False(places[i].Overlaps(places[j]), places[i] + " overlaps " + places[j]);
 			_run.Get<Page>("_pageComponent").SendMessageUpwards(Main.MESSAGE_TARGET_INTERACTION_BUTTON, new InteractionButtonMessage(InteractionButtonMessage.Types.CheckAnswers, InteractionButtonMessage.Actions.Show, null));
 			Assert.True(Host.RunUntil(() => MainRun.Shows("Check answers")));
 			_run.Get<Page>("_pageComponent").SendMessageUpwards(Main.MESSAGE_TARGET_INTERACTION_BUTTON, new InteractionButtonMessage(InteractionButtonMessage.Types.CheckAnswers, InteractionButtonMessage.Actions.Hide, null));

@@ -109,6 +109,10 @@ namespace Zalnonex.Platform.Extensions {
 		}
 
 		private static void ApplyTextFieldBase(TextFieldBase textFieldBase, XmlNode xml){
+			if(xml.NodeExists("rect_transform")){
+				// A text field fills its parent unless its theme places it (the main chrome's titles and page counter).
+				ApplyRectTransform(textFieldBase.rectTransform, xml.SelectSingleNode("rect_transform"));
+			}
 			textFieldBase.fontSize = xml.GetFloat("font_size", textFieldBase.fontSize);
 			textFieldBase.color = xml.GetColor("color", textFieldBase.color);
 			switch(xml.GetString("align")){
