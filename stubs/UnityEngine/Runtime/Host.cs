@@ -75,6 +75,7 @@ namespace UnityEngine
 				RunCoroutines(false);
 				RunInvokes();
 				CallEach(l => l.LateUpdate);
+				RunDestroys(); // as Unity: objects destroyed in the frame are gone before the canvases are laid out and drawn
 				Raise(afterLateUpdate);
 				Raise(onGUI);
 				RunCoroutines(true);
@@ -126,7 +127,7 @@ namespace UnityEngine
 			s_frame = 0;
 			Time.Restart();
 			SetDefaults();
-			Debug.unityLogger.logHandler = null;
+			Debug.unityLogger.logHandler = Logger.s_default;
 			Application.ClearLogCallbacks();
 			PlayerPrefs.Forget();
 		}

@@ -49,14 +49,16 @@ namespace Zalnonex.Platform.Tests.Media
 		public void Dispose() => Directory.Delete(_folder, true);
 
 		// As PagePresenterBase makes a media item of a page.
-		LoadedMedia Media(string mediaXml)
+		LoadedMedia Media(string mediaXml) => Media(XmlNodeExtensions.Create(mediaXml));
+
+		LoadedMedia Media(System.Xml.XmlNode mediaXml)
 		{
 			var gameObject = new GameObject("LoadedMedia");
 			gameObject.transform.SetParent(_canvas, false);
 			LoadedMedia media = gameObject.AddComponent<LoadedMedia>();
 			media.fullThemeXml = Theme.Instance.xml;
 			media.localThemeXml = Theme.Instance.xml.SelectSingleNode("template_component/content/graphic");
-			media.xml = XmlNodeExtensions.Create(mediaXml);
+			media.xml = mediaXml;
 			media.graphicsPath = Location.graphicsPath;
 			media.xmlsPath = Location.xmlsPath;
 			media.allowShowAltText = true;
@@ -261,6 +263,59 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
+		public void PicflipOfAPageShowsTheImageOfTheHighlightedBranch()
+		{
+			foreach (string name in new[] { "red", "blue", "green" })
+				WriteImage(name + ".png", 4, 4, (x, y) => RED);
+			LoadedMedia media = Media(XmlNodeExtensions.Create("<page interaction_type=\"picflip\" picflip_type=\"none\"><media><file>red.png</file></media>" +
+				"<branch><media><file>blue.png</file></media></branch><branch><media><file>green.png</file></media></branch></page>").SelectSingleNode("media"));
+			Assert.True(Ready(media));
+			Assert.IsType<LoadedMediaDriverPicflip>(media.GetComponent<LoadedMediaDriver>());
+			LoadedMedia[] images = media.GetComponentsInChildren<LoadedMedia>().Where(image => image != media).ToArray();
+			string Shown() => string.Join(" ", images.Where(image => image.visible).Select(image => image.xml.GetString("file")));
+			Assert.Equal(3, images.Length);
+			Assert.Equal("red.png", Shown());
+
+			media.HighlightBranch(2, false);
+			Host.Frame();
+			Assert.Equal("green.png", Shown());
+			media.UnhighlightAllBranches();
+			Host.Frame();
+			Assert.Equal("red.png", Shown());
+		}
+
+		[Fact]
+		public void ZoompanZoomsToTheTargetOfTheHighlightedBranchAndBack()
+		{
+			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
+			LoadedMedia media = Media(XmlNodeExtensions.Create("<page interaction_type=\"zoompan\"><media width=\"200\" height=\"100\"><file>machine.png</file>" +
+				"<control type=\"zoom_target\" branch=\"1\" x=\"20\" y=\"10\" width=\"50\" height=\"40\"/></media>" +
+				"<branch zoom_scale=\"3\"><title>Pump</title></branch></page>").SelectSingleNode("media"));
+			Assert.True(Ready(media));
+			Transform container = media.GetComponentsInChildren<Transform>().First(t => t.name == "Container");
+
+			media.HighlightBranch(1, false);
+			Host.RunFrames(30);
+			Assert.Equal(3f, container.localScale.x, 2);
+			media.UnhighlightAllBranches();
+			Host.RunFrames(30);
+			Assert.Equal(1f, container.localScale.x, 2);
+		}
+
+		[Fact]
+		public void FocusZoomsIntoItsControlAndFadesTheRest()
+		{
+			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
+			LoadedMedia media = Media("<media width=\"200\" height=\"100\"><file>machine.png</file><control type=\"focus\" ID=\"1\" x=\"50\" y=\"25\" width=\"50\" height=\"25\"/></media>");
+			Assert.True(Ready(media));
+			Host.RunFrames(10);
+
+			Assert.NotNull(media.GetComponent<LoadedMediaDriverFocusZoom>());
+			Assert.True(media.GetComponentsInChildren<Transform>().First(t => t.name == "Container").localScale.x > 1.5f);
+			Assert.True(media.material.GetFloat("_rectMaskWidth") > 0f);
+		}
+
+		[Fact]
 		public void XrayLaysTheInsideViewUnderAWindowOverTheOutsideView()
 		{
 			WriteImage("outside.png", 200, 100, (x, y) => RED);
@@ -278,6 +333,53 @@ namespace Zalnonex.Platform.Tests.Media
 			Assert.True(inside.GetPixel(100, 50).a > 0.5f && outside.GetPixel(100, 50).a < 0.5f);
 			Assert.True(inside.GetPixel(5, 5).a < 0.5f && outside.GetPixel(5, 5).a > 0.5f);
 			Assert.Contains(media.GetComponentsInChildren<TextFieldBase>(), field => field.text == "Inside");
+		}
+
+		[Fact]
+		public void RevealDividerDraggedShiftsTheMasksBetweenTheViews()
+		{
+			WriteImage("outside.png", 200, 100, (x, y) => RED);
+			WriteImage("inside.png", 200, 100, (x, y) => BLUE);
+			File.WriteAllText(Location.xmlsPath + "engine.xml", "<tabsDisplay><tabs>" +
+				"<tab><title>Outside</title><media><file>outside.png</file></media></tab>" +
+				"<tab><title>Inside</title><media><file>inside.png</file></media></tab></tabs></tabsDisplay>");
+			LoadedMedia media = Media("<media type=\"reveal\" width=\"200\" height=\"100\" reveal_x=\"100\" reveal_movable=\"true\"><file>engine.xml</file></media>");
+			Assert.True(Ready(media));
+			Host.RunFrames(2);
+			RawImage inside = media.GetComponentsInChildren<RawImage>().Single(image => image.name == "Interior View Mask");
+			Transform divider = media.GetComponentInChildren<LoadedMediaDriverRevealSlider>().transform;
+			float dividerX = divider.position.x, maskX = inside.uvRect.x;
+
+			Host.Drag(new Vector2(dividerX, 600f), new Vector2(dividerX - 100f, 600f));
+			Host.RunFrames(5);
+			Assert.InRange(divider.position.x, dividerX - 100f, dividerX - 50f);
+			Assert.True(inside.uvRect.x > maskX);
+		}
+
+		[Fact]
+		public void CollageShowsEachImageWithItsCaption()
+		{
+			WriteImage("red.png", 4, 4, (x, y) => RED);
+			WriteImage("blue.png", 4, 4, (x, y) => BLUE);
+			File.WriteAllText(Location.xmlsPath + "parts.xml", "<tabsDisplay><tabs>" +
+				"<tab><title>Casing</title><media><file>red.png</file></media></tab>" +
+				"<tab><title>Impeller</title><media><file>blue.png</file></media></tab></tabs></tabsDisplay>");
+			LoadedMedia media = Media("<media type=\"collage\" width=\"400\" height=\"200\"><file>parts.xml</file></media>");
+			Assert.True(Ready(media));
+
+			Assert.Equal(new[] { "red.png", "blue.png" }, media.GetComponentsInChildren<LoadedMedia>().Where(cell => cell != media).Select(cell => cell.xml.GetString("file")));
+			Assert.Equal(new[] { "Casing", "Impeller" }, media.GetComponentsInChildren<TextFieldBase>().Select(field => field.text).Where(text => text != ""));
+		}
+
+		[Fact]
+		public void ThreeDModelTheStandInCannotLoadShowsYellow()
+		{
+			Directory.CreateDirectory(Location.graphicsPath + "pump3d/win");
+			File.WriteAllBytes(Location.graphicsPath + "pump3d/win/pump3d", new byte[] { 1, 2, 3 });
+			LoadedMedia media = Media("<media type=\"3d\" width=\"100\" height=\"125\"><file>pump3d</file></media>");
+			Assert.True(Ready(media));
+
+			AssertColor(new Color32(255, 235, 4, 255), ((Texture2D)media.texture).GetPixel(10, 10), 1);
 		}
 
 		[Fact]
@@ -362,6 +464,26 @@ namespace Zalnonex.Platform.Tests.Media
 
 			Assert.Same(control, clicked);
 			Assert.Equal(3, clicked.idNumber);
+		}
+
+		[Fact]
+		public void MagnifierZoomsInOnAClickAndOutOnTheNext()
+		{
+			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
+			LoadedMedia media = Media("<media width=\"200\" height=\"100\"><file>machine.png</file><control type=\"magnifier\" shape=\"circle\" x=\"20\" y=\"10\" " +
+				"width=\"40\" height=\"40\" zoom_scale=\"2\" zoom_in_trigger=\"clicked\" zoom_out_trigger=\"clicked\" zoom_delay_time=\"0\" zoom_border_time=\"0.1\" zoom_time=\"0.1\" visibility=\"always\"/></media>");
+			Assert.True(Ready(media));
+			Host.Frame();
+			Transform zoom = media.GetComponentsInChildren<Transform>(true).Single(t => t.name == "Zoom Container");
+			Assert.Equal(0f, zoom.GetComponent<CanvasGroup>().alpha);
+
+			Host.Click(media.GetComponentInChildren<Control>().gameObject);
+			Host.RunFrames(30);
+			Assert.Equal(1f, zoom.GetComponent<CanvasGroup>().alpha);
+			Assert.True(zoom.localScale.x > 0f);
+			Host.Click(media.GetComponentInChildren<Control>().gameObject);
+			Host.RunFrames(30);
+			Assert.Equal(0f, zoom.GetComponent<CanvasGroup>().alpha);
 		}
 
 		[Fact]

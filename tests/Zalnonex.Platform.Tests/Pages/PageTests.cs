@@ -106,6 +106,89 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void BranchLinkUnderTheChromeOpensItsPopupAndVisitingEveryPartReleasesThePageTrap()
+		{
+			Boot();
+			Page page = LoadPage("<page><title>Energy</title><TB><text>Open each branch.</text></TB><branch><title>Electrical</title>"
+				+ "<content><TB><text>Open the switch.</text></TB></content><content><TB><text>Test the circuit.</text></TB></content></branch>"
+				+ "<branch><title>Stored</title><content><TB><text>Bleed the lines.</text></TB></content></branch></page>");
+			page.transform.SetAsFirstSibling(); // under the main chrome and its full-screen frame, as Main's page is
+			_run.main.GetComponentInChildren<FrameMain>().visible = true;
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+
+			bool PartShown(string text) => Host.RunUntil(() => MainRun.Shows(text) && _run.main.GetComponentInChildren<PageBranchPopup>().GetComponentInChildren<Page>().trapReleased);
+			MainRun.Click("Electrical");
+			Assert.True(PartShown("Open the switch."));
+			MainRun.Press(_run.main.GetComponentInChildren<PageBranchPopup>(), "close"); // part 2 not seen: the trap window
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() != null));
+			_run.main.GetComponentInChildren<TrapWindow>().DoSimulatedOnReturn();
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() == null));
+			MainRun.Press(_run.main.GetComponentInChildren<PageBranchPopup>(), "forward");
+			Assert.True(PartShown("Test the circuit."));
+			MainRun.Press(_run.main.GetComponentInChildren<PageBranchPopup>(), "close");
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchPopup>() == null));
+			Assert.False(page.trapReleased);
+
+			MainRun.Click("Stored");
+			Assert.True(PartShown("Bleed the lines."));
+			Host.Key(KeyCode.Return);
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
+		public void HoveringABranchLinkHighlightsTheMediaControlOfItsBranch()
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", 1, 2, false, false, false); // the sample course's page with branch links and controls
+			Page page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			Assert.False(MainRun.Shows("Casing")); // the caption of branch 1's control
+
+			PageContentObjects.BranchLink link = Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), item => item.branchNumber == 1);
+			Host.MoveMouse(link.rectText.center);
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Casing")));
+			Host.MoveMouse(Vector2.zero);
+			Assert.True(Host.RunUntil(() => !MainRun.Shows("Casing")));
+		}
+
+		[Fact]
+		public void ZoompopLinkHoveredZoomsInThenShowsItsBranchInABubbleThatGoesAsItZoomsOut()
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", 1, 7, false, false, false); // the sample course's zoompop page
+			Page page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+
+			Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == 1).rectText.center);
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchZonepopPopup>() != null && MainRun.Shows("The casing is cast iron.")));
+			Host.MoveMouse(Vector2.zero);
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchZonepopPopup>() == null));
+		}
+
+		[Fact]
+		public void PicflipLinkHoveredShowsItsBranchPictureAndChoosingEachReleasesThePageTrap()
+		{
+			Boot();
+			Directory.CreateDirectory(_run.course + "graphics");
+			File.WriteAllBytes(_run.course + "graphics/valve.png", new Texture2D(8, 8).EncodeToPNG());
+			string media = "<media width=\"240\" height=\"160\"><file>valve.png</file></media>";
+			Page page = LoadPage("<page interaction_type=\"picflip\" list_type=\"post_list\"><title>Valve</title><TB><text>Select each state.</text></TB>" + media
+				+ "<branch><title>Shut</title>" + media + "</branch><branch><title>Flowing</title>" + media + "</branch></page>");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			bool Flipped(string title) => Array.Exists(page.GetComponentsInChildren<PageContentObjects.LoadedMedia>(), image => image.visible && image.xml.ParentNode.SelectSingleNode("title")?.InnerText == title);
+			Assert.False(Flipped("Shut"));
+
+			Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == 1).rectText.center);
+			Assert.True(Host.RunUntil(() => Flipped("Shut")));
+			MainRun.Click("Shut");
+			Assert.False(page.trapReleased);
+			MainRun.Click("Flowing");
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
 		public void InlineQuestionAnsweredWrongThenRightReleasesThePageTrap()
 		{
 			Boot();
@@ -133,6 +216,26 @@ namespace Zalnonex.Platform.Tests.Pages
 			Assert.False(page.trapReleased);
 			Answer("Gate valve");
 			Assert.True(Host.RunUntil(() => MainRun.Shows("Gate valves isolate lines.") && page.trapReleased));
+		}
+
+		[Fact]
+		public void TrappedPageShowsItsInstructionsWhichTheIconHidesAndAsksBeforeLeaving()
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", 1, 4, false, false, false); // the sample course's inline question
+			Page page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Choose an answer.")));
+
+			InteractionTrapping.InteractionIcon icon = page.GetComponentInChildren<InteractionTrapping.InteractionIcon>();
+			Host.Click(Array.Find(icon.GetComponentsInChildren<RectTransform>(), item => item.name == "Icon").gameObject);
+			Assert.True(Host.RunUntil(() => !MainRun.Shows("Choose an answer.")));
+
+			MainRun.Press(_run.Get<FrameMain>("_frameMainComponent"), "forward");
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() != null));
+			_run.main.GetComponentInChildren<TrapWindow>().DoSimulatedOnReturn();
+			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() == null));
+			Assert.True(MainRun.Shows("Which device keeps a switch from being turned on?")); // still on the page
 		}
 
 		[Fact]

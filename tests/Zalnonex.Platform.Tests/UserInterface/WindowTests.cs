@@ -9,6 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.TextField;
+using Zalnonex.Platform.UserInterface;
 using Zalnonex.Platform.UserInterface.Buttons;
 using Zalnonex.Platform.UserInterface.InputEventProcessors;
 using Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl;
@@ -145,6 +146,88 @@ namespace Zalnonex.Platform.Tests.UserInterface
 			Host.Key(KeyCode.Return);
 			Host.RunFrames(3);
 			Assert.Equal("cancel ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
+		public void EarlyAccessWindowShowsItsNoticeAndOkCallsBack()
+		{
+			_main.ShowEarlyAccessWindow(_theme, target => _calls += "ok ");
+			Host.RunFrames(5);
+			Assert.Contains("This content is an early access version", Host.DescribeScreen());
+			Host.Click(Button("Ok"));
+			Host.RunFrames(3);
+			Assert.Equal("ok ", _calls);
+			Assert.Null(Window.GetFocusedWindow());
+		}
+
+		[Fact]
+		public void AccessibilitySettingsWindowAppliesTheSliderValuesOnOkOnly()
+		{
+			AccessibilitySettingsWindow Open()
+			{
+				var window = new GameObject("Settings").AddComponent<AccessibilitySettingsWindow>();
+				window.transform.SetParent(_main.transform, false);
+				window.fullThemeXml = _theme;
+				window.localThemeXml = _theme.SelectSingleNode("accessibility/settings_window");
+				window.OnOk += target => _calls += "ok ";
+				window.OnCancel += target => _calls += "cancel ";
+				Host.RunFrames(5);
+				Host.Click(((RectTransform)window.GetComponentInChildren<SliderControl>().transform).GetWorldRect().center + new Vector2(370f, 0f));
+				Host.RunFrames(3);
+				return window;
+			}
+			try
+			{
+				Open();
+				Host.Click(Button("Cancel"));
+				Host.RunFrames(3);
+				Assert.Equal(0, TextFieldBase.scaleSetting);
+				AccessibilitySettingsWindow window = Open();
+				Host.Click(Button("Ok"));
+				Host.RunFrames(3);
+				Assert.Equal(TextFieldBase.maximumScaleSettingValue, TextFieldBase.scaleSetting);
+				Assert.True(window.settingsChanged);
+				Assert.Equal("cancel ok ", _calls);
+			}
+			finally { TextFieldBase.scaleSetting = 0; }
+		}
+
+		[Fact]
+		public void CounterWindowShowsItsHeaderAndCount()
+		{
+			var counter = new GameObject("Counter").AddComponent<CounterWindow>();
+			counter.transform.SetParent(_main.transform, false);
+			counter.fullThemeXml = _theme;
+			counter.localThemeXml = _theme.SelectSingleNode("template_component/content/classification_page/question_counter");
+			Host.RunFrames(3);
+			counter.count = 4;
+			Assert.Equal(new[] { "Items left", "4" }, counter.GetComponentsInChildren<TextFieldBase>().Select(field => field.text));
+		}
+
+		[Fact]
+		public void MediaWindowShowsItsMediaAndCloses()
+		{
+			var media = new GameObject("Media").AddComponent<Zalnonex.Platform.PageContentObjects.LoadedMedia>();
+			media.fullThemeXml = _theme;
+			media.localThemeXml = _theme.SelectSingleNode("template_component/content/graphic");
+			media.xml = XmlNodeExtensions.Create("<media type=\"blank\" color=\"0xFFFFFF\" width=\"100\" height=\"50\"/>");
+			media.graphicsPath = media.xmlsPath = "";
+			media.startVisible = true;
+			media.OnReadyToDisplay += target => target.Display();
+			var window = new GameObject("Media Window").AddComponent<MediaWindow>();
+			window.transform.SetParent(_main.transform, false);
+			window.fullThemeXml = _theme;
+			window.localThemeXml = _theme.SelectSingleNode("template_component/media_window");
+			window.loadedMedia = media;
+			window.OnDismissed += target => _calls += "closed ";
+			Host.RunFrames(10);
+			Assert.Same(window, media.GetComponentInParent<MediaWindow>());
+			Assert.True(((RectTransform)media.transform).GetWorldRect().width > 100f);
+
+			Host.Click(Button("Close"));
+			Host.RunFrames(3);
+			Assert.Equal("closed ", _calls);
 			Assert.Null(Window.GetFocusedWindow());
 		}
 

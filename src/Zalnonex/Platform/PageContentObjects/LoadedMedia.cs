@@ -71,6 +71,12 @@ namespace Zalnonex.Platform.PageContentObjects
         private event Action<Control> _onControlExitBranch;
         public event Action<Control> OnControlExitBranch { add { _onControlExitBranch += value; } remove { _onControlExitBranch -= value; } }
 
+        private event Action<XmlNode, Rect> _onRequestZoompopOpen;
+        public event Action<XmlNode, Rect> OnRequestZoompopOpen { add { _onRequestZoompopOpen += value; } remove { _onRequestZoompopOpen -= value; } }
+
+        private event Action _onRequestZoompopClose;
+        public event Action OnRequestZoompopClose { add { _onRequestZoompopClose += value; } remove { _onRequestZoompopClose -= value; } }
+
         private event Action<Control> _onControlClickHotspot;
         public event Action<Control> OnControlClickHotspot { add { _onControlClickHotspot += value; } remove { _onControlClickHotspot -= value; } }
 
@@ -367,11 +373,9 @@ namespace Zalnonex.Platform.PageContentObjects
             {
                 LoadedMediaDriverZoompan zoompan = gameObject.AddComponent<LoadedMediaDriverZoompan>();
                 zoompan.isZoompop = interactionType == PageInteractionTypeValue.ZOOM_POP;
+                zoompan.OnRequestZoompopOpen += (branch, targetRectangle) => _onRequestZoompopOpen?.Invoke(branch, targetRectangle);
+                zoompan.OnRequestZoompopClose += () => _onRequestZoompopClose?.Invoke();
                 Inject(zoompan, localThemeXml.SelectSingleNode("zoompan"));
-            }
-            if (LoadedMediaDriverFocusZoom.HasFocusControl(xml))
-            {
-                Inject(gameObject.AddComponent<LoadedMediaDriverFocusZoom>(), localThemeXml);
             }
         }
 
@@ -430,6 +434,10 @@ namespace Zalnonex.Platform.PageContentObjects
             string type = xml.GetString("@type");
             string file = xml.GetString("file");
 
+            if (xml.ParentNode != null && xml.ParentNode.GetInteractionType().IsFlipType() && GetComponentInParent<LoadedMediaDriverPicflip>() == null)
+            {
+                return gameObject.AddComponent<LoadedMediaDriverPicflip>();
+            }
             if (file == LoadedMediaDriverPlaceholder.PLACEHOLDER_FILE_NAME || file.StartsWith(LoadedMediaDriverPlaceholder.PLACEHOLDER_PREFIX))
             {
                 return gameObject.AddComponent<LoadedMediaDriverPlaceholder>();
@@ -494,7 +502,7 @@ namespace Zalnonex.Platform.PageContentObjects
         {
             driver.fullThemeXml = fullThemeXml;
             driver.localThemeXml = driverThemeXml != null ? driverThemeXml : localThemeXml;
-            driver.xml = xml;
+            driver.xml = driver is LoadedMediaDriverPicflip ? xml.ParentNode : xml;
             driver.graphicsPath = _graphicsPath;
             driver.xmlsPath = _xmlsPath;
             driver.container = _container;
@@ -508,6 +516,10 @@ namespace Zalnonex.Platform.PageContentObjects
             _containerRawImageComponent.texture = _texture;
             if (!_ready)
             {
+                if (LoadedMediaDriverFocusZoom.HasFocusControl(xml))
+                {
+                    Inject(gameObject.AddComponent<LoadedMediaDriverFocusZoom>(), localThemeXml); // it sizes its zoom from the texture
+                }
                 OnReadyToShow();
             }
         }
@@ -823,6 +835,7 @@ namespace Zalnonex.Platform.PageContentObjects
         public void AddToScaledContainer(GameObject item)
         {
             item.transform.SetParent(_scaledContainer.transform, false);
+            gameObject.AddOrGetComponent<UserInterface.InputEventProcessors.KeyboardControl.KeyboardNavigationIgnorer>(); // a click on an item in the picture focuses the item, not the picture
         }
 
         // The scaled container sits at the top left corner of the texture; one of its units is one XML unit of the media.
