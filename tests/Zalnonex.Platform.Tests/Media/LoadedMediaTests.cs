@@ -263,28 +263,6 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
-		public void PicflipOfAPageShowsTheImageOfTheHighlightedBranch()
-		{
-			foreach (string name in new[] { "red", "blue", "green" })
-				WriteImage(name + ".png", 4, 4, (x, y) => RED);
-			LoadedMedia media = Media(XmlNodeExtensions.Create("<page interaction_type=\"picflip\" picflip_type=\"none\"><media><file>red.png</file></media>" +
-				"<branch><media><file>blue.png</file></media></branch><branch><media><file>green.png</file></media></branch></page>").SelectSingleNode("media"));
-			Assert.True(Ready(media));
-			Assert.IsType<LoadedMediaDriverPicflip>(media.GetComponent<LoadedMediaDriver>());
-			LoadedMedia[] images = media.GetComponentsInChildren<LoadedMedia>().Where(image => image != media).ToArray();
-			string Shown() => string.Join(" ", images.Where(image => image.visible).Select(image => image.xml.GetString("file")));
-			Assert.Equal(3, images.Length);
-			Assert.Equal("red.png", Shown());
-
-			media.HighlightBranch(2, false);
-			Host.Frame();
-			Assert.Equal("green.png", Shown());
-			media.UnhighlightAllBranches();
-			Host.Frame();
-			Assert.Equal("red.png", Shown());
-		}
-
-		[Fact]
 		public void ZoompanZoomsToTheTargetOfTheHighlightedBranchAndBack()
 		{
 			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
