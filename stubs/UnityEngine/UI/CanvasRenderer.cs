@@ -14,12 +14,10 @@ namespace UnityEngine
 		internal readonly List<int> _indices = new List<int>();
 
 		public bool cull { get; set; }
-		public bool cullTransparentMesh { get; set; }
 
 		public void SetColor(Color color) => _color = color;
 		public Color GetColor() => _color;
 		public void SetAlpha(float alpha) => _color.a = alpha;
-		public float GetAlpha() => _color.a;
 
 		public int materialCount
 		{
@@ -31,7 +29,6 @@ namespace UnityEngine
 			if (index >= _materials.Length) materialCount = index + 1;
 			_materials[index] = material;
 		}
-		public Material GetMaterial(int index = 0) => index < _materials.Length ? _materials[index] : null;
 		public void SetTexture(Texture texture) => _texture = texture;
 
 		public void Clear()

@@ -154,19 +154,10 @@ namespace UnityEngine.UI
 		//------------------------- Colour tweens (applied at once)
 
 		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-			=> CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
-
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
 		{
-			if (!useRGB && !useAlpha) return;
-			Color current = canvasRenderer.GetColor();
-			if (!useRGB) { targetColor.r = current.r; targetColor.g = current.g; targetColor.b = current.b; }
-			if (!useAlpha) targetColor.a = current.a;
+			if (!useAlpha) targetColor.a = canvasRenderer.GetColor().a;
 			canvasRenderer.SetColor(targetColor);
 		}
-
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-			=> CrossFadeColor(new Color(1f, 1f, 1f, alpha), duration, ignoreTimeScale, true, false);
 
 		//------------------------- Raycast
 

@@ -10,12 +10,9 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public partial class GraphicRaycaster : BaseRaycaster
 	{
-		public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-
 		protected GraphicRaycaster() { }
 
 		public bool ignoreReversedGraphics { get; set; } = true;
-		public BlockingObjects blockingObjects { get; set; } = BlockingObjects.None;
 
 		Canvas canvas => GetComponent<Canvas>();
 

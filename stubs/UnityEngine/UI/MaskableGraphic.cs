@@ -24,7 +24,6 @@ namespace UnityEngine.UI
 
 		// The clipping pass runs every frame (Clipping.Perform).
 		public virtual void RecalculateClipping() { }
-		public virtual void RecalculateMasking() => SetMaterialDirty();
 
 		// Sets the renderer's cull flag; on a change, tells the listeners and, when shown again, rebuilds.
 		internal void SetCulled(bool cull)

@@ -39,12 +39,8 @@ namespace UnityEngine.UI
 		public bool vertical { get => m_Vertical; set => m_Vertical = value; }
 		public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
 		public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-		public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-		public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
 		public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
-		public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set { m_HorizontalScrollbarVisibility = value; SetDirty(); } }
 		public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set { m_VerticalScrollbarVisibility = value; SetDirty(); } }
-		public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set { m_HorizontalScrollbarSpacing = value; SetDirty(); } }
 		public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set { m_VerticalScrollbarSpacing = value; SetDirty(); } }
 		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 		public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
@@ -122,8 +118,6 @@ namespace UnityEngine.UI
 			m_Content.anchoredPosition = position;
 			UpdateBounds();
 		}
-
-		public virtual void StopMovement() => m_Velocity = Vector2.zero;
 
 		//------------------------- Bounds
 

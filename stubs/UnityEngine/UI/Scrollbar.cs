@@ -1,4 +1,4 @@
-// Stand-in for Unity: Scrollbar. value (0..1, in numberOfSteps steps when set) and size (0..1) place the handle by
+// Stand-in for Unity: Scrollbar. value (0..1) and size (0..1) place the handle by
 // its anchors inside its parent rect along the direction; dragging the handle, or pressing the track beside it
 // (one page towards the pointer), changes the value and raises onValueChanged.
 using UnityEngine.Events;
@@ -15,7 +15,6 @@ namespace UnityEngine.UI
 		[SerializeField] RectTransform m_HandleRect;
 		[SerializeField] Direction m_Direction = Direction.LeftToRight;
 		[SerializeField] float m_Value, m_Size = 0.2f;
-		[SerializeField] int m_NumberOfSteps;
 		[SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
 		Vector2 m_Offset;
 
@@ -24,19 +23,9 @@ namespace UnityEngine.UI
 		public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
 		public Direction direction { get => m_Direction; set { m_Direction = value; UpdateVisuals(); } }
 		public float size { get => m_Size; set { m_Size = Mathf.Clamp01(value); UpdateVisuals(); } }
-		public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value); UpdateVisuals(); } }
 		public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-		public float value
-		{
-			get
-			{
-				float v = m_Value;
-				if (m_NumberOfSteps > 1) v = (float)System.Math.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-				return v;
-			}
-			set => Set(value);
-		}
+		public float value { get => m_Value; set => Set(value); }
 
 		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 

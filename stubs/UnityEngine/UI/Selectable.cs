@@ -8,23 +8,20 @@ namespace UnityEngine.UI
 	public struct ColorBlock
 	{
 		public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-		public float colorMultiplier, fadeDuration;
+		public float colorMultiplier;
 
 		public static ColorBlock defaultColorBlock => new ColorBlock
 		{
 			normalColor = new Color32(255, 255, 255, 255), highlightedColor = new Color32(245, 245, 245, 255),
 			pressedColor = new Color32(200, 200, 200, 255), selectedColor = new Color32(245, 245, 245, 255),
-			disabledColor = new Color32(200, 200, 200, 128), colorMultiplier = 1f, fadeDuration = 0.1f,
+			disabledColor = new Color32(200, 200, 200, 128), colorMultiplier = 1f,
 		};
 	}
 
 	[DisallowMultipleComponent]
 	public partial class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
 	{
-		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
-
 		[SerializeField] bool m_Interactable = true;
-		[SerializeField] Transition m_Transition = Transition.ColorTint;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 		[SerializeField] Graphic m_TargetGraphic;
 		bool m_GroupsAllowInteraction = true, m_Pointer, m_Pressed, m_Selected;
@@ -32,8 +29,6 @@ namespace UnityEngine.UI
 		protected Selectable() { }
 
 		public bool interactable { get => m_Interactable; set { if (m_Interactable == value) return; m_Interactable = value; if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject) EventSystem.current.SetSelectedGameObject(null); UpdateState(); } }
-		public Transition transition { get => m_Transition; set { m_Transition = value; UpdateState(); } }
-		public ColorBlock colors { get => m_Colors; set { m_Colors = value; UpdateState(); } }
 		public Graphic targetGraphic { get => m_TargetGraphic; set { m_TargetGraphic = value; UpdateState(); } }
 
 		public virtual bool IsInteractable() => m_GroupsAllowInteraction && m_Interactable;
@@ -58,7 +53,7 @@ namespace UnityEngine.UI
 
 		void UpdateState()
 		{
-			if (m_Transition != Transition.ColorTint || m_TargetGraphic == null) return;
+			if (m_TargetGraphic == null) return;
 			Color c = !IsInteractable() ? m_Colors.disabledColor : m_Pressed ? m_Colors.pressedColor : m_Pointer ? m_Colors.highlightedColor
 				: m_Selected ? m_Colors.selectedColor : m_Colors.normalColor;
 			m_TargetGraphic.CrossFadeColor(c * m_Colors.colorMultiplier, 0f, true, true);

@@ -31,7 +31,6 @@ namespace UnityEngine.UI
 		public VertexHelper() { }
 
 		public int currentVertCount => _verts.Count;
-		public int currentIndexCount => _indices.Count;
 
 		public void Clear()
 		{
@@ -40,9 +39,6 @@ namespace UnityEngine.UI
 		}
 
 		public void Dispose() => Clear();
-
-		public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = _verts[i];
-		public void SetUIVertex(UIVertex vertex, int i) => _verts[i] = vertex;
 
 		public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent)
 			=> _verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, uv2 = uv2, uv3 = uv3, normal = normal, tangent = tangent });
@@ -60,20 +56,6 @@ namespace UnityEngine.UI
 			_indices.Add(idx0);
 			_indices.Add(idx1);
 			_indices.Add(idx2);
-		}
-
-		public void AddUIVertexQuad(UIVertex[] verts)
-		{
-			int start = currentVertCount;
-			for (int i = 0; i < 4; i++) AddVert(verts[i]);
-			AddTriangle(start, start + 1, start + 2);
-			AddTriangle(start + 2, start + 3, start);
-		}
-
-		public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-		{
-			if (verts != null) _verts.AddRange(verts);
-			if (indices != null) _indices.AddRange(indices);
 		}
 
 		public void AddUIVertexTriangleStream(List<UIVertex> verts)
