@@ -2,11 +2,10 @@
 // for a password; the placeholder shows while the text is empty). Selecting it (a click, Select(),
 // ActivateInputField) focuses it: onFocusSelectAll selects everything, otherwise the caret goes to the end.
 // While it is focused and the EventSystem's selected object, the key events the host delivers are typed into
-// it: characters pass readOnly, characterLimit, onValidateInput or the content type's validation (integer,
+// it: characters pass readOnly, onValidateInput or the content type's validation (integer,
 // decimal, alphanumeric, name, e-mail, pin) and replace the selection; Backspace/Delete, Left/Right (Shift
-// extends the selection), Home/End, Ctrl+A; Enter submits a single-line field (onSubmit, then onEndEdit) or
-// adds a line; Escape ends the edit (restoring the text when restoreOriginalTextOnEscape). Deselecting ends the
-// edit (onEndEdit, onDeselect).
+// extends the selection), Up/Down, Home/End, Ctrl+A; Enter ends the edit of the (single-line) field; Escape ends
+// it restoring the text. Deselecting ends the edit.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -19,11 +18,8 @@ namespace TMPro
 	{
 		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 		public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
-		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 		public class OnChangeEvent : UnityEvent<string> { }
-		public class SubmitEvent : UnityEvent<string> { }
-		public class SelectionEvent : UnityEvent<string> { }
 
 		string _text = "", _originalText = "";
 		ContentType _contentType;
@@ -33,19 +29,11 @@ namespace TMPro
 
 		public RectTransform textViewport { get; set; }
 		public CharacterValidation characterValidation { get; set; }
-		public LineType lineType { get; set; }
-		public int characterLimit { get; set; }
 		public bool readOnly { get; set; }
 		public bool onFocusSelectAll { get; set; } = true;
-		public bool restoreOriginalTextOnEscape { get; set; } = true;
-		public char asteriskChar { get; set; } = '*';
 		public bool isFocused { get; private set; }
 		public OnValidateInput onValidateInput { get; set; }
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-		public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-		public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
 
 		public TMP_Text textComponent { get => _textComponent; set { _textComponent = value; UpdateLabel(); } }
 		public Graphic placeholder { get => _placeholder; set { _placeholder = value; UpdateLabel(); } }
@@ -57,16 +45,6 @@ namespace TMPro
 			{
 				if (_textComponent != null) _textComponent.font = value;
 				if (_placeholder is TMP_Text p) p.font = value;
-			}
-		}
-
-		public float pointSize
-		{
-			get => _textComponent != null ? _textComponent.fontSize : 0f;
-			set
-			{
-				if (_textComponent != null) _textComponent.fontSize = value;
-				if (_placeholder is TMP_Text p) p.fontSize = value;
 			}
 		}
 
@@ -86,7 +64,6 @@ namespace TMPro
 					case ContentType.EmailAddress: characterValidation = CharacterValidation.EmailAddress; break;
 					case ContentType.Pin: characterValidation = CharacterValidation.Digit; break;
 				}
-				if (value != ContentType.Standard && value != ContentType.Autocorrected && value != ContentType.Custom) lineType = LineType.SingleLine;
 				UpdateLabel();
 			}
 		}
@@ -100,7 +77,6 @@ namespace TMPro
 		void SetText(string value)
 		{
 			value ??= "";
-			if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
 			if (value == _text) return;
 			_text = value;
 			_anchor = Mathf.Min(_anchor, _text.Length);
@@ -111,7 +87,6 @@ namespace TMPro
 
 		//------------------------- Caret and selection (string positions)
 
-		public int caretPosition { get => _focus; set => _anchor = _focus = Mathf.Clamp(value, 0, _text.Length); }
 		public int selectionAnchorPosition { get => _anchor; set => _anchor = Mathf.Clamp(value, 0, _text.Length); }
 		public int selectionFocusPosition { get => _focus; set => _focus = Mathf.Clamp(value, 0, _text.Length); }
 
@@ -131,13 +106,11 @@ namespace TMPro
 			if (!isFocused) return;
 			isFocused = false;
 			if (clearSelection) _anchor = _focus;
-			onEndEdit.Invoke(_text);
 		}
 
 		public override void OnSelect(BaseEventData eventData)
 		{
 			base.OnSelect(eventData);
-			onSelect.Invoke(_text);
 			ActivateInputField();
 		}
 
@@ -145,7 +118,6 @@ namespace TMPro
 		{
 			DeactivateInputField();
 			base.OnDeselect(eventData);
-			onDeselect.Invoke(_text);
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData)
@@ -186,19 +158,14 @@ namespace TMPro
 				case KeyCode.DownArrow: Move(LineNeighbour(1), e.shift); return;
 				case KeyCode.A when ctrl: _anchor = 0; _focus = _text.Length; return;
 				case KeyCode.Escape:
-					if (restoreOriginalTextOnEscape) text = _originalText;
+					text = _originalText;
 					DeactivateInputField();
 					return;
 				case KeyCode.Return: case KeyCode.KeypadEnter:
-					if (lineType == LineType.MultiLineNewline) { Append('\n'); return; }
-					onSubmit.Invoke(_text);
 					DeactivateInputField();
 					return;
 			}
-			char c = e.character;
-			if (c == '\n' || c == '\r') return;
-			if (c == '\t' && lineType == LineType.SingleLine) return;
-			if (c != '\0' && !ctrl && (c >= ' ' || c == '\t')) Append(c);
+			if (!ctrl && e.character >= ' ') Append(e.character);
 		}
 
 		void Move(int position, bool extend)
@@ -243,7 +210,6 @@ namespace TMPro
 		{
 			if (readOnly) return;
 			int start = Mathf.Min(_anchor, _focus), end = Mathf.Max(_anchor, _focus);
-			if (characterLimit > 0 && _text.Length - (end - start) >= characterLimit) return;
 			string remaining = _text.Substring(0, start) + _text.Substring(end);
 			c = onValidateInput != null ? onValidateInput(remaining, start, c) : Validate(remaining, start, c);
 			if (c == '\0') return;
@@ -291,12 +257,10 @@ namespace TMPro
 
 		//------------------------- Display
 
-		public void ForceLabelUpdate() => UpdateLabel();
-
 		void UpdateLabel()
 		{
 			if (_textComponent != null)
-				_textComponent.text = _contentType == ContentType.Password ? new string(asteriskChar, _text.Length) : _text;
+				_textComponent.text = _contentType == ContentType.Password ? new string('*', _text.Length) : _text;
 			if (_placeholder != null) _placeholder.enabled = _text.Length == 0;
 		}
 	}

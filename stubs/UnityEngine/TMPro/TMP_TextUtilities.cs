@@ -27,33 +27,5 @@ namespace TMPro
 			}
 			return nearest;
 		}
-
-		// The visible character whose box (ascender to descender, origin to advance) contains the point, or -1.
-		public static int FindIntersectingCharacter(TMP_Text text, Vector3 position, Camera camera, bool visibleOnly)
-		{
-			Vector3 p = Local(text, position);
-			TMP_TextInfo info = text.textInfo;
-			for (int i = 0; i < info.characterCount; i++)
-			{
-				TMP_CharacterInfo c = info.characterInfo[i];
-				if ((visibleOnly && !c.isVisible) || c.character == '\n') continue;
-				if (p.x >= c.origin.x && p.x <= Mathf.Max(c.xAdvance, c.topRight.x) && p.y >= c.descender && p.y <= c.ascender) return i;
-			}
-			return -1;
-		}
-
-		// The link whose characters contain the point, or -1.
-		public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera)
-		{
-			int character = FindIntersectingCharacter(text, position, camera, false);
-			if (character < 0) return -1;
-			TMP_TextInfo info = text.textInfo;
-			for (int l = 0; l < info.linkCount; l++)
-			{
-				TMP_LinkInfo link = info.linkInfo[l];
-				if (character >= link.linkTextfirstCharacterIndex && character < link.linkTextfirstCharacterIndex + link.linkTextLength) return l;
-			}
-			return -1;
-		}
 	}
 }
