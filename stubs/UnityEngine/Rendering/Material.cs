@@ -1,5 +1,5 @@
 // Stand-in for Unity: Material and Shader. No shader runs here: a Material keeps its shader, its property values
-// (floats, ints, colours, vectors, textures, by name) and its enabled keywords, so what the program sets can be
+// (floats, ints, colours, textures, by name), so what the program sets can be
 // read back. Shader.Find returns the shader of that name (one object per name).
 using System.Collections.Generic;
 
@@ -23,9 +23,7 @@ namespace UnityEngine
 		readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
 		readonly Dictionary<string, int> _ints = new Dictionary<string, int>();
 		readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-		readonly Dictionary<string, Vector4> _vectors = new Dictionary<string, Vector4>();
 		readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
-		readonly HashSet<string> _keywords = new HashSet<string>();
 
 		public Material(Shader shader)
 		{
@@ -40,9 +38,7 @@ namespace UnityEngine
 			_floats = new Dictionary<string, float>(source._floats);
 			_ints = new Dictionary<string, int>(source._ints);
 			_colors = new Dictionary<string, Color>(source._colors);
-			_vectors = new Dictionary<string, Vector4>(source._vectors);
 			_textures = new Dictionary<string, Texture>(source._textures);
-			_keywords = new HashSet<string>(source._keywords);
 		}
 
 		public Shader shader { get; set; }
@@ -54,17 +50,8 @@ namespace UnityEngine
 		public void SetInt(string name, int value) => _ints[name] = value;
 		public int GetInt(string name) => _ints.TryGetValue(name, out int v) ? v : (int)GetFloat(name);
 		public void SetColor(string name, Color value) => _colors[name] = value;
-		public Color GetColor(string name) => _colors.TryGetValue(name, out Color v) ? v : _vectors.TryGetValue(name, out Vector4 w) ? (Color)w : Color.white;
-		public void SetVector(string name, Vector4 value) => _vectors[name] = value;
-		public Vector4 GetVector(string name) => _vectors.TryGetValue(name, out Vector4 v) ? v : _colors.TryGetValue(name, out Color c) ? (Vector4)c : default;
+		public Color GetColor(string name) => _colors.TryGetValue(name, out Color v) ? v : Color.white;
 		public void SetTexture(string name, Texture value) => _textures[name] = value;
 		public Texture GetTexture(string name) => _textures.TryGetValue(name, out Texture t) ? t : null;
-
-		// Without shader source, a property exists once a value was set for it.
-		public bool HasProperty(string name) => _floats.ContainsKey(name) || _ints.ContainsKey(name) || _colors.ContainsKey(name)
-			|| _vectors.ContainsKey(name) || _textures.ContainsKey(name);
-
-		public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-		public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
 	}
 }

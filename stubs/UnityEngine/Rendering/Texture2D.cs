@@ -25,7 +25,6 @@ namespace UnityEngine
 		}
 
 		public TextureFormat format => _format;
-		public bool isReadable => true;
 		public int mipmapCount => _mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(_width, _height)), 2)) : 1;
 
 		static Texture2D s_white;
