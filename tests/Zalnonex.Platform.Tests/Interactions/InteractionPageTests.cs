@@ -62,6 +62,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 		static bool Shows(string text) => Host.DescribeScreen().Contains(text);
 
 		static Vector2 Centre(Component item) => ((RectTransform)item.transform).GetWorldRect().center;
+		static bool Marked(StepSequenceItem item) => item.transform.Find("Check Mark").gameObject.activeSelf || item.transform.Find("X Mark").gameObject.activeSelf;
 
 		//------------------------- Drag and drop
 
@@ -231,7 +232,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.False(page.trapReleased);
 
 			MainRun.Click("Check answers");
-			Assert.True(items.TrueForAll(item => item.marked && item.isInCorrectPlace));
+			Assert.True(items.TrueForAll(item => Marked(item) && item.isInCorrectPlace));
 			Host.RunFrames(35, 0.1f); // the text gives way to the media (3 s), then the steps are played back one after another
 			Assert.Equal(new List<int> { 0 }, items.FindAll(item => item.alpha == 1f).ConvertAll(item => item.sequenceOrder));
 			Assert.False(page.trapReleased);
@@ -259,12 +260,12 @@ namespace Zalnonex.Platform.Tests.Interactions
 			MoveToTop(1); // 1, 2, 0: every step out of place
 
 			MainRun.Click("Check answers");
-			Assert.True(items.TrueForAll(item => item.marked && !item.isInCorrectPlace));
+			Assert.True(items.TrueForAll(item => Marked(item) && !item.isInCorrectPlace));
 			Host.RunFrames(120);
 			Assert.False(page.trapReleased);
 
 			MoveToTop(0);
-			Assert.True(items.TrueForAll(item => !item.marked && item.isInCorrectPlace)); // moving a step clears the marks
+			Assert.True(items.TrueForAll(item => !Marked(item) && item.isInCorrectPlace)); // moving a step clears the marks
 		}
 
 		//------------------------- Steps page

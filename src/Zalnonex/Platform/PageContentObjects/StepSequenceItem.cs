@@ -67,11 +67,6 @@ namespace Zalnonex.Platform.PageContentObjects
 			}
 		}
 
-		public bool marked
-		{
-			get { return _checkMark.activeSelf || _xMark.activeSelf; }
-		}
-
 		//-------------------------
 		protected override void Awake()
 		{
