@@ -1,31 +1,18 @@
-// Stand-in for Unity: the data passed with EventSystem events: BaseEventData (used flag, the selection),
+// Stand-in for Unity: the data passed with EventSystem events: BaseEventData (the used flag),
 // PointerEventData (one pointer button's state: position, press, drag, hover, raycasts) and RaycastResult.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-	public abstract class AbstractEventData
+	public class BaseEventData
 	{
-		protected bool m_Used;
+		bool m_Used;
+
+		public BaseEventData(EventSystem eventSystem) { }
 
 		public virtual void Reset() => m_Used = false;
 		public virtual void Use() => m_Used = true;
 		public virtual bool used => m_Used;
-	}
-
-	public class BaseEventData : AbstractEventData
-	{
-		readonly EventSystem m_EventSystem;
-
-		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-
-		public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
-
-		public GameObject selectedObject
-		{
-			get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-			set => m_EventSystem?.SetSelectedGameObject(value, this);
-		}
 	}
 
 	public struct RaycastResult
@@ -37,70 +24,38 @@ namespace UnityEngine.EventSystems
 		public float distance;
 		public float index;
 		public int depth;
-		public int sortingLayer;
 		public int sortingOrder;
 		public Vector3 worldPosition;
 		public Vector3 worldNormal;
 		public Vector2 screenPosition;
-		public int displayIndex;
-
-		public bool isValid => module != null && gameObject != null;
-
-		public void Clear() => this = default;
-
-		public override string ToString() => isValid ? "Name: " + gameObject + "\nmodule: " + module + "\ndistance: " + distance + "\ndepth: " + depth : "";
 	}
 
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-		public enum FramePressState { Pressed = 0, Released = 1, PressedAndReleased = 2, NotChanged = 3 }
-
-		GameObject m_PointerPress;
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
 		public GameObject pointerEnter { get; set; }
-		public GameObject lastPress { get; private set; }
-		public GameObject rawPointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
 		public GameObject pointerClick { get; set; }
 		public RaycastResult pointerCurrentRaycast { get; set; }
 		public RaycastResult pointerPressRaycast { get; set; }
 		public List<GameObject> hovered = new List<GameObject>();
 		public bool eligibleForClick { get; set; }
-		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
 		public Vector2 pressPosition { get; set; }
-		public float clickTime { get; set; }
-		public int clickCount { get; set; }
 		public Vector2 scrollDelta { get; set; }
 		public bool useDragThreshold { get; set; }
 		public bool dragging { get; set; }
 		public InputButton button { get; set; }
-
-		// Setting the pressed object remembers the previous one (for double clicks).
-		public GameObject pointerPress
-		{
-			get => m_PointerPress;
-			set
-			{
-				if (m_PointerPress == value) return;
-				lastPress = m_PointerPress;
-				m_PointerPress = value;
-			}
-		}
+		public GameObject pointerPress { get; set; }
 
 		public Camera enterEventCamera => pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null;
 		public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
 
 		public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
 		public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
-
-		public override string ToString()
-			=> "<b>Position</b>: " + position + "\n<b>delta</b>: " + delta + "\n<b>eligibleForClick</b>: " + eligibleForClick
-				+ "\n<b>pointerEnter</b>: " + pointerEnter + "\n<b>pointerPress</b>: " + pointerPress + "\n<b>pointerDrag</b>: " + pointerDrag
-				+ "\n<b>Use Drag Threshold</b>: " + useDragThreshold + "\n<b>Current Raycast:</b>\n" + pointerCurrentRaycast;
 	}
 }

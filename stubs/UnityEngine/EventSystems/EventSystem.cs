@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
 	{
 		static readonly List<EventSystem> s_systems = new List<EventSystem>();
 
-		[SerializeField] GameObject m_FirstSelected;
 		[SerializeField] bool m_sendNavigationEvents = true;
 		[SerializeField] int m_DragThreshold = 10;
 		GameObject m_CurrentSelected;
@@ -19,23 +18,11 @@ namespace UnityEngine.EventSystems
 
 		protected EventSystem() { }
 
-		public static EventSystem current
-		{
-			get => s_systems.Count > 0 ? s_systems[0] : null;
-			set
-			{
-				if (value == null) return;
-				s_systems.Remove(value);
-				s_systems.Insert(0, value);
-			}
-		}
+		public static EventSystem current => s_systems.Count > 0 ? s_systems[0] : null;
 
 		public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
 		public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-		public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
 		public GameObject currentSelectedGameObject => m_CurrentSelected;
-		public bool alreadySelecting => m_SelectionGuard;
-		public bool isFocused => true;
 		public BaseInputModule currentInputModule
 		{
 			get
@@ -89,20 +76,6 @@ namespace UnityEngine.EventSystems
 			});
 		}
 
-		public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-
-		public bool IsPointerOverGameObject(int pointerId)
-		{
-			BaseInputModule module = currentInputModule;
-			return module != null && module.IsPointerOverGameObject(pointerId);
-		}
-
-		protected override void Start()
-		{
-			base.Start();
-			if (m_FirstSelected != null && m_CurrentSelected == null) SetSelectedGameObject(m_FirstSelected);
-		}
-
 		protected override void OnEnable()
 		{
 			base.OnEnable();
@@ -124,8 +97,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		internal static void ResetAll() => s_systems.Clear();
-
-		public override string ToString() => "<b>Selected:</b>" + currentSelectedGameObject;
 	}
 
 	public abstract partial class BaseRaycaster : UIBehaviour

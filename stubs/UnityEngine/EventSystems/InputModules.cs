@@ -18,7 +18,6 @@ namespace UnityEngine.EventSystems
 		protected EventSystem eventSystem => m_EventSystem ??= GetComponent<EventSystem>();
 
 		public abstract void Process();
-		public virtual bool IsPointerOverGameObject(int pointerId) => false;
 		public virtual void DeactivateModule() { }
 
 		protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
@@ -91,15 +90,9 @@ namespace UnityEngine.EventSystems
 		{
 			if (m_Buttons[i] == null)
 			{
-				m_Buttons[i] = new PointerEventData(eventSystem) { pointerId = -1 - i, button = (PointerEventData.InputButton)i, position = Input.mousePosition };
+				m_Buttons[i] = new PointerEventData(eventSystem) { button = (PointerEventData.InputButton)i, position = Input.mousePosition };
 			}
 			return m_Buttons[i];
-		}
-
-		public override bool IsPointerOverGameObject(int pointerId)
-		{
-			int i = pointerId < 0 ? -1 - pointerId : 0;
-			return i < 3 && m_Buttons[i] != null && m_Buttons[i].pointerEnter != null;
 		}
 
 		public override void Process()
@@ -158,13 +151,8 @@ namespace UnityEngine.EventSystems
 				GameObject pressed = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler);
 				GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
 				if (pressed == null) pressed = click;
-				float time = Time.time;
-				if (pressed == data.lastPress && time - data.clickTime < 0.3f) data.clickCount++;
-				else data.clickCount = 1;
 				data.pointerPress = pressed;
-				data.rawPointerPress = over;
 				data.pointerClick = click;
-				data.clickTime = time;
 				data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
 				if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
 			}
@@ -180,7 +168,6 @@ namespace UnityEngine.EventSystems
 			if (data.pointerDrag != null && data.dragging) ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
 			data.eligibleForClick = false;
 			data.pointerPress = null;
-			data.rawPointerPress = null;
 			data.pointerClick = null;
 			if (data.pointerDrag != null && data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
 			data.dragging = false;
@@ -213,7 +200,6 @@ namespace UnityEngine.EventSystems
 				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
 				data.eligibleForClick = false;
 				data.pointerPress = null;
-				data.rawPointerPress = null;
 			}
 			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
 		}

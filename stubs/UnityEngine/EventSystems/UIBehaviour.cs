@@ -16,7 +16,6 @@ namespace UnityEngine.EventSystems
 		protected virtual void OnTransformParentChanged() { }
 		protected virtual void OnDidApplyAnimationProperties() { }
 		protected virtual void OnCanvasGroupChanged() { }
-		protected virtual void OnCanvasHierarchyChanged() { }
 
 		public virtual bool IsActive() => isActiveAndEnabled;
 		public bool IsDestroyed() => this == null;
