@@ -23,7 +23,6 @@ namespace UnityEngine
 		EventType _type;
 
 		public Event() { }
-		public Event(int displayIndex) { this.displayIndex = displayIndex; }
 
 		public Event(Event other)
 		{
@@ -37,8 +36,6 @@ namespace UnityEngine
 			clickCount = other.clickCount;
 			character = other.character;
 			keyCode = other.keyCode;
-			commandName = other.commandName;
-			displayIndex = other.displayIndex;
 		}
 
 		public static Event current { get; set; }
@@ -56,16 +53,11 @@ namespace UnityEngine
 		public int clickCount { get; set; }
 		public char character { get; set; }
 		public KeyCode keyCode { get; set; }
-		public string commandName { get; set; } = "";
-		public int displayIndex { get; set; }
 
 		public bool shift { get => Has(EventModifiers.Shift); set => Set(EventModifiers.Shift, value); }
 		public bool control { get => Has(EventModifiers.Control); set => Set(EventModifiers.Control, value); }
 		public bool alt { get => Has(EventModifiers.Alt); set => Set(EventModifiers.Alt, value); }
 		public bool command { get => Has(EventModifiers.Command); set => Set(EventModifiers.Command, value); }
-		public bool capsLock { get => Has(EventModifiers.CapsLock); set => Set(EventModifiers.CapsLock, value); }
-		public bool numeric { get => Has(EventModifiers.Numeric); set => Set(EventModifiers.Numeric, value); }
-		public bool functionKey { get => Has(EventModifiers.FunctionKey); set => Set(EventModifiers.FunctionKey, value); }
 
 		public bool isKey => _type == EventType.KeyDown || _type == EventType.KeyUp;
 		public bool isMouse => _type == EventType.MouseDown || _type == EventType.MouseUp || _type == EventType.MouseMove || _type == EventType.MouseDrag || _type == EventType.ContextClick;
@@ -94,10 +86,5 @@ namespace UnityEngine
 			outEvent.mousePosition = e.mousePosition;
 			return true;
 		}
-
-		public static int GetEventCount() => s_popQueue.Count;
-
-		public override string ToString() => isKey ? "Event:" + _type + "   Character:" + (int)character + "   Modifiers:" + modifiers + "   KeyCode:" + keyCode
-			: isMouse ? "Event: " + _type + "   Position: " + mousePosition + " Modifiers: " + modifiers : "Event: " + _type;
 	}
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public partial class GUIStyleState
 	{
 		public Texture2D background { get; set; }
-		public Color textColor { get; set; }
 	}
 
 	public partial class GUIStyle
@@ -16,13 +15,11 @@ namespace UnityEngine
 		public GUIStyle(GUIStyle other)
 		{
 			if (other == null) return;
-			name = other.name;
 			border = new RectOffset(other.border.left, other.border.right, other.border.top, other.border.bottom);
-			normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
+			normal = new GUIStyleState { background = other.normal.background };
 		}
 
-		public static GUIStyle none => new GUIStyle { name = "none" };
-		public string name { get; set; } = "";
+		public static GUIStyle none => new GUIStyle();
 		public RectOffset border { get; set; } = new RectOffset();
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 	}

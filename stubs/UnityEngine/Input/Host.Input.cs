@@ -41,10 +41,6 @@ namespace UnityEngine
 
 		public static void MoveMouse(Vector2 screenPoint) => Queue(new InputFrame { mouse = screenPoint });
 
-		public static void PointerDown(Vector2 screenPoint, int button = 0) => Queue(Down(screenPoint, button));
-
-		public static void PointerUp(Vector2 screenPoint, int button = 0) => Queue(Up(screenPoint, button));
-
 		// Down at the point, then up a frame later.
 		public static void Click(Vector2 screenPoint, int button = 0)
 		{

@@ -14,18 +14,14 @@ namespace UnityEngine
 		public static Vector3 mousePosition => s_mousePosition;
 		public static Vector3 mousePositionDelta => s_mouseDelta;
 		public static Vector2 mouseScrollDelta => s_scrollDelta;
-		public static bool mousePresent => true;
 		public static bool anyKey => s_held.Count > 0;
 		public static bool anyKeyDown => s_down.Count > 0;
 		public static string inputString => s_inputString;
 		public static int touchCount => 0;
-		public static bool touchSupported => false;
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		public static bool GetKey(KeyCode key) => s_held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
