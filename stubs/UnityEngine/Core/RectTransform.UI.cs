@@ -1,5 +1,5 @@
 // Stand-in for Unity (part of RectTransform used by the UGUI layer): both anchors set at once, so that a layout
-// group moving a child to its top-left corner does not report a passing size.
+// group moving a child to its top-left corner does not report a passing size; and its box on the screen.
 namespace UnityEngine
 {
 	public sealed partial class RectTransform
@@ -10,13 +10,7 @@ namespace UnityEngine
 			_anchorMax = max;
 			CheckDimensions(true);
 		}
-	}
-}
 
-namespace UnityEngine
-{
-	public sealed partial class RectTransform
-	{
 		// The axis-aligned box of the world corners (screen pixels for a screen-space canvas).
 		internal Rect WorldRect()
 		{
