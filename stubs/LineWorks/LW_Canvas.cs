@@ -66,7 +66,6 @@ namespace LineWorks
 		{
 			if (update != CanvasUpdate.PreRender || canvasRenderer.cull) { base.Rebuild(update); return; }
 			UpdateGeometry();
-			UpdateMaterial();
 		}
 
 		public void ForceTotalRebuild()

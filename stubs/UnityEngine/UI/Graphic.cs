@@ -1,5 +1,5 @@
 // Stand-in for Unity: Graphic, the base of everything drawn on a canvas. It keeps its colour, material and
-// raycast flag; SetVerticesDirty/SetMaterialDirty queue a rebuild that runs after the frame's layout pass
+// raycast flag; SetVerticesDirty queues a rebuild that runs after the frame's layout pass
 // (Rebuild(PreRender): OnPopulateMesh fills a VertexHelper, the IMeshModifier components change it, the result is
 // kept in the CanvasRenderer). Raycast walks up the hierarchy asking each ICanvasRaycastFilter (CanvasGroup,
 // masks, the program's filters) as Unity does. Describe() says what the graphic shows, for Host.DescribeScreen.
@@ -17,7 +17,7 @@ namespace UnityEngine.UI
 		[SerializeField] protected Material m_Material;
 		[SerializeField] Color m_Color = Color.white;
 		[SerializeField] bool m_RaycastTarget = true;
-		internal bool _vertsDirty, _materialDirty;
+		internal bool _vertsDirty;
 		RectTransform _rectTransform;
 		CanvasRenderer _canvasRenderer;
 
@@ -32,7 +32,6 @@ namespace UnityEngine.UI
 		}
 
 		public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-		public Vector4 raycastPadding { get; set; }
 
 		public RectTransform rectTransform => _rectTransform ??= transform as RectTransform;
 		public CanvasRenderer canvasRenderer => _canvasRenderer ??= GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
@@ -53,9 +52,8 @@ namespace UnityEngine.UI
 		public virtual Material material
 		{
 			get => m_Material != null ? m_Material : defaultMaterial;
-			set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); }
+			set => m_Material = value;
 		}
-		public virtual Material materialForRendering => material;
 		public virtual Texture mainTexture => Texture2D.whiteTexture;
 
 		//------------------------- Dirty flags and rebuild
@@ -64,7 +62,6 @@ namespace UnityEngine.UI
 		{
 			SetLayoutDirty();
 			SetVerticesDirty();
-			SetMaterialDirty();
 		}
 
 		public virtual void SetLayoutDirty()
@@ -79,29 +76,14 @@ namespace UnityEngine.UI
 			CanvasUpdateRegistry.RegisterGraphic(this);
 		}
 
-		public virtual void SetMaterialDirty()
-		{
-			if (!IsActive()) return;
-			_materialDirty = true;
-			CanvasUpdateRegistry.RegisterGraphic(this);
-		}
-
 		public virtual void Rebuild(CanvasUpdate update)
 		{
 			if (update != CanvasUpdate.PreRender || canvasRenderer.cull) return;
 			if (_vertsDirty) { UpdateGeometry(); _vertsDirty = false; }
-			if (_materialDirty) { UpdateMaterial(); _materialDirty = false; }
 		}
 
 		public virtual void LayoutComplete() { }
 		public virtual void GraphicUpdateComplete() { }
-
-		protected virtual void UpdateMaterial()
-		{
-			canvasRenderer.materialCount = 1;
-			canvasRenderer.SetMaterial(materialForRendering, 0);
-			canvasRenderer.SetTexture(mainTexture);
-		}
 
 		protected virtual void UpdateGeometry()
 		{
@@ -149,14 +131,6 @@ namespace UnityEngine.UI
 			if (!PixelPerfect()) return point;
 			Vector3 world = transform.TransformPoint(point);
 			return transform.InverseTransformPoint(new Vector3((float)System.Math.Round(world.x), (float)System.Math.Round(world.y), world.z));
-		}
-
-		//------------------------- Colour tweens (applied at once)
-
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-		{
-			if (!useAlpha) targetColor.a = canvasRenderer.GetColor().a;
-			canvasRenderer.SetColor(targetColor);
 		}
 
 		//------------------------- Raycast

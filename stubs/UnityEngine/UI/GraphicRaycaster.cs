@@ -1,5 +1,5 @@
 // Stand-in for Unity: GraphicRaycaster, which finds the graphics of its canvas under a screen point: raycast
-// targets that are drawn, whose rect (less raycastPadding) holds the point and that no raycast filter on them or
+// targets that are drawn, whose rect holds the point and that no raycast filter on them or
 // above them refuses (Graphic.Raycast: CanvasGroup blocksRaycasts, masks, ICanvasRaycastFilter). Hits are added
 // topmost first, with depth = their place in the draw order.
 using System.Collections.Generic;
@@ -37,7 +37,7 @@ namespace UnityEngine.UI
 			{
 				Graphic g = order[depth];
 				if (!g.raycastTarget || g.canvas != c) continue;
-				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, pos, cam, g.raycastPadding) || !g.Raycast(pos, cam)) continue;
+				if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, pos, cam) || !g.Raycast(pos, cam)) continue;
 				Vector3 forward = g.transform.rotation * new Vector3(0f, 0f, 1f);
 				Vector3 view = cam == null ? new Vector3(0f, 0f, 1f) : cam.transform.rotation * new Vector3(0f, 0f, 1f);
 				if (ignoreReversedGraphics && forward.x * view.x + forward.y * view.y + forward.z * view.z <= 0f) continue;

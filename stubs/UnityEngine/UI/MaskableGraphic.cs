@@ -19,11 +19,8 @@ namespace UnityEngine.UI
 		public bool maskable
 		{
 			get => m_Maskable;
-			set { if (m_Maskable == value) return; m_Maskable = value; RecalculateClipping(); SetMaterialDirty(); }
+			set => m_Maskable = value;
 		}
-
-		// The clipping pass runs every frame (Clipping.Perform).
-		public virtual void RecalculateClipping() { }
 
 		// Sets the renderer's cull flag; on a change, tells the listeners and, when shown again, rebuilds.
 		internal void SetCulled(bool cull)
@@ -31,7 +28,7 @@ namespace UnityEngine.UI
 			if (canvasRenderer.cull == cull) return;
 			canvasRenderer.cull = cull;
 			m_OnCullStateChanged.Invoke(cull);
-			if (!cull) { _vertsDirty = true; _materialDirty = true; CanvasUpdateRegistry.RegisterGraphic(this); }
+			if (!cull) { _vertsDirty = true; CanvasUpdateRegistry.RegisterGraphic(this); }
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity: Mask (clips children to its graphic; showMaskGraphic false hides the graphic itself) and
-// RectMask2D (clips children to its rect less padding). Both refuse raycasts outside their rect. The clipping pass
+// RectMask2D (clips children to its rect). Both refuse raycasts outside their rect. The clipping pass
 // (Clipping.Perform, each frame before graphics rebuild) culls maskable graphics wholly outside their RectMask2D
 // rects and tells them through onCullStateChanged; Host.DescribeScreen leaves out what any mask clips away.
 using System.Collections.Generic;
@@ -20,16 +20,13 @@ namespace UnityEngine.UI
 		public bool showMaskGraphic
 		{
 			get => m_ShowMaskGraphic;
-			set { if (m_ShowMaskGraphic == value) return; m_ShowMaskGraphic = value; graphic?.SetMaterialDirty(); }
+			set => m_ShowMaskGraphic = value;
 		}
 
 		public virtual bool MaskEnabled() => IsActive() && graphic != null;
 
 		public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
 			=> !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
-
-		protected override void OnEnable() { base.OnEnable(); graphic?.SetMaterialDirty(); }
-		protected override void OnDisable() { graphic?.SetMaterialDirty(); base.OnDisable(); }
 	}
 
 	[DisallowMultipleComponent, RequireComponent(typeof(RectTransform))]
@@ -37,24 +34,15 @@ namespace UnityEngine.UI
 	{
 		internal static readonly List<RectMask2D> s_enabled = new List<RectMask2D>();
 
-		[SerializeField] Vector4 m_Padding;
-
 		protected RectMask2D() { }
 
 		public RectTransform rectTransform => transform as RectTransform;
-		// Left, bottom, right, top insets of the clip rect.
-		public Vector4 padding { get => m_Padding; set => m_Padding = value; }
 
 		// The clip rect in world (screen) space.
-		internal Rect ClipRect()
-		{
-			Rect r = rectTransform.WorldRect();
-			Vector3 scale = rectTransform.lossyScale;
-			return Rect.MinMaxRect(r.xMin + m_Padding.x * scale.x, r.yMin + m_Padding.y * scale.y, r.xMax - m_Padding.z * scale.x, r.yMax - m_Padding.w * scale.y);
-		}
+		internal Rect ClipRect() => rectTransform.WorldRect();
 
 		public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-			=> !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera, m_Padding);
+			=> !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
 
 		protected override void OnEnable()
 		{

@@ -12,7 +12,7 @@ namespace UnityEngine.UI
 		public Texture texture
 		{
 			get => m_Texture;
-			set { if (m_Texture == value) return; m_Texture = value; SetVerticesDirty(); SetMaterialDirty(); }
+			set { if (m_Texture == value) return; m_Texture = value; SetVerticesDirty(); }
 		}
 
 		public Rect uvRect
