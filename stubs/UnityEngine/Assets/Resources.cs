@@ -1,7 +1,7 @@
 // Stand-in for Unity: Resources, the assets shipped inside the program. They are the files under the
 // Resources folder beside the program (AppContext.BaseDirectory/Resources). A path has no extension and uses
 // "/": the file is found by its path without extension (case-insensitive, as Unity's lookup). The extension
-// decides the asset's type: .png/.jpg/.jpeg -> Texture2D (decoded), .wav/.ogg/.mp3 -> AudioClip (decoded),
+// decides the asset's type: .png/.jpg/.jpeg -> Texture2D (decoded),
 // anything else -> TextAsset (UTF-8, or as its byte order mark says). Load<T> returns the first file whose asset is a T, or null. A loaded asset is
 // the same object on every load while the program holds on to it; UnloadUnusedAssets forgets the others.
 using System;
@@ -42,7 +42,6 @@ namespace UnityEngine
 			switch (extension.ToLowerInvariant())
 			{
 				case ".png": case ".jpg": case ".jpeg": return typeof(Texture2D);
-				case ".wav": case ".ogg": case ".mp3": return typeof(AudioClip);
 				default: return typeof(TextAsset);
 			}
 		}
@@ -51,18 +50,12 @@ namespace UnityEngine
 		{
 			string name = Path.GetFileNameWithoutExtension(file);
 			byte[] bytes = File.ReadAllBytes(file);
-			Type type = AssetType(extension);
-			if (type == typeof(Texture2D))
+			if (AssetType(extension) == typeof(Texture2D))
 			{
 				var texture = new Texture2D(2, 2);
 				if (!texture.LoadImage(bytes)) return null;
 				texture.name = name;
 				return texture;
-			}
-			if (type == typeof(AudioClip))
-			{
-				DecodedAudio audio = AudioDecoder.Decode(bytes, extension.ToLowerInvariant() == ".mp3" ? AudioType.MPEG : AudioType.UNKNOWN);
-				return audio.error == null ? AudioClip.FromDecoded(name, audio) : null;
 			}
 			using var reader = new StreamReader(new MemoryStream(bytes), Encoding.UTF8, true);
 			return new TextAsset(name, reader.ReadToEnd());
