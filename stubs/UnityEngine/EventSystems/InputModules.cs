@@ -180,11 +180,11 @@ namespace UnityEngine.EventSystems
 		}
 
 		void ProcessMove(PointerEventData data)
-			=> HandlePointerExitAndEnter(data, Cursor.lockState == CursorLockMode.Locked ? null : data.pointerCurrentRaycast.gameObject);
+			=> HandlePointerExitAndEnter(data, data.pointerCurrentRaycast.gameObject);
 
 		void ProcessDrag(PointerEventData data)
 		{
-			if (!data.IsPointerMoving() || Cursor.lockState == CursorLockMode.Locked || data.pointerDrag == null) return;
+			if (!data.IsPointerMoving() || data.pointerDrag == null) return;
 			if (!data.dragging)
 			{
 				float threshold = eventSystem.pixelDragThreshold;

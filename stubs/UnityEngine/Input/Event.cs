@@ -30,10 +30,8 @@ namespace UnityEngine
 			_type = other._type;
 			rawType = other.rawType;
 			mousePosition = other.mousePosition;
-			delta = other.delta;
 			button = other.button;
 			modifiers = other.modifiers;
-			clickCount = other.clickCount;
 			character = other.character;
 			keyCode = other.keyCode;
 		}
@@ -47,10 +45,8 @@ namespace UnityEngine
 		}
 		public EventType rawType { get; private set; }
 		public Vector2 mousePosition { get; set; }
-		public Vector2 delta { get; set; }
 		public int button { get; set; }
 		public EventModifiers modifiers { get; set; }
-		public int clickCount { get; set; }
 		public char character { get; set; }
 		public KeyCode keyCode { get; set; }
 

@@ -20,7 +20,6 @@ namespace UnityEngine
 			public readonly List<KeyCode> press = new List<KeyCode>(), release = new List<KeyCode>();
 			public readonly List<Event> events = new List<Event>();
 			public Vector2 scroll;
-			public string text = "";
 		}
 
 		static readonly Queue<InputFrame> s_input = new Queue<InputFrame>();
@@ -67,7 +66,7 @@ namespace UnityEngine
 			{
 				Vector2 p = Vector2.Lerp(from, to, i / (float)Math.Max(1, steps));
 				var f = new InputFrame { mouse = p };
-				f.events.Add(MouseEvent(EventType.MouseDrag, p, 0, p - Vector2.Lerp(from, to, (i - 1) / (float)Math.Max(1, steps))));
+				f.events.Add(MouseEvent(EventType.MouseDrag, p, 0));
 				Queue(f);
 			}
 			Queue(Up(to, 0));
@@ -88,11 +87,11 @@ namespace UnityEngine
 		}
 
 		// In one frame: a KeyDown IMGUI event per character (character set, keyCode the character's key), the keys
-		// pressed, and Input.inputString = text. Text input reads the events with Event.PopEvent.
+		// pressed. Text input reads the events with Event.PopEvent.
 		public static void Type(string text)
 		{
-			var f = new InputFrame { text = text ?? "" };
-			foreach (char c in f.text)
+			var f = new InputFrame();
+			foreach (char c in text ?? "")
 			{
 				KeyCode key = KeyOf(c);
 				EventModifiers mods = char.IsUpper(c) ? EventModifiers.Shift : EventModifiers.None;
@@ -106,8 +105,7 @@ namespace UnityEngine
 		public static void Scroll(Vector2 point, float delta)
 		{
 			var f = new InputFrame { mouse = point, scroll = new Vector2(0f, delta) };
-			Event e = MouseEvent(EventType.ScrollWheel, point, 0, new Vector2(0f, -delta));
-			f.events.Add(e);
+			f.events.Add(MouseEvent(EventType.ScrollWheel, point, 0));
 			Queue(f);
 		}
 
@@ -145,7 +143,7 @@ namespace UnityEngine
 		{
 			var f = new InputFrame { mouse = p };
 			f.press.Add(KeyCode.Mouse0 + button);
-			f.events.Add(MouseEvent(EventType.MouseDown, p, button, Vector2.zero));
+			f.events.Add(MouseEvent(EventType.MouseDown, p, button));
 			return f;
 		}
 
@@ -153,12 +151,12 @@ namespace UnityEngine
 		{
 			var f = new InputFrame { mouse = p };
 			f.release.Add(KeyCode.Mouse0 + button);
-			f.events.Add(MouseEvent(EventType.MouseUp, p, button, Vector2.zero));
+			f.events.Add(MouseEvent(EventType.MouseUp, p, button));
 			return f;
 		}
 
-		static Event MouseEvent(EventType type, Vector2 screenPoint, int button, Vector2 delta)
-			=> new Event { type = type, button = button, clickCount = 1, delta = delta, mousePosition = new Vector2(screenPoint.x, Screen.height - screenPoint.y) };
+		static Event MouseEvent(EventType type, Vector2 screenPoint, int button)
+			=> new Event { type = type, button = button, mousePosition = new Vector2(screenPoint.x, Screen.height - screenPoint.y) };
 
 		static Event KeyEvent(EventType type, KeyCode key, char character, EventModifiers modifiers)
 			=> new Event { type = type, keyCode = key, character = character, modifiers = modifiers, mousePosition = new Vector2(Input.s_mousePosition.x, Screen.height - Input.s_mousePosition.y) };
@@ -198,7 +196,6 @@ namespace UnityEngine
 				}
 				foreach (KeyCode k in f.release) Input.Release(k);
 				Input.s_scrollDelta = f.scroll;
-				Input.s_inputString = f.text;
 				s_frameEvents = f.events;
 				foreach (Event e in f.events)
 					if (e.isKey) Event.s_popQueue.Enqueue(new Event(e));

@@ -9,14 +9,12 @@ namespace UnityEngine
 	{
 		internal static Vector2 s_mousePosition, s_mouseDelta, s_scrollDelta;
 		internal static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
-		internal static string s_inputString = "";
 
 		public static Vector3 mousePosition => s_mousePosition;
 		public static Vector3 mousePositionDelta => s_mouseDelta;
 		public static Vector2 mouseScrollDelta => s_scrollDelta;
 		public static bool anyKey => s_held.Count > 0;
 		public static bool anyKeyDown => s_down.Count > 0;
-		public static string inputString => s_inputString;
 		public static int touchCount => 0;
 
 		public static bool GetKey(KeyCode key) => s_held.Contains(key);
@@ -45,7 +43,6 @@ namespace UnityEngine
 			s_up.Clear();
 			s_mouseDelta = Vector2.zero;
 			s_scrollDelta = Vector2.zero;
-			s_inputString = "";
 		}
 
 		internal static void Press(KeyCode key)
@@ -73,7 +70,6 @@ namespace UnityEngine
 	}
 
 	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 
 	public static partial class Cursor
 	{
@@ -82,7 +78,6 @@ namespace UnityEngine
 		internal static CursorMode s_mode;
 
 		public static bool visible { get; set; } = true;
-		public static CursorLockMode lockState { get; set; }
 
 		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
 		{
@@ -95,7 +90,6 @@ namespace UnityEngine
 		{
 			SetCursor(null, Vector2.zero, CursorMode.Auto);
 			visible = true;
-			lockState = CursorLockMode.None;
 		}
 	}
 }
