@@ -439,14 +439,10 @@ namespace Zalnonex.Platform.PageContentObjects
 		//-------------------------
 		#region Caption bubble
 		/// <summary>
-		/// Shows the caption in a bubble over the item (subclasses choose the text for their state).
+		/// Shows the caption in a bubble over the item: the dragger, the only item with one, chooses the text for its state.
 		/// </summary>
 		protected virtual void AddCaptionBubble(bool forceNonRemediationCaption, bool forceCorrectRemediationMessage = false)
 		{
-			if (xml.GetString("caption/text").CleanUp() != "")
-			{
-				AddBubble(xml.SelectSingleNode("caption"));
-			}
 		}
 
 		protected void AddBubble(XmlNode captionBubbleXml)
