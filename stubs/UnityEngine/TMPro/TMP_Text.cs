@@ -295,16 +295,15 @@ namespace TMPro
 					float slant = (e.style & FontStyles.Italic) != 0 ? TMP_TextLayout.ItalicSlant : 0f;
 					var ci = new TMP_CharacterInfo
 					{
-						character = e.character, index = e.index, isVisible = isVisible, lineNumber = shownLine, vertexIndex = vertices.Count,
-						style = e.style, pointSize = size, color = e.color, origin = new Vector3(ox, by, 0f),
+						character = e.character, isVisible = isVisible, lineNumber = shownLine, vertexIndex = vertices.Count,
+						style = e.style, color = e.color, origin = new Vector3(ox, by, 0f),
 						bottomLeft = new Vector3(ox + slant * (low - by), low, 0f), topLeft = new Vector3(ox + slant * (high - by), high, 0f),
 						topRight = new Vector3(ox + e.advance + slant * (high - by), high, 0f), bottomRight = new Vector3(ox + e.advance + slant * (low - by), low, 0f),
-						xAdvance = ox + e.step, ascender = by + size * TMP_TextLayout.Ascender, baseLine = by, descender = by + size * TMP_TextLayout.Descender,
+						xAdvance = ox + e.step, ascender = by + size * TMP_TextLayout.Ascender, descender = by + size * TMP_TextLayout.Descender,
 					};
 					info.characterInfo[i] = ci;
 					if (k < shown && !hidden[i]) visible.Append(e.character);
 					if (!isVisible) continue;
-					info.lineInfo[shownLine].visibleCharacterCount++;
 					vertices.Add(ci.bottomLeft); vertices.Add(ci.topLeft); vertices.Add(ci.topRight); vertices.Add(ci.bottomRight);
 					for (int v = 0; v < 4; v++) colors.Add(e.color);
 					xMin = Math.Min(xMin, ox);

@@ -9,21 +9,19 @@ namespace TMPro
 	public struct TMP_CharacterInfo
 	{
 		public char character;
-		public int index;
 		public bool isVisible;
 		public int lineNumber;
 		public int vertexIndex;
 		public int materialReferenceIndex;
 		public FontStyles style;
-		public float pointSize;
 		public Color32 color;
 		public Vector3 origin, bottomLeft, topLeft, topRight, bottomRight;
-		public float xAdvance, ascender, baseLine, descender;
+		public float xAdvance, ascender, descender;
 	}
 
 	public struct TMP_LineInfo
 	{
-		public int characterCount, visibleCharacterCount, firstCharacterIndex, lastCharacterIndex;
+		public int characterCount, firstCharacterIndex, lastCharacterIndex;
 		public float ascender, baseline, descender, lineHeight, width;
 	}
 

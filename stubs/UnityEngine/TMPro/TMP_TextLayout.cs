@@ -23,7 +23,7 @@ namespace TMPro
 		internal sealed class Element
 		{
 			public char character;
-			public int index, link = -1;
+			public int link = -1;
 			public Kind kind;
 			public FontStyles style;
 			public Color32 color;
@@ -109,7 +109,7 @@ namespace TMPro
 					if (close > i + 1)
 					{
 						string tag = s.Substring(i + 1, close - i - 1);
-						if (_noparse ? tag.Trim().ToLowerInvariant() == "/noparse" : ApplyTag(tag, i))
+						if (_noparse ? tag.Trim().ToLowerInvariant() == "/noparse" : ApplyTag(tag))
 						{
 							_noparse = !_noparse && tag.Trim().ToLowerInvariant() == "noparse";
 							i = close;
@@ -119,15 +119,15 @@ namespace TMPro
 				}
 				if (c == '\\' && parseCtrlCharacters && i + 1 < s.Length && (s[i + 1] == 'n' || s[i + 1] == 't' || s[i + 1] == 'r'))
 				{
-					Add(s[i + 1] == 'n' ? '\n' : s[i + 1] == 't' ? '\t' : '\r', i);
+					Add(s[i + 1] == 'n' ? '\n' : s[i + 1] == 't' ? '\t' : '\r');
 					i++;
 					continue;
 				}
-				Add(c, i);
+				Add(c);
 			}
 		}
 
-		void Add(char c, int index)
+		void Add(char c)
 		{
 			FontStyles style = fontStyle;
 			for (int b = 0; b < _styleCounts.Length; b++)
@@ -143,7 +143,7 @@ namespace TMPro
 			if (_alphas.Count > 0) col.a = Top(_alphas, col.a);
 			var e = new Element
 			{
-				character = c, index = index, kind = KindOf(c), style = style, color = col, size = size, voffset = voffset,
+				character = c, kind = KindOf(c), style = style, color = col, size = size, voffset = voffset,
 				link = Top(_linkStack, -1), nobr = _nobr > 0, indent = Top(_indents, 0f), lineIndent = Top(_lineIndents, 0f),
 				lineHeight = Top(_lineHeights, float.NaN), space = _pendingSpace, pos = _pendingPos,
 			};
@@ -158,7 +158,7 @@ namespace TMPro
 		}
 
 		// Applies one tag; false if it is no tag this engine knows (it then stays in the text).
-		bool ApplyTag(string tag, int at)
+		bool ApplyTag(string tag)
 		{
 			bool closing = tag.StartsWith("/");
 			string body = closing ? tag.Substring(1) : tag, name = body, value = null;
@@ -188,7 +188,7 @@ namespace TMPro
 				case "smallcaps": return Style(FontStyles.SmallCaps, closing);
 				case "nobr": _nobr = closing ? Math.Max(0, _nobr - 1) : _nobr + 1; return true;
 				case "noparse": return true;
-				case "br": if (!closing) Add('\n', at); return true;
+				case "br": if (!closing) Add('\n'); return true;
 				case "color":
 					if (closing) Pop(_colors);
 					else if (TryColor(value, out Color32 c)) _colors.Add(c);
