@@ -1,5 +1,6 @@
 // Stand-in for the LineWorks vector library (not its code): LW_Point2D, one point of a shape's outline. The
 // handles are offsets from the position; a segment whose end points carry handles is a cubic Bézier curve.
+// The point type the program passes changes nothing here (the handles say it all).
 using UnityEngine;
 
 namespace LineWorks
@@ -9,14 +10,12 @@ namespace LineWorks
 		public Vector2 position;
 		public Vector2 handleIn;
 		public Vector2 handleOut;
-		public PointType pointType;
 
 		public LW_Point2D(Vector2 position, Vector2 handleIn = default(Vector2), Vector2 handleOut = default(Vector2), PointType pointType = default(PointType))
 		{
 			this.position = position;
 			this.handleIn = handleIn;
 			this.handleOut = handleOut;
-			this.pointType = pointType;
 		}
 
 		public bool hasHandleIn => handleIn != Vector2.zero;
