@@ -1,6 +1,6 @@
 // Stand-in for Unity: AudioClip, sound as interleaved float samples kept in memory (channels x samples at a
-// frequency). Clips come from AudioClip.Create, from DownloadHandlerAudioClip and from Resources (decoded by
-// AudioDecoder). GetData/SetData read and write the real buffer, wrapping around at the end of the clip.
+// frequency). Clips come from AudioClip.Create and from DownloadHandlerAudioClip (decoded by AudioDecoder).
+// GetData/SetData read and write the real buffer, wrapping around at the end of the clip.
 // Nothing is ever played aloud: AudioSource only keeps time.
 namespace UnityEngine
 {
