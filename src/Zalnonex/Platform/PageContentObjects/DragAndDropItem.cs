@@ -395,23 +395,12 @@ namespace Zalnonex.Platform.PageContentObjects
 		/// <summary>
 		/// Shows the parts of the item for its state.
 		/// </summary>
-		protected virtual void SetVisibility()
-		{
-			SetActive(_imageState2, false);
-			SetActive(_imageState3, false);
-			SetActive(_imageState4, false);
-			SetActive(_imageState1, true);
-			SetZoneVisibility();
-			SetCaptionVisibility(true);
-		}
+		protected abstract void SetVisibility();
 
 		/// <summary>
 		/// Whether a visibility attribute (DragAndDropItemVisibilityValue words) shows a part in the item's state.
 		/// </summary>
-		protected virtual bool GetVisibility(string visibilityAttribute)
-		{
-			return visibilityAttribute.IsMatchRegex(@"\balways\b");
-		}
+		protected abstract bool GetVisibility(string visibilityAttribute);
 
 		protected void SetZoneVisibility()
 		{
