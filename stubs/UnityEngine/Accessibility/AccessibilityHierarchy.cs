@@ -13,7 +13,6 @@ namespace UnityEngine.Accessibility
 	public class AccessibilityNode
 	{
 		internal readonly List<AccessibilityNode> _children = new List<AccessibilityNode>();
-		Rect _frame;
 
 		internal AccessibilityNode() { }
 
@@ -26,9 +25,8 @@ namespace UnityEngine.Accessibility
 		public AccessibilityState state { get; set; }
 		public bool isActive { get; set; } = true;
 		public bool allowsDirectInteraction { get; set; }
-		// When set, the frame is asked of it each time it is read.
 		public Func<Rect> frameGetter { get; set; }
-		public Rect frame { get => frameGetter != null ? frameGetter() : _frame; set => _frame = value; }
+		public Rect frame { get; set; }
 	}
 
 	public class AccessibilityHierarchy
@@ -46,9 +44,6 @@ namespace UnityEngine.Accessibility
 
 		public bool MoveNode(AccessibilityNode node, AccessibilityNode newParent, int newChildIndex = -1)
 		{
-			if (node == null) return false;
-			for (AccessibilityNode n = newParent; n != null; n = n.parent)
-				if (n == node) return false;
 			(node.parent?._children ?? _roots).Remove(node);
 			List<AccessibilityNode> siblings = newParent?._children ?? _roots;
 			siblings.Insert(newChildIndex < 0 || newChildIndex > siblings.Count ? siblings.Count : newChildIndex, node);
