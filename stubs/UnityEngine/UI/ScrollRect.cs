@@ -1,8 +1,8 @@
 // Stand-in for Unity: ScrollRect. The content moves inside the viewport by dragging, by the scroll wheel
 // (scrollSensitivity pixels a notch) and by its scrollbars; normalizedPosition is where the view is over the
-// content (0 = left/bottom, 1 = right/top) from their bounds. Movement is Unrestricted, Elastic (springs back over
-// `elasticity` seconds, rubber band while dragging) or Clamped; with inertia the content keeps moving after a drag,
-// slowed by decelerationRate a second. Scrollbars follow the view (size = visible part) and hide when not needed
+// content (0 = left/bottom, 1 = right/top) from their bounds. Movement is Unrestricted or kept inside the view
+// (Clamped; the program only uses Clamped, so Elastic is clamped too, without spring or rubber band); the content
+// keeps moving after a drag (inertia), slowed by decelerationRate a second. Scrollbars follow the view (size = visible part) and hide when not needed
 // (AutoHide...; AutoHideAndExpandViewport also widens the viewport into the bar's place during layout).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -17,7 +17,7 @@ namespace UnityEngine.UI
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] RectTransform m_Content, m_Viewport;
-		[SerializeField] bool m_Horizontal = true, m_Vertical = true, m_Inertia = true;
+		[SerializeField] bool m_Horizontal = true, m_Vertical = true;
 		[SerializeField] MovementType m_MovementType = MovementType.Elastic;
 		[SerializeField] float m_Elasticity = 0.1f, m_DecelerationRate = 0.135f, m_ScrollSensitivity = 1f;
 		[SerializeField] Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
@@ -27,7 +27,7 @@ namespace UnityEngine.UI
 
 		Vector2 m_PointerStartLocalCursor, m_ContentStartPosition, m_Velocity, m_PrevPosition;
 		Bounds m_ContentBounds, m_ViewBounds, m_PrevContentBounds, m_PrevViewBounds;
-		bool m_Dragging, m_Scrolling, m_HSliderExpand, m_VSliderExpand;
+		bool m_Dragging, m_HSliderExpand, m_VSliderExpand;
 		float m_HSliderHeight, m_VSliderWidth;
 		DrivenRectTransformTracker m_Tracker;
 
@@ -172,9 +172,6 @@ namespace UnityEngine.UI
 			return offset;
 		}
 
-		static float RubberDelta(float overStretching, float viewSize)
-			=> (1f - 1f / (Mathf.Abs(overStretching) * 0.55f / viewSize + 1f)) * viewSize * Mathf.Sign(overStretching);
-
 		//------------------------- Input
 
 		public virtual void OnScroll(PointerEventData data)
@@ -193,9 +190,8 @@ namespace UnityEngine.UI
 				if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
 				delta.y = 0f;
 			}
-			if (data.IsScrolling()) m_Scrolling = true;
 			Vector2 position = m_Content.anchoredPosition + delta * m_ScrollSensitivity;
-			if (m_MovementType == MovementType.Clamped) position += CalculateOffset(position - m_Content.anchoredPosition);
+			position += CalculateOffset(position - m_Content.anchoredPosition);
 			SetContentAnchoredPosition(position);
 			UpdateBounds();
 		}
@@ -225,13 +221,7 @@ namespace UnityEngine.UI
 			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out Vector2 cursor)) return;
 			UpdateBounds();
 			Vector2 position = m_ContentStartPosition + (cursor - m_PointerStartLocalCursor);
-			Vector2 offset = CalculateOffset(position - m_Content.anchoredPosition);
-			position += offset;
-			if (m_MovementType == MovementType.Elastic)
-			{
-				if (offset.x != 0f) position.x -= RubberDelta(offset.x, m_ViewBounds.size.x);
-				if (offset.y != 0f) position.y -= RubberDelta(offset.y, m_ViewBounds.size.y);
-			}
+			position += CalculateOffset(position - m_Content.anchoredPosition);
 			SetContentAnchoredPosition(position);
 		}
 
@@ -250,24 +240,14 @@ namespace UnityEngine.UI
 					Vector2 position = m_Content.anchoredPosition;
 					for (int axis = 0; axis < 2; axis++)
 					{
-						if (m_MovementType == MovementType.Elastic && offset[axis] != 0f)
-						{
-							float speed = m_Velocity[axis];
-							position[axis] = SmoothDamp(position[axis], position[axis] + offset[axis], ref speed, m_Scrolling ? m_Elasticity * 3f : m_Elasticity, dt);
-							m_Velocity[axis] = Mathf.Abs(speed) < 1f ? 0f : speed;
-						}
-						else if (m_Inertia)
-						{
-							m_Velocity[axis] *= Mathf.Pow(m_DecelerationRate, dt);
-							if (Mathf.Abs(m_Velocity[axis]) < 1f) m_Velocity[axis] = 0f;
-							position[axis] += m_Velocity[axis] * dt;
-						}
-						else m_Velocity[axis] = 0f;
+						m_Velocity[axis] *= Mathf.Pow(m_DecelerationRate, dt);
+						if (Mathf.Abs(m_Velocity[axis]) < 1f) m_Velocity[axis] = 0f;
+						position[axis] += m_Velocity[axis] * dt;
 					}
-					if (m_MovementType == MovementType.Clamped) position += CalculateOffset(position - m_Content.anchoredPosition);
+					position += CalculateOffset(position - m_Content.anchoredPosition);
 					SetContentAnchoredPosition(position);
 				}
-				if (m_Dragging && m_Inertia)
+				if (m_Dragging)
 				{
 					Vector2 newVelocity = (m_Content.anchoredPosition - m_PrevPosition) / dt;
 					m_Velocity = Vector2.Lerp(m_Velocity, newVelocity, dt * 10f);
@@ -280,21 +260,6 @@ namespace UnityEngine.UI
 				UpdatePrevData();
 			}
 			UpdateScrollbarVisibility();
-			m_Scrolling = false;
-		}
-
-		// A critically damped spring step towards the target that arrives in about smoothTime.
-		static float SmoothDamp(float current, float target, ref float velocity, float smoothTime, float dt)
-		{
-			smoothTime = Mathf.Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime, x = omega * dt;
-			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-			float change = current - target;
-			float temp = (velocity + omega * change) * dt;
-			velocity = (velocity - omega * temp) * exp;
-			float result = target + (change + temp) * exp;
-			if ((target - current > 0f) == (result > target)) { result = target; velocity = (result - target) / dt; }
-			return result;
 		}
 
 		void UpdatePrevData()
@@ -415,7 +380,7 @@ namespace UnityEngine.UI
 		{
 			m_HorizontalScrollbar?.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
 			m_VerticalScrollbar?.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
-			m_Dragging = m_Scrolling = false;
+			m_Dragging = false;
 			m_Velocity = Vector2.zero;
 			m_Tracker.Clear();
 			LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
