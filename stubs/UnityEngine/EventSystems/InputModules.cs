@@ -3,7 +3,7 @@
 // on the selected object's handler, pointer down up the hierarchy (pointerPress = that object or else the click
 // handler), potential drag on the drag handler; enter/exit along the hierarchy (and move to the hovered objects);
 // begin drag past the drag threshold, drag; on release, up to pointerPress, click when released over the same click
-// handler, drop, end drag, and enter/exit again. The scroll wheel goes to the first scroll handler up the hierarchy.
+// handler, end drag, and enter/exit again. The scroll wheel goes to the first scroll handler up the hierarchy.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -165,7 +165,6 @@ namespace UnityEngine.EventSystems
 			GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
 			if (data.pointerClick != null && data.pointerClick == click && data.eligibleForClick)
 				ExecuteEvents.Execute(data.pointerClick, data, ExecuteEvents.pointerClickHandler);
-			if (data.pointerDrag != null && data.dragging) ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
 			data.eligibleForClick = false;
 			data.pointerPress = null;
 			data.pointerClick = null;
