@@ -23,15 +23,13 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-		// Mouse X/Y follow the mouse movement and Mouse ScrollWheel the wheel (Unity's default sensitivity 0.1);
-		// other axes have no input here.
+		// Mouse X/Y follow the mouse movement (Unity's default sensitivity 0.1); other axes have no input here.
 		public static float GetAxis(string axisName)
 		{
 			switch (axisName)
 			{
 				case "Mouse X": return s_mouseDelta.x * 0.1f;
 				case "Mouse Y": return s_mouseDelta.y * 0.1f;
-				case "Mouse ScrollWheel": return s_scrollDelta.y * 0.1f;
 				default: return 0f;
 			}
 		}
