@@ -7,21 +7,21 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, RGBA4444 = 13, BGRA32 = 14,
-		RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, RG16 = 62, R8 = 63, RG32 = 72,
+		ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, BGRA32 = 14,
+		RHalf = 15, RFloat = 18, RG16 = 62, R8 = 63, RG32 = 72,
 	}
 
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7,
+		ARGB32 = 0, Depth = 1, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7,
 		ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15,
-		R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24,
+		R8 = 16, ARGBInt = 17, RInt = 19, BGRA32 = 20, RGB111110Float = 22, RG32 = 23, RGBAUShort = 24,
 		RG16 = 25, BGRA10101010_XR = 26, BGR101010_XR = 27, R16 = 28,
 	}
 
-	public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+	public enum RenderTextureReadWrite { Default = 0 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
 	public partial class Texture : Object
 	{
@@ -58,9 +58,6 @@ namespace UnityEngine
 			switch (wrapMode)
 			{
 				case TextureWrapMode.Repeat: return ((v % size) + size) % size;
-				case TextureWrapMode.Mirror:
-					int period = ((v % (2 * size)) + 2 * size) % (2 * size);
-					return period < size ? period : 2 * size - 1 - period;
 				default: return v < 0 ? 0 : size - 1;
 			}
 		}

@@ -10,7 +10,7 @@ namespace UnityEngine
 	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
 	[Flags]
-	public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
+	public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, Normal = 8, Tangent = 16 }
 
 	[DisallowMultipleComponent, RequireComponent(typeof(RectTransform))]
 	public sealed partial class Canvas : Behaviour

@@ -2,7 +2,7 @@
 // canvas elements, layout elements and controllers, mesh modifiers) and the raycast filter.
 namespace UnityEngine.UI
 {
-	public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
+	public enum CanvasUpdate { PreRender = 3 }
 
 	public interface ICanvasElement
 	{

@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas)), DisallowMultipleComponent]
 	public partial class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1 }
 		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
 
 		ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
