@@ -2,8 +2,7 @@ namespace UnityEngine.UI
 {
     /// <summary>
     /// Horizontal or vertical layout that sizes its children and counts each child's local scale: a child takes
-    /// its scaled size in the layout. Subclasses may replace how the totals are computed and how the children
-    /// are placed.
+    /// its scaled size in the layout. Subclasses may replace how the children are placed.
     /// </summary>
     public abstract class ScaledHorizontalOrVerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
@@ -11,11 +10,6 @@ namespace UnityEngine.UI
         {
             m_ChildScaleWidth = true;
             m_ChildScaleHeight = true;
-        }
-
-        protected new virtual void CalcAlongAxis(int axis, bool isVertical)
-        {
-            base.CalcAlongAxis(axis, isVertical);
         }
 
         protected new virtual void SetChildrenAlongAxis(int axis, bool isVertical)
