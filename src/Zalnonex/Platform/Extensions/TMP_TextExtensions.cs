@@ -66,9 +66,7 @@ namespace Zalnonex.Platform.Extensions
 				}
 				else
 				{
-					Rect lineRect = rects[rects.Count - 1];
-					rects[rects.Count - 1] = Rect.MinMaxRect(Mathf.Min(lineRect.xMin, characterRect.xMin), Mathf.Min(lineRect.yMin, characterRect.yMin),
-						Mathf.Max(lineRect.xMax, characterRect.xMax), Mathf.Max(lineRect.yMax, characterRect.yMax));
+					rects[rects.Count - 1] = rects[rects.Count - 1].Union(characterRect);
 				}
 			}
 			return rects;
