@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Accessibility;
 
 namespace Zalnonex.Platform.UserInterface.Accessibility
 {
@@ -79,8 +78,6 @@ namespace Zalnonex.Platform.UserInterface.Accessibility
     string label { get; set; }
     string value { get; set; }
     ObjectType objectType { get; set; }
-    AccessibilityRole role { get; set; }
-    string roleText { get; set; }
     GameObject gameObject { get; }
 
     string ToString();
