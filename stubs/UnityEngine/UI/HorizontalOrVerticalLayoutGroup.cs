@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 		[SerializeField] protected bool m_ChildControlHeight = true;
 		[SerializeField] protected bool m_ChildScaleWidth;
 		[SerializeField] protected bool m_ChildScaleHeight;
-		[SerializeField] protected bool m_ReverseArrangement;
 
 		public float spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
 		public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => SetProperty(ref m_ChildForceExpandWidth, value); }
@@ -23,7 +22,6 @@ namespace UnityEngine.UI
 		public bool childControlHeight { get => m_ChildControlHeight; set => SetProperty(ref m_ChildControlHeight, value); }
 		public bool childScaleWidth { get => m_ChildScaleWidth; set => SetProperty(ref m_ChildScaleWidth, value); }
 		public bool childScaleHeight { get => m_ChildScaleHeight; set => SetProperty(ref m_ChildScaleHeight, value); }
-		public bool reverseArrangement { get => m_ReverseArrangement; set => SetProperty(ref m_ReverseArrangement, value); }
 
 		void Settings(int axis, out bool controlSize, out bool useScale, out bool forceExpand)
 		{
@@ -96,7 +94,7 @@ namespace UnityEngine.UI
 				float innerSize = size - (axis == 0 ? padding.horizontal : padding.vertical);
 				for (int n = 0; n < count; n++)
 				{
-					RectTransform child = rectChildren[m_ReverseArrangement ? count - 1 - n : n];
+					RectTransform child = rectChildren[n];
 					GetChildSizes(child, axis, controlSize, forceExpand, out float min, out float preferred, out float flexible);
 					float scale = useScale ? child.localScale[axis] : 1f;
 					float required = Mathf.Clamp(innerSize, min, flexible > 0f ? size : preferred);
@@ -118,7 +116,7 @@ namespace UnityEngine.UI
 			float minMaxLerp = totalMin != totalPreferred ? Mathf.Clamp01((size - totalMin) / (totalPreferred - totalMin)) : 0f;
 			for (int n = 0; n < count; n++)
 			{
-				RectTransform child = rectChildren[m_ReverseArrangement ? count - 1 - n : n];
+				RectTransform child = rectChildren[n];
 				GetChildSizes(child, axis, controlSize, forceExpand, out float min, out float preferred, out float flexible);
 				float scale = useScale ? child.localScale[axis] : 1f;
 				float childSize = Mathf.Lerp(min, preferred, minMaxLerp) + flexible * flexibleMultiplier;

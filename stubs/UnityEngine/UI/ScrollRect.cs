@@ -43,7 +43,6 @@ namespace UnityEngine.UI
 		public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set { m_VerticalScrollbarVisibility = value; SetDirty(); } }
 		public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set { m_VerticalScrollbarSpacing = value; SetDirty(); } }
 		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-		public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
 
 		public Scrollbar horizontalScrollbar
 		{

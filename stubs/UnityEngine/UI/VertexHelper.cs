@@ -49,8 +49,6 @@ namespace UnityEngine.UI
 		public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
 			=> AddVert(position, color, uv0, default, UIVertex.simpleVert.normal, UIVertex.simpleVert.tangent);
 
-		public void AddVert(UIVertex v) => _verts.Add(v);
-
 		public void AddTriangle(int idx0, int idx1, int idx2)
 		{
 			_indices.Add(idx0);
