@@ -1,2 +1,0 @@
-// Stand-in for Unity: the UnityEngine.Rendering namespace, which the program names in `using`s only.
-namespace UnityEngine.Rendering { }
