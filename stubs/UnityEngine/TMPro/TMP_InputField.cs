@@ -2,8 +2,7 @@
 // for a password; the placeholder shows while the text is empty). Selecting it (a click, Select(),
 // ActivateInputField) focuses it: onFocusSelectAll selects everything, otherwise the caret goes to the end.
 // While it is focused and the EventSystem's selected object, the key events the host delivers are typed into
-// it: characters pass readOnly, onValidateInput or the content type's validation (integer,
-// decimal, alphanumeric, name, e-mail, pin) and replace the selection; Backspace/Delete, Left/Right (Shift
+// it: characters pass readOnly and onValidateInput and replace the selection; Backspace/Delete, Left/Right (Shift
 // extends the selection), Up/Down, Home/End, Ctrl+A; Enter ends the edit of the (single-line) field; Escape ends
 // it restoring the text. Deselecting ends the edit.
 using System;
@@ -16,8 +15,7 @@ namespace TMPro
 {
 	public partial class TMP_InputField : Selectable, IUpdateSelectedHandler, IPointerClickHandler
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-		public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+		public enum ContentType { Standard, Password }
 		public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 		public class OnChangeEvent : UnityEvent<string> { }
 
@@ -28,7 +26,6 @@ namespace TMPro
 		int _anchor, _focus;
 
 		public RectTransform textViewport { get; set; }
-		public CharacterValidation characterValidation { get; set; }
 		public bool readOnly { get; set; }
 		public bool onFocusSelectAll { get; set; } = true;
 		public bool isFocused { get; private set; }
@@ -54,16 +51,6 @@ namespace TMPro
 			set
 			{
 				_contentType = value;
-				switch (value)
-				{
-					case ContentType.Standard: case ContentType.Autocorrected: case ContentType.Password: characterValidation = CharacterValidation.None; break;
-					case ContentType.IntegerNumber: characterValidation = CharacterValidation.Integer; break;
-					case ContentType.DecimalNumber: characterValidation = CharacterValidation.Decimal; break;
-					case ContentType.Alphanumeric: characterValidation = CharacterValidation.Alphanumeric; break;
-					case ContentType.Name: characterValidation = CharacterValidation.Name; break;
-					case ContentType.EmailAddress: characterValidation = CharacterValidation.EmailAddress; break;
-					case ContentType.Pin: characterValidation = CharacterValidation.Digit; break;
-				}
 				UpdateLabel();
 			}
 		}
@@ -211,7 +198,7 @@ namespace TMPro
 			if (readOnly) return;
 			int start = Mathf.Min(_anchor, _focus), end = Mathf.Max(_anchor, _focus);
 			string remaining = _text.Substring(0, start) + _text.Substring(end);
-			c = onValidateInput != null ? onValidateInput(remaining, start, c) : Validate(remaining, start, c);
+			if (onValidateInput != null) c = onValidateInput(remaining, start, c);
 			if (c == '\0') return;
 			Replace(start, end, c.ToString());
 		}
@@ -222,37 +209,6 @@ namespace TMPro
 			_anchor = _focus = start + insert.Length;
 			onValueChanged.Invoke(_text);
 			UpdateLabel();
-		}
-
-		// The character to insert at pos for the field's validation, or '\0' to refuse it.
-		char Validate(string text, int pos, char c)
-		{
-			switch (characterValidation)
-			{
-				case CharacterValidation.Digit: return char.IsDigit(c) ? c : '\0';
-				case CharacterValidation.Integer:
-				case CharacterValidation.Decimal:
-					if (c >= '0' && c <= '9') return pos == 0 && text.StartsWith("-") ? '\0' : c;
-					if (c == '-') return pos == 0 && !text.StartsWith("-") ? c : '\0';
-					if ((c == '.' || c == ',') && characterValidation == CharacterValidation.Decimal)
-						return text.IndexOf('.') < 0 && text.IndexOf(',') < 0 && !(pos == 0 && text.StartsWith("-")) ? c : '\0';
-					return '\0';
-				case CharacterValidation.Alphanumeric: return char.IsLetterOrDigit(c) ? c : '\0';
-				case CharacterValidation.Name:
-					if (char.IsLetter(c))
-					{
-						bool wordStart = pos == 0 || text[pos - 1] == ' ';
-						return wordStart ? char.ToUpperInvariant(c) : char.ToLowerInvariant(c);
-					}
-					if (c == ' ' || c == '\'') return pos > 0 && text[pos - 1] != ' ' && text[pos - 1] != '\'' ? c : '\0';
-					return '\0';
-				case CharacterValidation.EmailAddress:
-					if (char.IsLetterOrDigit(c)) return c;
-					if (c == '@') return text.IndexOf('@') < 0 ? c : '\0';
-					if (c == '.') return pos > 0 && text[pos - 1] != '.' ? c : '\0';
-					return "!#$%&'*+-/=?^_`{|}~".IndexOf(c) >= 0 ? c : '\0';
-				default: return c;
-			}
 		}
 
 		//------------------------- Display

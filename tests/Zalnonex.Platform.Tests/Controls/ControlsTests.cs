@@ -107,19 +107,6 @@ namespace Zalnonex.Platform.Tests.Controls
 			Host.RunFrames(2);
 			Assert.Equal("-12.56", answer.text);
 			Assert.Equal("-12.56", changed);
-
-			// A numeric content type refuses letters.
-			InputBox count = Add<InputBox>();
-			count.y = -200f;
-			count.width = 300f;
-			count.height = 50f;
-			count.contentType = TMP_InputField.ContentType.IntegerNumber;
-			Host.Frame();
-			count.Select();
-			Host.Type("4x2");
-			Host.RunFrames(2);
-			Assert.Equal("42", count.text);
-			Assert.Equal("-12.56", answer.text);
 		}
 
 		[Fact]
