@@ -3,7 +3,7 @@
 // on the selected object's handler, pointer down up the hierarchy (pointerPress = that object or else the click
 // handler), potential drag on the drag handler; enter/exit along the hierarchy (and move to the hovered objects);
 // begin drag past the drag threshold, drag; on release, up to pointerPress, click when released over the same click
-// handler, drop, end drag, and enter/exit again. The scroll wheel goes to the first scroll handler up the hierarchy.
+// handler, end drag, and enter/exit again. The scroll wheel goes to the first scroll handler up the hierarchy.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -18,7 +18,6 @@ namespace UnityEngine.EventSystems
 		protected EventSystem eventSystem => m_EventSystem ??= GetComponent<EventSystem>();
 
 		public abstract void Process();
-		public virtual bool IsPointerOverGameObject(int pointerId) => false;
 		public virtual void DeactivateModule() { }
 
 		protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
@@ -91,15 +90,9 @@ namespace UnityEngine.EventSystems
 		{
 			if (m_Buttons[i] == null)
 			{
-				m_Buttons[i] = new PointerEventData(eventSystem) { pointerId = -1 - i, button = (PointerEventData.InputButton)i, position = Input.mousePosition };
+				m_Buttons[i] = new PointerEventData(eventSystem) { button = (PointerEventData.InputButton)i, position = Input.mousePosition };
 			}
 			return m_Buttons[i];
-		}
-
-		public override bool IsPointerOverGameObject(int pointerId)
-		{
-			int i = pointerId < 0 ? -1 - pointerId : 0;
-			return i < 3 && m_Buttons[i] != null && m_Buttons[i].pointerEnter != null;
 		}
 
 		public override void Process()
@@ -158,13 +151,8 @@ namespace UnityEngine.EventSystems
 				GameObject pressed = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler);
 				GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
 				if (pressed == null) pressed = click;
-				float time = Time.time;
-				if (pressed == data.lastPress && time - data.clickTime < 0.3f) data.clickCount++;
-				else data.clickCount = 1;
 				data.pointerPress = pressed;
-				data.rawPointerPress = over;
 				data.pointerClick = click;
-				data.clickTime = time;
 				data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
 				if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
 			}
@@ -177,10 +165,8 @@ namespace UnityEngine.EventSystems
 			GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
 			if (data.pointerClick != null && data.pointerClick == click && data.eligibleForClick)
 				ExecuteEvents.Execute(data.pointerClick, data, ExecuteEvents.pointerClickHandler);
-			if (data.pointerDrag != null && data.dragging) ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
 			data.eligibleForClick = false;
 			data.pointerPress = null;
-			data.rawPointerPress = null;
 			data.pointerClick = null;
 			if (data.pointerDrag != null && data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
 			data.dragging = false;
@@ -193,11 +179,11 @@ namespace UnityEngine.EventSystems
 		}
 
 		void ProcessMove(PointerEventData data)
-			=> HandlePointerExitAndEnter(data, Cursor.lockState == CursorLockMode.Locked ? null : data.pointerCurrentRaycast.gameObject);
+			=> HandlePointerExitAndEnter(data, data.pointerCurrentRaycast.gameObject);
 
 		void ProcessDrag(PointerEventData data)
 		{
-			if (!data.IsPointerMoving() || Cursor.lockState == CursorLockMode.Locked || data.pointerDrag == null) return;
+			if (!data.IsPointerMoving() || data.pointerDrag == null) return;
 			if (!data.dragging)
 			{
 				float threshold = eventSystem.pixelDragThreshold;
@@ -213,7 +199,6 @@ namespace UnityEngine.EventSystems
 				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
 				data.eligibleForClick = false;
 				data.pointerPress = null;
-				data.rawPointerPress = null;
 			}
 			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
 		}

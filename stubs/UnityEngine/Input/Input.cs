@@ -9,35 +9,27 @@ namespace UnityEngine
 	{
 		internal static Vector2 s_mousePosition, s_mouseDelta, s_scrollDelta;
 		internal static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
-		internal static string s_inputString = "";
 
 		public static Vector3 mousePosition => s_mousePosition;
 		public static Vector3 mousePositionDelta => s_mouseDelta;
 		public static Vector2 mouseScrollDelta => s_scrollDelta;
-		public static bool mousePresent => true;
 		public static bool anyKey => s_held.Count > 0;
 		public static bool anyKeyDown => s_down.Count > 0;
-		public static string inputString => s_inputString;
 		public static int touchCount => 0;
-		public static bool touchSupported => false;
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		public static bool GetKey(KeyCode key) => s_held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-		// Mouse X/Y follow the mouse movement and Mouse ScrollWheel the wheel (Unity's default sensitivity 0.1);
-		// other axes have no input here.
+		// Mouse X/Y follow the mouse movement (Unity's default sensitivity 0.1); other axes have no input here.
 		public static float GetAxis(string axisName)
 		{
 			switch (axisName)
 			{
 				case "Mouse X": return s_mouseDelta.x * 0.1f;
 				case "Mouse Y": return s_mouseDelta.y * 0.1f;
-				case "Mouse ScrollWheel": return s_scrollDelta.y * 0.1f;
 				default: return 0f;
 			}
 		}
@@ -49,7 +41,6 @@ namespace UnityEngine
 			s_up.Clear();
 			s_mouseDelta = Vector2.zero;
 			s_scrollDelta = Vector2.zero;
-			s_inputString = "";
 		}
 
 		internal static void Press(KeyCode key)
@@ -77,7 +68,6 @@ namespace UnityEngine
 	}
 
 	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 
 	public static partial class Cursor
 	{
@@ -86,7 +76,6 @@ namespace UnityEngine
 		internal static CursorMode s_mode;
 
 		public static bool visible { get; set; } = true;
-		public static CursorLockMode lockState { get; set; }
 
 		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
 		{
@@ -99,7 +88,6 @@ namespace UnityEngine
 		{
 			SetCursor(null, Vector2.zero, CursorMode.Auto);
 			visible = true;
-			lockState = CursorLockMode.None;
 		}
 	}
 }

@@ -395,23 +395,12 @@ namespace Zalnonex.Platform.PageContentObjects
 		/// <summary>
 		/// Shows the parts of the item for its state.
 		/// </summary>
-		protected virtual void SetVisibility()
-		{
-			SetActive(_imageState2, false);
-			SetActive(_imageState3, false);
-			SetActive(_imageState4, false);
-			SetActive(_imageState1, true);
-			SetZoneVisibility();
-			SetCaptionVisibility(true);
-		}
+		protected abstract void SetVisibility();
 
 		/// <summary>
 		/// Whether a visibility attribute (DragAndDropItemVisibilityValue words) shows a part in the item's state.
 		/// </summary>
-		protected virtual bool GetVisibility(string visibilityAttribute)
-		{
-			return visibilityAttribute.IsMatchRegex(@"\balways\b");
-		}
+		protected abstract bool GetVisibility(string visibilityAttribute);
 
 		protected void SetZoneVisibility()
 		{
@@ -439,14 +428,10 @@ namespace Zalnonex.Platform.PageContentObjects
 		//-------------------------
 		#region Caption bubble
 		/// <summary>
-		/// Shows the caption in a bubble over the item (subclasses choose the text for their state).
+		/// Shows the caption in a bubble over the item: the dragger, the only item with one, chooses the text for its state.
 		/// </summary>
 		protected virtual void AddCaptionBubble(bool forceNonRemediationCaption, bool forceCorrectRemediationMessage = false)
 		{
-			if (xml.GetString("caption/text").CleanUp() != "")
-			{
-				AddBubble(xml.SelectSingleNode("caption"));
-			}
 		}
 
 		protected void AddBubble(XmlNode captionBubbleXml)
