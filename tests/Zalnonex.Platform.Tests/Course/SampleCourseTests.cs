@@ -2,14 +2,17 @@
 // goes on as after a valid check and shows the table of contents). Main loads every page of the tutorial and of every SOA
 // of the LAP table of contents as its navigation does (the title page from the header, a self review as one page, its
 // splash screen taken away as the forward button does); each must become ready and display without an error logged. Only
-// the stand-in's honest errors may be logged: it cannot decode an MP4 video or load a 3D asset bundle.
+// the stand-in's honest errors may be logged: it cannot decode an MP4 video or load a 3D asset bundle. Two pages reached from
+// the table of contents are then played as a user plays them, to the end.
 using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using UnityEngine;
 using Xunit;
+using Zalnonex.Platform.Controls;
 using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.UserInterface;
+using Zalnonex.Platform.UserInterface.Windows;
 
 namespace Zalnonex.Platform.Tests.Course
 {
@@ -60,6 +63,51 @@ namespace Zalnonex.Platform.Tests.Course
 				}
 			}
 			Assert.Equal(34, walked);
+		}
+
+		// The course behind the licence, the SOA chosen in the table of contents, then the page chosen by its title on the SOA's title page.
+		static Page Open(MainRun run, string soa, string title)
+		{
+			run.StartTheCourseBehindTheLicence();
+			MainRun.Click(soa);
+			Assert.True(Host.RunUntil(() => MainRun.Shows(title)));
+			MainRun.Click(title);
+			return run.Get<Page>("_pageComponent");
+		}
+
+		// Objective 1 page 2 (from the title page's list): a click on each control of the pump's picture hits it (the polygons
+		// lie in their boxes), the magnifier zooms on its click, and once the branches' parts are seen the page completes.
+		[Fact]
+		public void ObjectiveOnePageTwoCompletesOnceEachControlOfThePictureIsClicked()
+		{
+			using var run = new MainRun();
+			Page page = Open(run, "Objective 1: Hazardous Energy", "Sources of energy");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Page 2 of 7") && page.displayComplete));
+			var corners = new Vector3[4];
+			page.GetComponentInChildren<PageContentObjects.LoadedMedia>().GetComponent<RectTransform>().GetWorldCorners(corners);
+			void Select(float x, float y) // a point of the 320x240 picture
+			{
+				Host.Click(corners[1] + new Vector3(x, -y) * (corners[2].x - corners[1].x) / 320);
+				Host.RunFrames(30);
+				for (PageBranchPopup popup; (popup = run.main.GetComponentInChildren<PageBranchPopup>()) != null; Host.RunFrames(30))
+				{
+					Assert.True(Host.RunUntil(() => popup.GetComponentInChildren<Page>().trapReleased));
+					MainRun.Press(popup, MainRun.Shows("Branch part 1 of 2") ? "forward" : "close");
+				}
+			}
+
+			Select(120, 130); // casing: branch 1
+			Select(245, 120); // discharge
+			Select(120, 40); // suction
+			Select(60, 220); // distort, at the left of the base
+			Select(200, 220); // highlight of the base: branch 2
+			Assert.False(page.trapReleased);
+			Select(260, 200); // magnifier
+			Assert.True(page.GetComponentInChildren<ControlMagnifier>().zoomedIn);
+			Assert.True(Host.RunUntil(() => page.trapReleased));
+			MainRun.Press(run.Get<FrameMain>("_frameMainComponent"), "forward");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Page 3 of 7")));
+			Assert.Null(run.main.GetComponentInChildren<TrapWindow>());
 		}
 	}
 }
