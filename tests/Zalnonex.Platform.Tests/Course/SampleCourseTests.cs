@@ -4,6 +4,7 @@
 // splash screen taken away as the forward button does); each must become ready and display without an error logged. Only
 // the stand-in's honest errors may be logged: it cannot decode an MP4 video or load a 3D asset bundle. Two pages reached from
 // the table of contents are then played as a user plays them, to the end.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
@@ -108,6 +109,34 @@ namespace Zalnonex.Platform.Tests.Course
 			MainRun.Press(run.Get<FrameMain>("_frameMainComponent"), "forward");
 			Assert.True(Host.RunUntil(() => MainRun.Shows("Page 3 of 7")));
 			Assert.Null(run.main.GetComponentInChildren<TrapWindow>());
+		}
+
+		// Skill 1's calculation sequence (from the title page's list): step 2 is given the force that step 1 worked out and asks
+		// for its own unknown, the pressure q in Pa.
+		[Fact]
+		public void CalculationSequenceCarriesTheForceIntoStepTwoWhichAsksForThePressure()
+		{
+			using var run = new MainRun();
+			Page page = Open(run, "Skill 1: Applying Locks and Tags", "Two pistons");
+			TMPro.TMP_InputField Box() => Array.FindLast(page.GetComponentsInChildren<TMPro.TMP_InputField>(), field => field.gameObject.activeInHierarchy);
+			Assert.True(Host.RunUntil(() => MainRun.Shows("200 Pa") && Box() != null));
+			bool Answer(string text, string remediation)
+			{
+				Host.Click(Box().gameObject);
+				Host.RunFrames(2);
+				Host.Type(text);
+				MainRun.Click("Check answers");
+				return Host.RunUntil(() => MainRun.Shows(") " + remediation + "\n"));
+			}
+
+			Assert.True(Answer("100.0", "Correct"));
+			MainRun.Click("Next question");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("100 N") && MainRun.Shows(") q\n") && MainRun.Shows(") Pa\n"))); // given F, the answer's row q = [ ] Pa
+			Assert.False(MainRun.Shows("100 Pa"));
+			Assert.True(Answer("7", "Incorrect"));
+			Assert.False(page.trapReleased);
+			Assert.True(Answer("50.0", "Correct"));
+			Assert.True(Host.RunUntil(() => page.trapReleased));
 		}
 	}
 }
