@@ -171,20 +171,41 @@ namespace Zalnonex.Platform.Tests.Interactions
 				+ "<branch><title>Rotating</title><TB><text>Parts that turn</text></TB><content><TB><text>Impeller</text></TB><TB><text>Right.</text></TB><TB><text>It turns.</text></TB>"
 				+ "<media width=\"320\" height=\"240\"><file>pump.png</file></media></content></branch>"
 				+ "<branch><title>Fixed</title><TB><text>Parts that stay</text></TB><content><TB><text>Casing</text></TB><TB><text>Right.</text></TB><TB><text>It stays.</text></TB></content></branch></page>");
-			void Drop(string item, string bin)
-			{
-				Host.Drag(Centre(Array.Find(page.GetComponentsInChildren<ClassificationItem>(), i => i.xml.GetString("TB/text") == item)),
-					Centre(Array.Find(page.GetComponentsInChildren<ClassificationBin>(), b => b.xml.GetString("title") == bin)), 10);
-				Host.RunFrames(60);
-			}
 
-			Drop("Casing", "Rotating");
+			Drop(page, "Casing", "Rotating");
 			Assert.Equal(2, page.GetComponentsInChildren<ClassificationItem>().Length); // back in the pool
-			Drop("Impeller", "Rotating"); // the item with a picture
+			Drop(page, "Impeller", "Rotating"); // the item with a picture
 			Assert.False(page.trapReleased);
-			Drop("Casing", "Fixed");
+			Drop(page, "Casing", "Fixed");
 			Assert.True(Host.RunUntil(() => page.trapReleased));
 			Assert.Empty(errors);
+		}
+
+		static void Drop(Page page, string item, string bin)
+		{
+			Host.Drag(Centre(Array.Find(page.GetComponentsInChildren<ClassificationItem>(), i => i.xml.GetString("TB/text") == item)),
+				Centre(Array.Find(page.GetComponentsInChildren<ClassificationBin>(), b => b.xml.GetString("title") == bin)), 10);
+			Host.RunFrames(60);
+		}
+
+		[Fact]
+		public void ClassificationTypeTwoTakesOnlyTheItemOnShowAndShowsTheNextAfterEachRightDrop()
+		{
+			Page page = LoadPage("<page interaction_type=\"classification_type_2\"><title>Sort</title>"
+				+ "<branch><title>Locks</title><content><TB><text>Padlock</text></TB><TB><text>Right.</text></TB><TB><text>It holds.</text></TB></content></branch>"
+				+ "<branch><title>Warnings</title><content><TB><text>Danger tag</text></TB><TB><text>Right.</text></TB><TB><text>It warns.</text></TB></content></branch></page>");
+			ClassificationItem Shown() => Array.Find(page.GetComponentsInChildren<ClassificationItem>(), item => item.visible); // the others lie hidden under it
+			string BinOf(ClassificationItem item) => item.xml.ParentNode.SelectSingleNode("title").InnerText;
+
+			Drop(page, Shown().xml.GetString("TB/text"), BinOf(Shown()) == "Locks" ? "Warnings" : "Locks");
+			Assert.Equal(2, page.GetComponentsInChildren<ClassificationItem>().Length); // back in the pool
+			for (int left = 1; left >= 0; left--)
+			{
+				Assert.False(page.trapReleased);
+				Drop(page, Shown().xml.GetString("TB/text"), BinOf(Shown()));
+				Assert.Equal(left, page.GetComponentsInChildren<ClassificationItem>().Length);
+			}
+			Assert.True(Host.RunUntil(() => page.trapReleased));
 		}
 
 		//------------------------- Self review

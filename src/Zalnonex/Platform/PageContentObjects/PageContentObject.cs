@@ -164,6 +164,7 @@ namespace Zalnonex.Platform.PageContentObjects
 			set
 			{
 				_canvasGroupComponent.alpha = value ? 1 : 0;
+				_canvasGroupComponent.blocksRaycasts = value && _canvasGroupComponent.interactable; // a hidden item catches no pointer
 			}
 		}
 
