@@ -231,11 +231,22 @@ namespace Zalnonex.Platform.Tests.Pages
 			Host.Click(Array.Find(icon.GetComponentsInChildren<RectTransform>(), item => item.name == "Icon").gameObject);
 			Assert.True(Host.RunUntil(() => !MainRun.Shows("Choose an answer.")));
 
-			MainRun.Press(_run.Get<FrameMain>("_frameMainComponent"), "forward");
-			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() != null));
-			_run.main.GetComponentInChildren<TrapWindow>().DoSimulatedOnReturn();
-			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() == null));
+			bool Instructed() => page.GetComponentInChildren<InteractionTrapping.InteractionInstruction>() != null;
+			void ForwardAndReturn()
+			{
+				MainRun.Press(_run.Get<FrameMain>("_frameMainComponent"), "forward");
+				Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() != null && !Instructed())); // the press hides the instructions
+				_run.main.GetComponentInChildren<TrapWindow>().DoSimulatedOnReturn();
+				Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<TrapWindow>() == null));
+			}
+			ForwardAndReturn();
 			Assert.True(MainRun.Shows("Which device keeps a switch from being turned on?")); // still on the page
+
+			_run.Call("Load", 1, 2, false, false, false); // branch links and media controls, displayed in full: its instructions show again after Return
+			page = _run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => page.displayComplete && Instructed()));
+			ForwardAndReturn();
+			Assert.True(Host.RunUntil(Instructed));
 		}
 
 		[Fact]

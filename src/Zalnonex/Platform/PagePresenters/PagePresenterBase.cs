@@ -164,10 +164,19 @@ namespace Zalnonex.Platform.PagePresenters
 			set { _useTransition = value; }
 		}
 
+		// Unpaused (the window that paused the page is gone): the instructions show again once the display is complete.
 		public bool paused
 		{
 			protected get { return _paused; }
-			set { _paused = value; }
+			set
+			{
+				bool resumed = _paused && !value;
+				_paused = value;
+				if (resumed && _displayComplete)
+				{
+					DispatchShowInteractionInstructions(true);
+				}
+			}
 		}
 		#endregion
 
