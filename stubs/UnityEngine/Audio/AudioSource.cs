@@ -1,7 +1,7 @@
 // Stand-in for Unity: AudioSource, which plays a clip silently. Play starts the clip from its beginning;
 // every frame (Update, while the source is active and enabled) the play position advances by Time.deltaTime
 // times pitch, unless the source is paused or AudioListener.pause holds it (ignoreListenerPause exempts it).
-// isPlaying is true from Play until the position reaches the clip's length, and false while paused.
+// isPlaying is true from Play until the position reaches the clip's length, and false while paused (either way).
 namespace UnityEngine
 {
 	public sealed class AudioSource : Behaviour
@@ -17,7 +17,7 @@ namespace UnityEngine
 		public bool ignoreListenerPause { get; set; }
 		public bool ignoreListenerVolume { get; set; }
 
-		public bool isPlaying => _playing && !_paused && clip != null;
+		public bool isPlaying => _playing && !_paused && (!AudioListener.pause || ignoreListenerPause) && clip != null;
 
 		public void Play()
 		{

@@ -1,5 +1,6 @@
 // Behind the licence check (MainRun.StartTheCourseBehindTheLicence): keyboard navigation with its focus indicator, the
-// theme's finger cursor over buttons, and sound: the button click, a text box's voice at the chosen playback speed.
+// theme's finger cursor over buttons, and sound: the button click, a text box's voice at the chosen playback speed, and
+// with sound off a voiced text box followed by the rest of its page.
 using System;
 using System.IO;
 using System.Linq;
@@ -16,6 +17,7 @@ namespace Zalnonex.Platform.Tests.Shell
 		public void Dispose()
 		{
 			Sound.voicePlaybackSpeed = 1f;
+			PlatformSettings.soundOn = true; // a static setting, as the other tests expect it
 			_run.Dispose();
 		}
 
@@ -43,12 +45,12 @@ namespace Zalnonex.Platform.Tests.Shell
 		}
 
 		[Fact]
-		public void ClicksSoundAndATextBoxsVoicePlaysAtTheChosenSpeed()
+		public void ClicksSoundAndATextBoxsVoicePlaysAtTheChosenSpeedOrWithSoundOffIsPassed()
 		{
 			Directory.CreateDirectory(_run.course + "sounds/ogg");
 			File.Copy(Path.Combine(AppContext.BaseDirectory, "course/sounds/ogg/intro.mp3.ogg"), _run.course + "sounds/ogg/intro.mp3.ogg");
 			File.WriteAllText(_run.course + "xmls/demoaalap1skill1.xml", "<soa><header><type>skill</type><title>Applying Locks and Tags</title></header>"
-				+ "<page><title>Your own lock</title><TB><text>Each worker puts a personal lock on.</text><voice>intro.mp3</voice></TB></page></soa>");
+				+ "<page><title>Your own lock</title><TB><text>Each worker puts a personal lock on.</text><voice>intro.mp3</voice></TB><TB><text>Then a tag.</text></TB></page></soa>");
 			Sound.voicePlaybackSpeed = 2f;
 			_run.StartTheCourseBehindTheLicence();
 			MainRun.Click("Skill 1");
@@ -57,6 +59,11 @@ namespace Zalnonex.Platform.Tests.Shell
 			AudioSource voice = null;
 			Assert.True(Host.RunUntil(() => (voice = UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).FirstOrDefault(s => s.isPlaying && s.gameObject != _run.main.gameObject)) != null));
 			Assert.InRange(voice.clip.length, 0.09f, 0.11f); // the 0.2 s voice at twice its speed
+
+			MainRun.Press(chrome, "sound_on"); // sound off: the next page's voice is passed, what follows it shows
+			Assert.True(Host.RunUntil(() => _run.Get<Page>("_pageComponent").trapReleased));
+			MainRun.Press(chrome, "forward");
+			Assert.True(Host.RunUntil(() => MainRun.Shows("Then a tag.")));
 		}
 	}
 }
