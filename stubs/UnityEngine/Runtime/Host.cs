@@ -32,7 +32,7 @@ namespace UnityEngine
 		{
 			platform = RuntimePlatform.LinuxPlayer;
 			dataPath = AppContext.BaseDirectory.TrimEnd('/', '\\');
-			persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalnonex", "Zalnonex Platform");
+			persistentDataPath = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Zalnonex", "Zalnonex Platform")).FullName; // exists, as Unity's
 			absoluteURL = "";
 			version = "1.0.0";
 			screenWidth = 1600;
