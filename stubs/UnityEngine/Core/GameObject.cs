@@ -1,8 +1,9 @@
 // Stand-in for Unity: GameObject, a named, tagged, (in)active node that holds a Transform and components.
 // AddComponent runs Awake and OnEnable at once (when active) and queues Start; RequireComponent adds what a
-// class requires; AddComponent<RectTransform>() replaces the Transform in place. Component lookups work by
-// class or interface; SetActive delivers OnEnable/OnDisable down the hierarchy; SendMessageUpwards calls
-// methods by name (private ones too).
+// class requires; AddComponent<RectTransform>() replaces the Transform in place (its local position's values
+// become the anchored position: a child made at its parent's origin sits at its anchors, as in Unity).
+// Component lookups work by class or interface; SetActive delivers OnEnable/OnDisable down the hierarchy;
+// SendMessageUpwards calls methods by name (private ones too).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -145,7 +146,7 @@ namespace UnityEngine
 			siblings[siblings.IndexOf(old)] = rt;
 			rt._localRotation = old._localRotation;
 			rt._localScale = old._localScale;
-			rt.SetLocalPosition(old._localPosition);
+			rt.anchoredPosition3D = old._localPosition;
 			rt._awoken = true;
 			rt._enabledState = _activeInHierarchy;
 			_components[_components.IndexOf(old)] = rt;

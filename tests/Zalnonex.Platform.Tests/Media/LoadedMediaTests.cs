@@ -219,6 +219,8 @@ namespace Zalnonex.Platform.Tests.Media
 			tabs.AddTab("Blue", tabs.TabCount + 1, second);
 			Assert.True(Host.RunUntil(() => first.texture != null && second.texture != null, 5f));
 			Assert.Equal(2, tabs.TabCount);
+			foreach (LoadedMediaDriverTabsTab tab in tabsMedia.GetComponentsInChildren<LoadedMediaDriverTabsTab>()) // each caption on its tab
+				Assert.True(((RectTransform)tab.transform).GetWorldRect().Contains(tab.GetComponentInChildren<TextFieldBase>().rectTransform.GetWorldRect().center));
 
 			tabs.MoveToImage(2);
 			Host.Frame();
