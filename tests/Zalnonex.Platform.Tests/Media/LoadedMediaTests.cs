@@ -239,13 +239,15 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
-		public void SlideshowMovesToTheNextImageWithItsForwardButton()
+		public void SlideshowMovesForwardAndBackWithItsButtons()
 		{
 			WriteImage("red.png", 4, 4, (x, y) => RED);
 			WriteImage("blue.png", 4, 4, (x, y) => BLUE);
+			WriteImage("green.png", 4, 4, (x, y) => new Color32(0, 255, 0, 255));
 			File.WriteAllText(Location.xmlsPath + "show.xml", "<tabsDisplay><tabs>" +
 				"<tab><title>Red</title><media><file>red.png</file></media></tab>" +
-				"<tab><title>Blue</title><media><file>blue.png</file></media></tab></tabs></tabsDisplay>");
+				"<tab><title>Blue</title><media><file>blue.png</file></media></tab>" +
+				"<tab><title>Green</title><media><file>green.png</file></media></tab></tabs></tabsDisplay>");
 			LoadedMedia media = Media("<media type=\"slideshow\" slideshow_animation_type=\"none\" width=\"400\" height=\"300\"><file>show.xml</file></media>");
 			((RectTransform)media.transform).sizeDelta = new Vector2(800, 600);
 			Assert.True(Ready(media));
@@ -254,12 +256,15 @@ namespace Zalnonex.Platform.Tests.Media
 			Assert.True(red.visible);
 			Assert.False(blue.visible);
 
-			Transform forward = media.GetComponentsInChildren<Transform>().Single(t => t.name == "Right Button Container");
-			Host.Click(forward.GetComponentInChildren<Zalnonex.Platform.UserInterface.Buttons.ButtonBase>().gameObject);
-			Host.RunFrames(3);
-
-			Assert.False(red.visible);
-			Assert.True(blue.visible);
+			// Each button clicked where it shows: the two button areas lie apart, neither covers the other.
+			foreach (string area in new[] { "Right Button Container", "Left Button Container" })
+			{
+				Transform container = media.GetComponentsInChildren<Transform>().Single(t => t.name == area);
+				Host.Click(container.GetComponentInChildren<Zalnonex.Platform.UserInterface.Buttons.ButtonBase>().gameObject);
+				Host.RunFrames(3);
+				Assert.Equal(area == "Left Button Container", red.visible);
+				Assert.Equal(area == "Right Button Container", blue.visible);
+			}
 		}
 
 		[Fact]
