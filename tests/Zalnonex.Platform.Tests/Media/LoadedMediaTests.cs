@@ -512,6 +512,15 @@ namespace Zalnonex.Platform.Tests.Media
 			var zoomWindow = UnityEngine.Object.FindObjectsByType<Zalnonex.Platform.UserInterface.Windows.ZoomWindow>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Single();
 			Assert.Same(zoomWindow, media.GetComponentInParent<Zalnonex.Platform.UserInterface.Windows.ZoomWindow>());
 			Assert.NotNull(_canvas.GetComponentInChildren<LoadedMediaDummy>());
+			// The window keeps its themed size, so the media shows at its full size; zoomed in, a drag moves it.
+			Host.RunFrames(3); // the window starts zoomed to fit
+			Assert.Equal(400f, ((RectTransform)media.transform).GetWorldRect().width, 0);
+			MainRun.Click("Zoom in");
+			Rect zoomed = ((RectTransform)media.transform).GetWorldRect();
+			Assert.Equal(800f, zoomed.width, 0);
+			Host.Drag(zoomed.center, zoomed.center - new Vector2(50f, 0f));
+			Host.RunFrames(3);
+			Assert.True(((RectTransform)media.transform).GetWorldRect().x < zoomed.x);
 		}
 
 		static byte[] Jpeg(Color32 color)

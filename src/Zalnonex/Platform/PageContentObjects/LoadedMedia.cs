@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml;
 
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 using Zalnonex.Platform.Callouts;
@@ -13,7 +14,6 @@ using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.InteractionTrapping;
 using Zalnonex.Platform.UserInterface.Accessibility;
 using Zalnonex.Platform.UserInterface.Buttons;
-using Zalnonex.Platform.UserInterface.InputEventProcessors;
 using Zalnonex.Platform.UserInterface.Windows;
 using Zalnonex.Platform.Utilities;
 
@@ -24,7 +24,7 @@ namespace Zalnonex.Platform.PageContentObjects
     /// adds it to its own GameObject and shows the driver's texture in its container, fitted to its rectangle. Controls and
     /// callouts of the media lie over the texture; zoom, print and alt text buttons appear on hover.
     /// </summary>
-    public class LoadedMedia : PageContentObject, ISizeLimited, IInstructable, ITrappable, IPausable, IBranchingHighlight, IBranchingControls, IBranchingZonepop
+    public class LoadedMedia : PageContentObject, ISizeLimited, IInstructable, ITrappable, IPausable, IBranchingHighlight, IBranchingControls, IBranchingZonepop, IPointerEnterHandler, IPointerExitHandler
     {
         public const string IS_FOR_SCREENSHOT_ATTRIBUTE_NAME = "is_for_screenshot";
 
@@ -981,10 +981,20 @@ namespace Zalnonex.Platform.PageContentObjects
                 MakeButton(buttonsThemeXml.SelectSingleNode("alt_text"), OnClickAltText);
             }
             buttonsVisible = false;
+        }
 
-            Hoverable hoverableComponent = gameObject.AddOrGetComponent<Hoverable>();
-            hoverableComponent.OnHoverableEnter += target => buttonsVisible = true;
-            hoverableComponent.OnHoverableExit += target => buttonsVisible = false;
+        // Enter and exit only: a Hoverable would take the press from a Draggable above the media (the zoom window's).
+        public void OnPointerEnter(PointerEventData eventData)
+        {
+            ShowPrintAndZoomButtons();
+        }
+
+        public void OnPointerExit(PointerEventData eventData)
+        {
+            if (_buttons != null)
+            {
+                buttonsVisible = false;
+            }
         }
 
         private void MakeButton(XmlNode buttonThemeXml, Action<ButtonBase> onClick)
