@@ -490,12 +490,22 @@ namespace Zalnonex.Platform.Tests.Media
 		{
 			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
 			LoadedMedia media = Media("<media width=\"200\" height=\"100\"><file>machine.png</file>" +
+				"<control ID=\"3\" x=\"140\" y=\"0\" width=\"60\" height=\"30\" shape=\"rectangle\"/>" +
 				"<accessibility><label><text>A blue machine</text></label></accessibility></media>");
+			Control clicked = null;
+			media.OnControlClickHotspot += target => clicked = target;
 			Assert.True(Ready(media));
 			CanvasGroup buttons = media.GetComponentsInChildren<CanvasGroup>().Single(group => group.name == "Buttons");
 			Assert.Equal(0f, buttons.alpha);
 
 			Host.MoveMouse(new Vector2(800, 600));
+			Host.RunFrames(2);
+			Assert.Equal(1f, buttons.alpha);
+			// The media's own control in its top right corner takes its click while the buttons show.
+			Host.Click(media.GetComponentInChildren<Control>().gameObject);
+			Host.RunFrames(3);
+			Assert.NotNull(clicked);
+			Host.MoveMouse(new Vector2(995f, 705f)); // on the way up to the buttons, between them and the media
 			Host.RunFrames(2);
 			Assert.Equal(1f, buttons.alpha);
 

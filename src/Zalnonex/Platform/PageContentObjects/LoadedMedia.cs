@@ -945,7 +945,7 @@ namespace Zalnonex.Platform.PageContentObjects
             get { return xml.GetAccessibilityLabelText() != "" || xml.GetAccessibilityValueText() != "" || xml.GetAccessibilityHintText() != ""; }
         }
 
-        // Zoom, print and alt text buttons in the top right corner, shown while the pointer is over the media.
+        // Zoom, print and alt text buttons on the top right corner, above the media's own controls, shown while the pointer is over the media.
         private void AddButtons()
         {
             bool zoom = _allowZoom == true;
@@ -961,13 +961,14 @@ namespace Zalnonex.Platform.PageContentObjects
             RectTransform buttonsRectTransform = _buttons.AddComponent<RectTransform>(buttonsThemeXml.SelectSingleNode("rect_transform"));
             buttonsRectTransform.anchorMin = new Vector2(1f, 1f);
             buttonsRectTransform.anchorMax = new Vector2(1f, 1f);
-            buttonsRectTransform.pivot = new Vector2(1f, 1f);
+            buttonsRectTransform.pivot = new Vector2(1f, 0f);
             buttonsRectTransform.anchoredPosition = new Vector2(0f, 0f);
             _buttons.AddComponent<HorizontalLayoutGroup>(buttonsThemeXml.SelectSingleNode("horizontal_layout_group"));
             ContentSizeFitter contentSizeFitterComponent = _buttons.AddComponent<ContentSizeFitter>();
             contentSizeFitterComponent.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
             contentSizeFitterComponent.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             _buttons.AddComponent<CanvasGroup>();
+            _buttons.AddComponent<RawImage>().color = Color.clear; // the gaps round the buttons count as the media: the pointer keeps them shown on its way
             if (zoom)
             {
                 MakeButton(buttonsThemeXml.SelectSingleNode("zoom"), OnClickZoom);
