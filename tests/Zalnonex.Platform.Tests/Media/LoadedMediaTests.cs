@@ -241,13 +241,15 @@ namespace Zalnonex.Platform.Tests.Media
 		}
 
 		[Fact]
-		public void SlideshowMovesToTheNextImageWithItsForwardButton()
+		public void SlideshowMovesForwardAndBackWithItsButtons()
 		{
 			WriteImage("red.png", 4, 4, (x, y) => RED);
 			WriteImage("blue.png", 4, 4, (x, y) => BLUE);
+			WriteImage("green.png", 4, 4, (x, y) => new Color32(0, 255, 0, 255));
 			File.WriteAllText(Location.xmlsPath + "show.xml", "<tabsDisplay><tabs>" +
 				"<tab><title>Red</title><media><file>red.png</file></media></tab>" +
-				"<tab><title>Blue</title><media><file>blue.png</file></media></tab></tabs></tabsDisplay>");
+				"<tab><title>Blue</title><media><file>blue.png</file></media></tab>" +
+				"<tab><title>Green</title><media><file>green.png</file></media></tab></tabs></tabsDisplay>");
 			LoadedMedia media = Media("<media type=\"slideshow\" slideshow_animation_type=\"none\" width=\"400\" height=\"300\"><file>show.xml</file></media>");
 			((RectTransform)media.transform).sizeDelta = new Vector2(800, 600);
 			Assert.True(Ready(media));
@@ -256,12 +258,15 @@ namespace Zalnonex.Platform.Tests.Media
 			Assert.True(red.visible);
 			Assert.False(blue.visible);
 
-			Transform forward = media.GetComponentsInChildren<Transform>().Single(t => t.name == "Right Button Container");
-			Host.Click(forward.GetComponentInChildren<Zalnonex.Platform.UserInterface.Buttons.ButtonBase>().gameObject);
-			Host.RunFrames(3);
-
-			Assert.False(red.visible);
-			Assert.True(blue.visible);
+			// Each button clicked where it shows: the two button areas lie apart, neither covers the other.
+			foreach (string area in new[] { "Right Button Container", "Left Button Container" })
+			{
+				Transform container = media.GetComponentsInChildren<Transform>().Single(t => t.name == area);
+				Host.Click(container.GetComponentInChildren<Zalnonex.Platform.UserInterface.Buttons.ButtonBase>().gameObject);
+				Host.RunFrames(3);
+				Assert.Equal(area == "Left Button Container", red.visible);
+				Assert.Equal(area == "Right Button Container", blue.visible);
+			}
 		}
 
 		[Fact]
@@ -487,12 +492,22 @@ namespace Zalnonex.Platform.Tests.Media
 		{
 			WriteImage("machine.png", 200, 100, (x, y) => BLUE);
 			LoadedMedia media = Media("<media width=\"200\" height=\"100\"><file>machine.png</file>" +
+				"<control ID=\"3\" x=\"140\" y=\"0\" width=\"60\" height=\"30\" shape=\"rectangle\"/>" +
 				"<accessibility><label><text>A blue machine</text></label></accessibility></media>");
+			Control clicked = null;
+			media.OnControlClickHotspot += target => clicked = target;
 			Assert.True(Ready(media));
 			CanvasGroup buttons = media.GetComponentsInChildren<CanvasGroup>().Single(group => group.name == "Buttons");
 			Assert.Equal(0f, buttons.alpha);
 
 			Host.MoveMouse(new Vector2(800, 600));
+			Host.RunFrames(2);
+			Assert.Equal(1f, buttons.alpha);
+			// The media's own control in its top right corner takes its click while the buttons show.
+			Host.Click(media.GetComponentInChildren<Control>().gameObject);
+			Host.RunFrames(3);
+			Assert.NotNull(clicked);
+			Host.MoveMouse(new Vector2(995f, 705f)); // on the way up to the buttons, between them and the media
 			Host.RunFrames(2);
 			Assert.Equal(1f, buttons.alpha);
 
@@ -509,6 +524,15 @@ namespace Zalnonex.Platform.Tests.Media
 			var zoomWindow = UnityEngine.Object.FindObjectsByType<Zalnonex.Platform.UserInterface.Windows.ZoomWindow>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Single();
 			Assert.Same(zoomWindow, media.GetComponentInParent<Zalnonex.Platform.UserInterface.Windows.ZoomWindow>());
 			Assert.NotNull(_canvas.GetComponentInChildren<LoadedMediaDummy>());
+			// The window keeps its themed size, so the media shows at its full size; zoomed in, a drag moves it.
+			Host.RunFrames(3); // the window starts zoomed to fit
+			Assert.Equal(400f, ((RectTransform)media.transform).GetWorldRect().width, 0);
+			MainRun.Click("Zoom in");
+			Rect zoomed = ((RectTransform)media.transform).GetWorldRect();
+			Assert.Equal(800f, zoomed.width, 0);
+			Host.Drag(zoomed.center, zoomed.center - new Vector2(50f, 0f));
+			Host.RunFrames(3);
+			Assert.True(((RectTransform)media.transform).GetWorldRect().x < zoomed.x);
 		}
 
 		static byte[] Jpeg(Color32 color)
