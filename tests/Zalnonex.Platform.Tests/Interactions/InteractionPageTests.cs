@@ -226,6 +226,27 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.False(page.trapReleased);
 		}
 
+		[Fact]
+		public void SelfReviewTwoCountsTheAnswersAndItsQuestionIndicatorsTakeTheUserBackToEachQuestion()
+		{
+			Page page = LoadPage("<sr2><header><title>Words</title></header><questions randomized=\"false\">"
+				+ "<question><TB><text>Who removes a lock?</text></TB><answers randomized=\"false\"><answer ID=\"a\" correct=\"true\"><TB><text>The worker</text></TB></answer><answer ID=\"b\"><TB><text>A supervisor</text></TB></answer></answers></question>"
+				+ "<question><TB><text>What comes next?</text></TB><answers randomized=\"false\"><answer ID=\"a\"><TB><text>The job</text></TB></answer><answer ID=\"b\" correct=\"true\"><TB><text>Locks and tags</text></TB></answer></answers></question>"
+				+ "</questions></sr2>");
+			Assert.True(Host.RunUntil(() => Shows("The worker")));
+			MainRun.Click("The worker");
+			Assert.True(Host.RunUntil(() => Shows("What comes next?")));
+			MainRun.Click("The job");
+			Assert.True(Host.RunUntil(() => _main.GetComponentInChildren<RemediationWindow>() != null));
+			Assert.True(Shows("1 of 2"));
+			Host.RunFrames(5);
+			Host.Key(KeyCode.Return);
+			Assert.True(Host.RunUntil(() => page.trapReleased && Shows("Who removes a lock?")));
+
+			MainRun.Click("Question 2");
+			Assert.True(Host.RunUntil(() => Shows("What comes next?")));
+		}
+
 		//------------------------- Step sequence
 
 		[Fact]
