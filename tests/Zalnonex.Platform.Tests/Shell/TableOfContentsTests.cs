@@ -3,6 +3,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.SplashScreens;
 using Zalnonex.Platform.UserInterface;
 using Zalnonex.Platform.UserInterface.Windows;
@@ -37,6 +38,9 @@ namespace Zalnonex.Platform.Tests.Shell
 			splash.OnSplashScreenRemoved += target => progressWhenRemoved = splash.percentComplete;
 
 			Assert.True(MainRun.Shows("Lockout and Tagout (Controlling hazardous energy)") && MainRun.Shows("2024"));
+			// Its two groups lay out the titles, "Loading", the part number and the copyright apart, each overlapping only itself.
+			Rect[] places = Array.ConvertAll(Array.FindAll(splash.GetComponentsInChildren<TextField.TextFieldBase>(), field => field.transform.parent.parent == splash.transform), field => field.rectTransform.GetWorldRect());
+			Assert.All(places, place => Assert.Single(places, other => other.Overlaps(place)));
 			Assert.True(Host.RunUntil(() => splash == null));
 			Assert.Equal(1f, progressWhenRemoved);
 		}
