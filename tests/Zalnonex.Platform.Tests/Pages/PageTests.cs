@@ -7,6 +7,7 @@ using System.IO;
 using System.Xml;
 using UnityEngine;
 using Xunit;
+using Zalnonex.Platform.Extensions;
 using Zalnonex.Platform.UserInterface.Windows;
 
 namespace Zalnonex.Platform.Tests.Pages
@@ -228,6 +229,9 @@ namespace Zalnonex.Platform.Tests.Pages
 			Assert.True(Host.RunUntil(() => MainRun.Shows("Choose an answer.")));
 
 			InteractionTrapping.InteractionIcon icon = page.GetComponentInChildren<InteractionTrapping.InteractionIcon>();
+			Rect forward = Array.Find(_run.Get<FrameMain>("_frameMainComponent").GetComponentsInChildren<Platform.UserInterface.Buttons.ButtonBase>(), button => button.xml.LocalName == "forward").GetComponentInChildren<RectTransform>().GetWorldRect();
+			Host.RunFrames(60); // the icon comes in
+			Assert.False(((RectTransform)icon.transform.Find("Icon and Message Container")).GetWorldRect().Overlaps(forward)); // above the chrome's buttons
 			Host.Click(Array.Find(icon.GetComponentsInChildren<RectTransform>(), item => item.name == "Icon").gameObject);
 			Assert.True(Host.RunUntil(() => !MainRun.Shows("Choose an answer.")));
 
