@@ -297,6 +297,11 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.True(page.NavigateBack());
 			Assert.True(Host.RunUntil(() => displays == 4));
 			Assert.True(Shows("Fill the casing."));
+
+			StepsPageNavigationBaseButton[] bar = page.GetComponentsInChildren<StepsPageNavigationBaseButton>();
+			Assert.All(bar, step => Assert.True(((RectTransform)step.transform).GetWorldRect().yMin >= 0f)); // on the screen
+			Host.Click(bar[0].gameObject);
+			Assert.True(Host.RunUntil(() => displays == 5 && Shows("Prime the pump before starting it.")));
 		}
 
 		//------------------------- Find and fix
