@@ -50,9 +50,9 @@ namespace Zalnonex.Platform.Tests.Interactions
 			page.Load(document.DocumentElement, false, true);
 			Assert.True(Host.RunUntil(() =>
 			{
-				if (page.selfReviewSplashScreenVisible)
+				if (page.selfReviewSplashScreenVisible && Shows("Click to begin."))
 				{
-					page.RemoveSelfReviewSplashScreen(); // as the forward button does
+					page.RemoveSelfReviewSplashScreen(); // as the forward button does, once the splash shows its message
 				}
 				return page.displayComplete;
 			}));
