@@ -81,6 +81,7 @@ namespace Zalnonex.Platform.Tests.UserInterface
 			_main.ShowInteractionTrapWindow(_theme, target => _calls += "continue ", target => _calls += "return ");
 			Host.RunFrames(5);
 			Assert.Contains("This interaction is not finished yet.", Host.DescribeScreen());
+			Assert.Equal(new Vector2(400f, 400f), _main.GetComponentInChildren<RawImageCautionIcon>().rectTransform.rect.size); // the size it was made at
 			Host.Key(KeyCode.Return);
 			Host.RunFrames(3);
 			_main.ShowInteractionTrapWindow(_theme, target => _calls += "continue ", target => _calls += "return ");

@@ -193,6 +193,12 @@ namespace Zalnonex.Platform.UserInterface.Windows
 
 		public void AddToContentArea(GameObject item)
 		{
+			if (item.transform is RectTransform rectTransform && rectTransform.anchorMin == rectTransform.anchorMax && item.GetComponent<ILayoutElement>() == null)
+			{ // An item made at a fixed size without a layout size of its own (the trap window's caution icon) keeps that size.
+				LayoutElement layoutElement = item.AddComponent<LayoutElement>();
+				layoutElement.minWidth = layoutElement.preferredWidth = rectTransform.sizeDelta.x;
+				layoutElement.minHeight = layoutElement.preferredHeight = rectTransform.sizeDelta.y;
+			}
 			AddToArea(_contentArea, item);
 		}
 
