@@ -182,6 +182,8 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.Equal(2, page.GetComponentsInChildren<ClassificationItem>().Length); // back in the pool
 			Drop("Impeller", "Rotating"); // the item with a picture
 			Assert.False(page.trapReleased);
+			TextField.TextFieldBase tab = Array.Find(page.GetComponentsInChildren<TextField.TextFieldBase>(), field => field.text == "Rotating");
+			Assert.True(Shows(Mathf.RoundToInt(tab.rectTransform.GetWorldRect().height) + ") Rotating")); // the opened bin's tab is not cut off
 			Drop("Casing", "Fixed");
 			Assert.True(Host.RunUntil(() => page.trapReleased));
 			Assert.Empty(errors);
