@@ -321,6 +321,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Host.Click(faults[0].gameObject);
 			Host.RunFrames(5);
 			Assert.True(faults[0].visited && !faults[1].visited);
+			Assert.Equal(1f, faults[0].GetComponentInChildren<CaptionBubble>().transform.lossyScale.x, 3); // its caption at the theme's size, whatever the media's scale
 			Host.Click(faults[0].gameObject); // found already
 			Host.RunFrames(5);
 			Assert.False(page.trapReleased);

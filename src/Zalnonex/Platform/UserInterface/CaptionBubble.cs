@@ -53,7 +53,7 @@ namespace Zalnonex.Platform.UserInterface
 			rectTransform.anchorMin = new Vector2(0.5f, 1f);
 			rectTransform.anchorMax = new Vector2(0.5f, 1f);
 			rectTransform.pivot = new Vector2(0.5f, 0f);
-			float unscaleFactor = transform.parent.UnscaleFactor();
+			float unscaleFactor = transform.parent.UnscaleFactor() / 2f;
 			rectTransform.anchoredPosition = new Vector2(0f, tailLength * unscaleFactor);
 			rectTransform.localScale = new Vector3(unscaleFactor, unscaleFactor, 1f);
 
