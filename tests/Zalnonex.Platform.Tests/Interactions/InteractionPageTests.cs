@@ -50,9 +50,9 @@ namespace Zalnonex.Platform.Tests.Interactions
 			page.Load(document.DocumentElement, false, true);
 			Assert.True(Host.RunUntil(() =>
 			{
-				if (page.selfReviewSplashScreenVisible)
+				if (page.selfReviewSplashScreenVisible && Shows("Click to begin."))
 				{
-					page.RemoveSelfReviewSplashScreen(); // as the forward button does
+					page.RemoveSelfReviewSplashScreen(); // as the forward button does, once the splash shows its message
 				}
 				return page.displayComplete;
 			}));
@@ -176,6 +176,8 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.Equal(2, page.GetComponentsInChildren<ClassificationItem>().Length); // back in the pool
 			Drop(page, "Impeller", "Rotating"); // the item with a picture
 			Assert.False(page.trapReleased);
+			TextField.TextFieldBase tab = Array.Find(page.GetComponentsInChildren<TextField.TextFieldBase>(), field => field.text == "Rotating");
+			Assert.True(Shows(Mathf.RoundToInt(tab.rectTransform.GetWorldRect().height) + ") Rotating")); // the opened bin's tab is not cut off
 			Drop(page, "Casing", "Fixed");
 			Assert.True(Host.RunUntil(() => page.trapReleased));
 			Assert.Empty(errors);
@@ -339,6 +341,11 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Assert.True(page.NavigateBack());
 			Assert.True(Host.RunUntil(() => displays == 4));
 			Assert.True(Shows("Fill the casing."));
+
+			StepsPageNavigationBaseButton[] bar = page.GetComponentsInChildren<StepsPageNavigationBaseButton>();
+			Assert.All(bar, step => Assert.True(((RectTransform)step.transform).GetWorldRect().yMin >= 0f)); // on the screen
+			Host.Click(bar[0].gameObject);
+			Assert.True(Host.RunUntil(() => displays == 5 && Shows("Prime the pump before starting it.")));
 		}
 
 		//------------------------- Find and fix
@@ -356,6 +363,7 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Host.Click(faults[0].gameObject);
 			Host.RunFrames(5);
 			Assert.True(faults[0].visited && !faults[1].visited);
+			Assert.Equal(1f, faults[0].GetComponentInChildren<CaptionBubble>().transform.lossyScale.x, 3); // its caption at the theme's size, whatever the media's scale
 			Host.Click(faults[0].gameObject); // found already
 			Host.RunFrames(5);
 			Assert.False(page.trapReleased);
