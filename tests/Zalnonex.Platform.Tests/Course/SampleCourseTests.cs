@@ -122,6 +122,7 @@ namespace Zalnonex.Platform.Tests.Course
 			Assert.True(Host.RunUntil(() => MainRun.Shows("200 Pa") && Box() != null));
 			bool Answer(string text, string remediation)
 			{
+				Assert.True(Host.RunUntil(() => Box().GetComponentInParent<PageContentObjects.PageContentObject>().visible)); // the answer's row has faded in
 				Host.Click(Box().gameObject);
 				Host.RunFrames(2);
 				Host.Type(text);
