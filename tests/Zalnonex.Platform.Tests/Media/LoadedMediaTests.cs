@@ -300,14 +300,20 @@ namespace Zalnonex.Platform.Tests.Media
 			Assert.True(media.material.GetFloat("_rectMaskWidth") > 0f);
 		}
 
-		[Fact]
-		public void XrayLaysTheInsideViewUnderAWindowOverTheOutsideView()
+		// engine.xml: the two views of an x-ray or reveal media, the outside (red) and the inside (blue).
+		void WriteOutsideAndInsideViews()
 		{
 			WriteImage("outside.png", 200, 100, (x, y) => RED);
 			WriteImage("inside.png", 200, 100, (x, y) => BLUE);
 			File.WriteAllText(Location.xmlsPath + "engine.xml", "<tabsDisplay><tabs>" +
 				"<tab><title>Outside</title><media><file>outside.png</file></media></tab>" +
 				"<tab><title>Inside</title><media><file>inside.png</file></media></tab></tabs></tabsDisplay>");
+		}
+
+		[Fact]
+		public void XrayLaysTheInsideViewUnderAWindowOverTheOutsideView()
+		{
+			WriteOutsideAndInsideViews();
 			LoadedMedia media = Media("<media type=\"xray\" width=\"200\" height=\"100\" xray_width=\"40\" xray_height=\"30\" xray_movable=\"false\"><file>engine.xml</file></media>");
 			Assert.True(Ready(media));
 			Host.RunFrames(2);
@@ -323,11 +329,7 @@ namespace Zalnonex.Platform.Tests.Media
 		[Fact]
 		public void RevealDividerDraggedShiftsTheMasksBetweenTheViews()
 		{
-			WriteImage("outside.png", 200, 100, (x, y) => RED);
-			WriteImage("inside.png", 200, 100, (x, y) => BLUE);
-			File.WriteAllText(Location.xmlsPath + "engine.xml", "<tabsDisplay><tabs>" +
-				"<tab><title>Outside</title><media><file>outside.png</file></media></tab>" +
-				"<tab><title>Inside</title><media><file>inside.png</file></media></tab></tabs></tabsDisplay>");
+			WriteOutsideAndInsideViews();
 			LoadedMedia media = Media("<media type=\"reveal\" width=\"200\" height=\"100\" reveal_x=\"100\" reveal_movable=\"true\"><file>engine.xml</file></media>");
 			Assert.True(Ready(media));
 			Host.RunFrames(2);

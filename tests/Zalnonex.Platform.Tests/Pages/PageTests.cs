@@ -54,6 +54,15 @@ namespace Zalnonex.Platform.Tests.Pages
 			return page;
 		}
 
+		// The sample course's page, loaded by Main as its navigation loads it (behind the licence, the learner logged in to the LMS).
+		Page SamplePage(int soa, int page)
+		{
+			_run = new MainRun();
+			_run.StartTheCourseBehindTheLicence();
+			_run.Call("Load", soa, page, false, false, false);
+			return _run.Get<Page>("_pageComponent");
+		}
+
 		// Clicks the answer and closes the remediation window it opens.
 		void Answer(string text)
 		{
@@ -139,10 +148,7 @@ namespace Zalnonex.Platform.Tests.Pages
 		[Fact]
 		public void HoveringABranchLinkHighlightsTheMediaControlOfItsBranch()
 		{
-			_run = new MainRun();
-			_run.StartTheCourseBehindTheLicence();
-			_run.Call("Load", 1, 2, false, false, false); // the sample course's page with branch links and controls
-			Page page = _run.Get<Page>("_pageComponent");
+			Page page = SamplePage(1, 2); // the sample course's page with branch links and controls
 			Assert.True(Host.RunUntil(() => page.displayComplete));
 			Assert.False(MainRun.Shows("Casing")); // the caption of branch 1's control
 
@@ -156,10 +162,7 @@ namespace Zalnonex.Platform.Tests.Pages
 		[Fact]
 		public void ZoompopLinkHoveredZoomsInThenShowsItsBranchInABubbleThatGoesAsItZoomsOut()
 		{
-			_run = new MainRun();
-			_run.StartTheCourseBehindTheLicence();
-			_run.Call("Load", 1, 7, false, false, false); // the sample course's zoompop page
-			Page page = _run.Get<Page>("_pageComponent");
+			Page page = SamplePage(1, 7); // the sample course's zoompop page
 			Assert.True(Host.RunUntil(() => page.displayComplete));
 
 			Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == 1).rectText.center);
@@ -222,10 +225,7 @@ namespace Zalnonex.Platform.Tests.Pages
 		[Fact]
 		public void TrappedPageShowsItsInstructionsWhichTheIconHidesAndAsksBeforeLeaving()
 		{
-			_run = new MainRun();
-			_run.StartTheCourseBehindTheLicence();
-			_run.Call("Load", 1, 4, false, false, false); // the sample course's inline question
-			Page page = _run.Get<Page>("_pageComponent");
+			Page page = SamplePage(1, 4); // the sample course's inline question
 			Assert.True(Host.RunUntil(() => MainRun.Shows("Choose an answer.")));
 
 			InteractionTrapping.InteractionIcon icon = page.GetComponentInChildren<InteractionTrapping.InteractionIcon>();
