@@ -174,7 +174,9 @@ namespace Zalnonex.Platform.Tests.Interactions
 
 			Drop(page, "Casing", "Rotating");
 			Assert.Equal(2, page.GetComponentsInChildren<ClassificationItem>().Length); // back in the pool
+			Assert.True(Shows(") Incorrect\\n\\nIt stays.")); // the theme's heading, then the item's remediation
 			Drop(page, "Impeller", "Rotating"); // the item with a picture
+			Assert.True(Shows(") Correct\\n\\nRight."));
 			Assert.False(page.trapReleased);
 			TextField.TextFieldBase tab = Array.Find(page.GetComponentsInChildren<TextField.TextFieldBase>(), field => field.text == "Rotating");
 			Assert.True(Shows(Mathf.RoundToInt(tab.rectTransform.GetWorldRect().height) + ") Rotating")); // the opened bin's tab is not cut off
@@ -245,8 +247,12 @@ namespace Zalnonex.Platform.Tests.Interactions
 			Host.Key(KeyCode.Return);
 			Assert.True(Host.RunUntil(() => page.trapReleased && Shows("Who removes a lock?")));
 
+			var exceptions = new List<string>();
+			Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
 			MainRun.Click("Question 2");
 			Assert.True(Host.RunUntil(() => Shows("What comes next?")));
+			Host.RunFrames(30); // the panels rebuilt, then all items displayed again
+			Assert.Empty(exceptions);
 		}
 
 		//------------------------- Step sequence

@@ -196,7 +196,7 @@ namespace Zalnonex.Platform.PageContentObjects
 
         public void ShowRemediation(string feedbackHeader, string feedbackMessage, bool correct)
         {
-            OpenBin(feedbackMessage, feedbackHeader);
+            OpenBin(feedbackHeader, feedbackMessage);
 
             if (correct == true)
             {

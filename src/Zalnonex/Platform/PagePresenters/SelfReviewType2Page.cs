@@ -162,7 +162,10 @@ namespace Zalnonex.Platform.PagePresenters
 					if (_questionIndicatorWasClicked)
 					{
 						_questionIndicatorWasClicked = false;
-						ScreenReader.Instance.AnnounceAllChildren(layoutPanelMediaComponent, true);
+						if (ScreenReader.Instance != null)
+						{
+							ScreenReader.Instance.AnnounceAllChildren(layoutPanelMediaComponent, true);
+						}
 					}
 				}
 				else
