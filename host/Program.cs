@@ -113,7 +113,7 @@ namespace Zalnonex.Host
 			foreach (string line in UnityEngine.Host.DescribeScreen().Split('\n'))
 			{
 				Match m = Regex.Match(line, @"^(.*?) \(([-\d]+), ([-\d]+), (\d+), (\d+)\)(.*)$");
-				if (m.Success && line.Contains(text))
+				if (m.Success && (m.Groups[1].Value.Contains(text) || m.Groups[6].Value.Contains(text)))
 				{
 					float G(int i) => float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture);
 					found = new Vector2(G(2) + G(4) / 2, G(3) + G(5) / 2);

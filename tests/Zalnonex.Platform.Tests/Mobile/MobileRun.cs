@@ -115,7 +115,7 @@ namespace Zalnonex.Platform.Tests.Mobile
 				foreach (string line in Host.DescribeScreen().Split('\n'))
 				{
 					Match match = Regex.Match(line, @"\(([-\d]+), ([-\d]+), (\d+), (\d+)\)");
-					if (match.Success && line.Contains(text))
+					if (match.Success && (line.Substring(0, match.Index).Contains(text) || line.Substring(match.Index + match.Length).Contains(text)))
 					{
 						float F(int i) => float.Parse(match.Groups[i].Value, CultureInfo.InvariantCulture);
 						point = new Vector2(F(1) + F(3) / 2, F(2) + F(4) / 2);
