@@ -89,8 +89,8 @@ namespace UnityEngine.UI
 						var vert = vlist[j];
 	
 						Vector3 pos = vert.position;
-						pos.x *= (pos.x + Mathf.Sign(pos.x) * iterOffset.x) / pos.x;
-						pos.y *= (pos.y + Mathf.Sign(pos.y) * iterOffset.y) / pos.y;
+						if (pos.x != 0f) pos.x += Mathf.Sign(pos.x) * iterOffset.x;
+						if (pos.y != 0f) pos.y += Mathf.Sign(pos.y) * iterOffset.y;
 						
 						pos.x += _effectDistance.x;
 						pos.y += _effectDistance.y;
