@@ -94,7 +94,7 @@ namespace UnityEngine.UI
             }
             else
             {
-                _columnCount = (int)Mathf.Sqrt(rectChildren.Count);
+                _columnCount = Mathf.Max(1, (int)Mathf.Sqrt(rectChildren.Count));
                 _rowCount = Mathf.CeilToInt(rectChildren.Count / (float)_columnCount);
             }
 
