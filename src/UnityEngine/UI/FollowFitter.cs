@@ -44,7 +44,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public RectTransform target { private get { return _target; } set { if (SetPropertyUtility.SetClass(ref _target, value)) SetDirty(); } }
+        public RectTransform target { private get { return _target; } set { if (SetPropertyUtility.SetClass(ref _target, value)) { HookTarget(); SetDirty(); } } }
 
         public bool followPositionX { private get { return _followPositionX; } set { if (SetPropertyUtility.SetStruct(ref _followPositionX, value)) SetDirty(); } }
 
@@ -58,6 +58,12 @@ namespace UnityEngine.UI
 
         protected override void Start()
         {
+            HookTarget();
+        }
+
+        private void HookTarget()
+        {
+            ReleaseDetector();
             if (target == null)
                 return;
 
@@ -90,10 +96,19 @@ namespace UnityEngine.UI
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            ReleaseDetector();
+        }
+
+        private void ReleaseDetector()
+        {
             if (_rectTransformChangeDetector != null)
             {
-                Destroy(_rectTransformChangeDetector);
+                if (Application.isPlaying)
+                    Destroy(_rectTransformChangeDetector);
+                else
+                    DestroyImmediate(_rectTransformChangeDetector);
             }
+            _rectTransformChangeDetector = null;
         }
 
         #region ILayoutIgnorer Members

@@ -26,6 +26,7 @@ namespace UnityEngine
 		public static string version => Host.version;
 		public static string unityVersion => "6000.0 (stand-in)";
 		public static string productName => "Zalnonex Platform";
+		public static bool isPlaying => true;
 		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 
