@@ -78,7 +78,11 @@ namespace UnityEngine.UI
         {
             if (_matchWidth)
             {
-                minWidth = LayoutUtility.GetPreferredWidth(transform as RectTransform);
+                float oldMinWidth = _minWidth;
+                _minWidth = -1;
+                float preferred = LayoutUtility.GetPreferredWidth(transform as RectTransform);
+                _minWidth = oldMinWidth;
+                minWidth = preferred;
             }
             else
             {
@@ -90,7 +94,11 @@ namespace UnityEngine.UI
         {
             if (_matchHeight)
             {
-                minHeight = LayoutUtility.GetPreferredHeight(transform as RectTransform);
+                float oldMinHeight = _minHeight;
+                _minHeight = -1;
+                float preferred = LayoutUtility.GetPreferredHeight(transform as RectTransform);
+                _minHeight = oldMinHeight;
+                minHeight = preferred;
             }
             else
             {
