@@ -649,7 +649,7 @@ namespace UnityEngine.UI
 			float angle = Mathf.Atan2(localPoint.y, localPoint.x);
 
 			//normalize radians
-			Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(angle);
+			angle = Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(angle);
             
 			float start, end;
 			if(this._endAngle < this._beginAngle)
@@ -663,17 +663,20 @@ namespace UnityEngine.UI
 				end = this._endAngle;
             }
 			//normalize radians
-			Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(start);
+			angle = start + Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(angle - start);
 			Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(end);
 
 			if (angle >= start && angle <= end)
             {
-				var distanceFromCenter = Mathf.Sqrt(localPoint.x * localPoint.x + localPoint.y * localPoint.y);
-				if(distanceFromCenter > ((RectTransform)rectTransform).rect.height * 0.5f)
+				var hitRect = ((RectTransform)rectTransform).rect;
+				var nx = localPoint.x / (hitRect.width * 0.5f);
+				var ny = localPoint.y / (hitRect.height * 0.5f);
+				var distanceFromCenter = Mathf.Sqrt(nx * nx + ny * ny);
+				if(distanceFromCenter > 1f)
                 {
 					return false;
                 }
-				if(distanceFromCenter < ((RectTransform)rectTransform).rect.height * 0.5f * this._holePercent)
+				if(distanceFromCenter < this._holePercent)
                 {
 					return false;
                 }
