@@ -40,8 +40,8 @@ namespace UnityEngine.UI {
                 AddVertex(vh,new Vector3(r.xMax-barWidth, r.yMax-barHeight), color, r);
                 AddVertex(vh,new Vector3(r.xMax, r.yMax-barHeight*0.5f-space), color, r);
                 AddVertex(vh,new Vector3(r.xMax, r.yMax-barHeight*0.5f), color, r);
-                vh.AddTriangle(8, 9, 10);
-                vh.AddTriangle(10, 11, 8);
+                vh.AddTriangle(8, 9, 11);
+                vh.AddTriangle(11, 10, 8);
                 
             }
         }
