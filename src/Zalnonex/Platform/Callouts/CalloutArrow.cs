@@ -356,7 +356,7 @@ namespace Zalnonex.Platform.Callouts
 				{
 					intersection = MathUtilities.LineSegmentRectangleIntersection(x1, y1, x2, y2, cx1, cx2, cy1, cy2, (360.0f - _rotation) * Mathf.Deg2Rad);
 				}
-				if(intersection.x != float.NaN && intersection.y != float.NaN)
+				if(!float.IsNaN(intersection.x) && !float.IsNaN(intersection.y))
 				{
 					textAdjustedX = intersection.x;
 					textAdjustedY = intersection.y;
@@ -494,8 +494,8 @@ namespace Zalnonex.Platform.Callouts
             DIMENSION_WIDTH = LINE_WIDTH * 2.0f;
             DIMENSION_THICKNESS = LINE_WIDTH;
             CIRCLE_RADIUS = LINE_WIDTH * 2.0f;
-            CIRCLE_THETA = Mathf.Atan(LINE_WIDTH * 0.5f / DOT_RADIUS) * Mathf.Rad2Deg;
             DOT_RADIUS = ARROWHEAD_WIDTH * 0.5f;
+            CIRCLE_THETA = Mathf.Atan(LINE_WIDTH * 0.5f / DOT_RADIUS) * Mathf.Rad2Deg;
             DOT_THETA = CIRCLE_THETA;
             BRACE_RADIUS =  LINE_WIDTH * 4.0f;
             BRACE_RADIUS_UNADJUSTED = LINE_WIDTH * 4.0f;
