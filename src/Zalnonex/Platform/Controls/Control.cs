@@ -1240,7 +1240,7 @@ namespace Zalnonex.Platform.Controls {
                 SetImageVisibility();
 
                 if (isInTable) {
-                    if (gameObject.TryGetComponent<Canvas>(out Canvas canvasComponent)) {    // but without this check, this code block will run on hover of a control in a table such as arms and sensors, on table items as well as activity steps.
+                    if (!gameObject.TryGetComponent<Canvas>(out Canvas canvasComponent)) {    // but without this check, this code block will run on hover of a control in a table such as arms and sensors, on table items as well as activity steps.
                         canvasComponent = gameObject.AddComponent<Canvas>();
                         canvasComponent.overrideSorting = true;
                         canvasComponent.sortingOrder = gameObject.transform.GetMaxSortingOrder() + 1;
@@ -1389,8 +1389,8 @@ namespace Zalnonex.Platform.Controls {
                     ShowController(); // to show zonepop throbber on
                     SetShadowStatus();
                     SetAuraStatus();
-                    _canvasGroupComponent.blocksRaycasts = isInteractiveType && _interactable && _playBasedInteractable;
-                    _canvasGroupComponent.interactable = isInteractiveType && _interactable && _playBasedInteractable;
+                    _canvasGroupComponent.blocksRaycasts = isInteractiveType && _interactable && _playBasedInteractable && _scriptBasedInteractable;
+                    _canvasGroupComponent.interactable = isInteractiveType && _interactable && _playBasedInteractable && _scriptBasedInteractable;
                 }
                 else {
                     HideController();   // to show zonepop throbber off
