@@ -18,6 +18,7 @@ namespace Zalnonex.Platform.Callouts
                    _originalHeight;
     private RectTransform _transformToMatch;
     private RectTransform _rectTransformComponent;
+    private RectTransformChangeDetector _detector;
 
     //callouts created in this container (a container matches its parent image's .lap)
     private List<Callout> _callouts;
@@ -79,7 +80,17 @@ namespace Zalnonex.Platform.Callouts
       _scriptedCallouts = new List<Callout>();
       CreateCallouts(_xml);
     
-      _transformToMatch.gameObject.AddComponent<RectTransformChangeDetector>().OnChange += OnChange;    
+      _detector = _transformToMatch.gameObject.AddComponent<RectTransformChangeDetector>();
+      _detector.OnChange += OnChange;
+    }
+
+    private void OnDestroy()
+    {
+      if (_detector != null)
+      {
+        _detector.OnChange -= OnChange;
+        Destroy(_detector);
+      }
     }
     #endregion
 

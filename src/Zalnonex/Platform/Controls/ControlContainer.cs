@@ -22,6 +22,7 @@ namespace Zalnonex.Platform.Controls {
         private float? _originalHeight = null;
         private RectTransform _transformToMatch;
         private LoadedMedia _loadedMediaComponent;
+        private RectTransformChangeDetector _detector;
 
         private RectTransform _rectTransformComponent;
         private TrappableTracker _trappableTrackerComponent;
@@ -234,8 +235,8 @@ namespace Zalnonex.Platform.Controls {
                 TrackScriptedControls(control);
             }
 
-            var detector = _transformToMatch.gameObject.AddComponent<RectTransformChangeDetector>();
-            detector.OnChange += OnChange;
+            _detector = _transformToMatch.gameObject.AddComponent<RectTransformChangeDetector>();
+            _detector.OnChange += OnChange;
 
             _trappableTrackerComponent.Begin();
 
@@ -243,6 +244,10 @@ namespace Zalnonex.Platform.Controls {
         }
 
         private void OnDestroy() {
+            if ( _detector != null ) {
+                _detector.OnChange -= OnChange;
+                Destroy(_detector);
+            }
             _onReadyToDisplay = null;
             _onClickBranch = null;
             _onEnterBranch = null;
