@@ -492,11 +492,17 @@ namespace Zalnonex.Platform.Controls {
             }
             _zoomedIn = false;
             _zoomDirectionIn = false;
-            if (ZOOM_TIME > 0.0f && ZOOM_SCALE > 1.0f) {
-                StopMagnifierCoroutine();
+            StopMagnifierCoroutine();
+            if (ZOOM_TIME > 0.0f && (ZOOM_SCALE > 1.0f || XmlNodeExtensions.GetFloat(_xml, "@translate_x", 0.0f) != 0.0f || XmlNodeExtensions.GetFloat(_xml, "@translate_y") != 0.0f)) {
                 _zoomTween = StartCoroutine(Tween4(ZOOM_TIME));
             } else {
                 UpdateZoom(0.0f);
+                zoomContainerVisible = false;
+                zoomImageLoadedMediaVisible = false;
+                zoomLeaderGhostContainerVisible = false;
+                zoomLeaderLinesVisible = false;
+                _controlImageSetComponent.visible = false;
+                _tweenPhase = TweenPhase.Stopped;
             }
         }
         private bool zoomContainerInteractable {
