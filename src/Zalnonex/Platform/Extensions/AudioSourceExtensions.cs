@@ -140,9 +140,9 @@ namespace Zalnonex.Platform.Extensions
             {
                 samples[i] = samples[i] * postProcessGain;
 
-                for (int c = 0; c < channels; ++c)
+                for (int c = 1; c < channels; ++c)
                 {
-                    samples[i + c] = samples[i];
+                    samples[i + c] = samples[i + c] * postProcessGain;
                 }
             }
         }
