@@ -85,5 +85,14 @@ namespace Zalnonex.Platform.Tests.Extensions
 			Assert.Equal("3.14...", 3.14159.Truncate(2));
 			Assert.Equal("3.1", 3.1.Truncate(2));
 		}
+
+		// Small values whose round-trip text is in exponent notation (formula values shown rounded or truncated).
+		[Fact]
+		public void SmallNumbersAreRoundedTruncatedAndShownAsDecimals()
+		{
+			Assert.Equal(0.000033, (1.0 / 30000).Round(6), 12);
+			Assert.Equal("0.00003...", (1.0 / 30000).Truncate(5));
+			Assert.Equal("0.00003", 0.00003.Localize("en"));
+		}
 	}
 }

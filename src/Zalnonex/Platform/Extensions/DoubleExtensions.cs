@@ -107,11 +107,15 @@ namespace Zalnonex.Platform.Extensions {
             string numBeforeDecimal = "";
             string AllNumAfterDecimal = ""; // decimals after the decimal point, truncated to the user defined decimal position
 
-            if (instance.ToString("R").Contains(".")) {
-                numBeforeDecimal = (instance.ToString("R").Split('.'))[0];
-                AllNumAfterDecimal = (instance.ToString("R").Split('.'))[1];
+            string text = instance.ToString("R");
+            if (text.Contains("E-")) {
+                text = instance.ToString("0." + new string('#', 340));
+            }
+            if (text.Contains(".")) {
+                numBeforeDecimal = (text.Split('.'))[0];
+                AllNumAfterDecimal = (text.Split('.'))[1];
             } else {
-                numBeforeDecimal = instance.ToString("R");
+                numBeforeDecimal = text;
                 AllNumAfterDecimal = "";
             }
 
@@ -165,6 +169,11 @@ namespace Zalnonex.Platform.Extensions {
             if (instance < 0) {
                 sign = -1;
                 instance = -instance;
+            }
+
+            // exponent notation cannot be split into plain digits, so leave it as it is
+            if (instance.ToString("R").Contains("E")) {
+                return sign * instance;
             }
 
             int totalOperationalDecimals = 15;
@@ -275,7 +284,7 @@ namespace Zalnonex.Platform.Extensions {
 
             // SEPERATE THE WHOLE INTO THE DECIMAL COMPONENT AND THE BEFORE-THE-DECIMAL COMPONENT TO
             // WORK WITH INDIVIDUALLY
-            string[] numSplit = instance.ToString("R").Split('.');
+            string[] numSplit = (instance.ToString("R").Contains("E-") ? instance.ToString("0." + new string('#', 340)) : instance.ToString("R")).Split('.');
 
             // the number right before the decimal point is: XXXXXXXX in the number XXXXXXXX.YYYYYYYYY
             numWholePart = numSplit[0];
