@@ -211,7 +211,7 @@ namespace Zalnonex.Platform.Extensions {
 
             timeDisplay += hours.Pad(2, "0") + ":" + (minutes).Pad(2, "0") + ":" + (seconds.Pad(2, "0"));
             if (milli > 0) {
-                timeDisplay += "." + milli.ToString();
+                timeDisplay += "." + milli.Pad(3, "0");
             }
 
             return timeDisplay;
