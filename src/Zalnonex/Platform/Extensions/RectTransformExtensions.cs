@@ -519,8 +519,8 @@ namespace Zalnonex.Platform.Extensions
             var corners = new Vector3[ 4 ];
             instance.GetWorldCorners ( corners );
 
-            var min = camera.WorldToScreenPoint ( new Vector2 ( corners[ 0 ].x , corners[ 0 ].y ) );
-            var max = camera.WorldToScreenPoint ( new Vector2 ( corners[ 2 ].x , corners[ 2 ].y ) );
+            var min = camera.WorldToScreenPoint ( corners[ 0 ] );
+            var max = camera.WorldToScreenPoint ( corners[ 2 ] );
             return Rect.MinMaxRect ( min.x , min.y , max.x , max.y );
         }
 
