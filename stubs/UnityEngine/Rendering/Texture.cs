@@ -8,7 +8,7 @@ namespace UnityEngine
 	public enum TextureFormat
 	{
 		ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, BGRA32 = 14,
-		RHalf = 15, RFloat = 18, RG16 = 62, R8 = 63, RG32 = 72,
+		RHalf = 15, RFloat = 18, RGBAHalf, RGBAFloat, RGHalf, RGFloat, RG16 = 62, R8 = 63, RG32 = 72,
 	}
 
 	public enum RenderTextureFormat

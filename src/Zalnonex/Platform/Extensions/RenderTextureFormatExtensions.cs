@@ -41,15 +41,19 @@ namespace Zalnonex.Platform.Extensions
                     return TextureFormat.RGB565;
                 case RenderTextureFormat.RHalf:
                     return TextureFormat.RHalf;
+                case RenderTextureFormat.DefaultHDR:
+                    return TextureFormat.RGBAHalf;
+                case RenderTextureFormat.ARGBFloat:
+                    return TextureFormat.RGBAFloat;
+                case RenderTextureFormat.RGFloat:
+                    return TextureFormat.RGFloat;
+                case RenderTextureFormat.RGHalf:
+                    return TextureFormat.RGHalf;
                 case RenderTextureFormat.Depth:
                 case RenderTextureFormat.Shadowmap:
                 case RenderTextureFormat.ARGB1555:
                 case RenderTextureFormat.ARGB2101010:
-                case RenderTextureFormat.DefaultHDR:
                 case RenderTextureFormat.ARGB64:
-                case RenderTextureFormat.ARGBFloat:
-                case RenderTextureFormat.RGFloat:
-                case RenderTextureFormat.RGHalf:
                 case RenderTextureFormat.ARGBInt:
                 case RenderTextureFormat.RInt:
                 case RenderTextureFormat.RGB111110Float:
