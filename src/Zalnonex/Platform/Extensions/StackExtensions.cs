@@ -33,7 +33,7 @@ namespace Zalnonex.Platform.Extensions
                 var temp = instance.Pop();
 
                 // if not the specified item
-                if (!ReferenceEquals(temp, item))
+                if (!EqualityComparer<T>.Default.Equals(temp, item))
                 {
                     // push it onto the new stack
                     stack.Push(temp);
