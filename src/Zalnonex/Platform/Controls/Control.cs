@@ -1077,8 +1077,8 @@ namespace Zalnonex.Platform.Controls {
                     minY = Mathf.Min(minY, point.GetFloat("@y"));
                     maxY = Mathf.Max(maxY, point.GetFloat("@y"));
                 }
-                _xml.SetAttribute("width", (maxX - minX).ToString());
-                _xml.SetAttribute("height", (maxY - minY).ToString());
+                _xml.SetAttribute("width", (maxX - minX).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                _xml.SetAttribute("height", (maxY - minY).ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 

@@ -845,7 +845,7 @@ namespace Zalnonex.Platform.Extensions{
 			if(overwriteExisting || !instance.NodeExists("@"+name)){
 				if(source.NodeExists("@"+name)){
 					instance.Attributes.Append(instance.OwnerDocument.CreateAttribute(name));
-					instance.SelectSingleNode("@"+name).InnerXml = source.SelectSingleNode("@"+name).InnerText;
+					instance.SelectSingleNode("@"+name).InnerText = source.SelectSingleNode("@"+name).InnerText;
 				}
 				else{
 					instance.Attributes.RemoveNamedItem(name);
@@ -904,7 +904,7 @@ namespace Zalnonex.Platform.Extensions{
 		public static XmlNode SetAttribute(this XmlNode instance, string name, float value){
 			instance.ThrowIfNull("instance");
 			name.ThrowIfNull("name");
-			return instance.SetAttribute(name, value.ToString());
+			return instance.SetAttribute(name, value.ToString(CultureInfo.InvariantCulture));
 		}
 		/// <summary>
 		/// Sets an attribute value of the specified <see cref="XmlNode"/>.
@@ -932,7 +932,7 @@ namespace Zalnonex.Platform.Extensions{
 				if(!instance.NodeExists("@"+name)){
 					instance.Attributes.Append(instance.OwnerDocument.CreateAttribute(name));
 				}
-				instance.SelectSingleNode("@"+name).InnerXml = value;
+				instance.SelectSingleNode("@"+name).InnerText = value;
 			}
 			return instance;
 		}
@@ -967,7 +967,7 @@ namespace Zalnonex.Platform.Extensions{
 					instance.SelectSingleNode(name).InnerText = value;
 				}
 				else{
-					instance.AppendChild("<"+name+">"+value+"</"+name+">");
+					instance.AppendChild("<"+name+"></"+name+">").InnerText = value;
 				}
 			}
 			return instance;
