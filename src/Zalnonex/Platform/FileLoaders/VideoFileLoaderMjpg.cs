@@ -228,7 +228,7 @@ namespace Zalnonex.Platform.FileLoaders
 			}
 			set
 			{
-				_currentFrameIndex = Mathf.Clamp((int)value - 1, 0, (int)this.frameCount);
+				_currentFrameIndex = Mathf.Clamp((int)value - 1, 0, Mathf.Max(0, (int)this.frameCount - 1));
 			}
 
 		}
