@@ -262,9 +262,9 @@ namespace Zalnonex.Platform.FileLoaders
 		private void SetTemporaryMute()
 		{
 			bool pre = mute;
-			mute = true;
+			base.mute = true;
 			SetMuteState();
-			mute = pre;
+			base.mute = pre;
 		}
 
 		private void SetMuteState()
