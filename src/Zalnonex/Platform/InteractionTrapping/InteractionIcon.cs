@@ -306,6 +306,11 @@ namespace Zalnonex.Platform.InteractionTrapping
                         _unityTween.Add(tween, false);
                     }
                 }
+                if ( !initialShowing && _canvasGroupComponent.alpha == 0.0f )
+                {
+                    _canvasGroupComponent.blocksRaycasts = true;
+                    _canvasGroupComponent.interactable = true;
+                }
                 _canvasGroupComponent.alpha = 1.0f;
                 _canvasGroupComponent.ignoreParentGroups = true;
             }
