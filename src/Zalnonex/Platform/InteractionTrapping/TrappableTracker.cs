@@ -95,6 +95,7 @@ namespace Zalnonex.Platform.InteractionTrapping
 
 		private void AddTrappableComponent(ITrappable trappableComponent)
 		{
+			trappableComponent.OnTrapReleased -= OnTrappableComponentTrapReleased;
 			trappableComponent.OnTrapReleased += OnTrappableComponentTrapReleased;
 			_trappableObjects.AddUnique(trappableComponent);
 		}
