@@ -153,7 +153,7 @@ namespace Zalnonex.Platform.Layout
 				// Horizontal axis calculations. This should only involve adding up the width of each column, and padding
 
 				// initialize the row heights array if it hasn't been already
-				if (_rowHeights == null) {
+				if (_rowHeights == null || _rowHeights.Length != rowCount) {
 					_rowHeights = new float[rowCount];
 				}
 
@@ -206,7 +206,8 @@ namespace Zalnonex.Platform.Layout
 										// determine how much height is already available given the availability of rows
 										var heightAvailable = 0f;
 										for(var i = 0; i < rowspan; i++)
-											heightAvailable += _rowHeights[rowCounter + i];
+											if (rowCounter + i < _rowHeights.Length)
+												heightAvailable += _rowHeights[rowCounter + i];
 										
 										if (requiredHeight > heightAvailable) {
 											DistributeHeightAcrossRows(requiredHeight - heightAvailable, rowCounter, rowspan);
