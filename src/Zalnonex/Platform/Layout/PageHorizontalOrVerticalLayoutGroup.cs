@@ -152,6 +152,8 @@ namespace Zalnonex.Platform.Layout
                 for (int i = 0; i < rectChildren.Count; i++)
                 {
                     RectTransform child = rectChildren[i];
+                    if (child.gameObject != layoutPanelText && child.gameObject != layoutPanelMedia)
+                        continue;
                     float min = LayoutUtility.GetMinSize(child, axis);
                     float preferred = LayoutUtility.GetPreferredSize(child, axis);
                     float flexible = LayoutUtility.GetFlexibleSize(child, axis);
