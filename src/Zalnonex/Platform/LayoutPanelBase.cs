@@ -23,7 +23,7 @@ namespace Zalnonex.Platform
 
         protected virtual void Start()
         {
-            _rectTransformComponent = gameObject.AddComponent<RectTransform>();
+            _rectTransformComponent = gameObject.GetComponent<RectTransform>() != null ? gameObject.GetComponent<RectTransform>() : gameObject.AddComponent<RectTransform>();
             _canvasGroupComponent = gameObject.AddComponent<CanvasGroup>();
             _layoutElementComponent = gameObject.AddComponent<LayoutElement>();
 
