@@ -191,7 +191,10 @@ namespace Zalnonex.Platform
 
         foreach (LayoutPanelText layoutPanelText in UnityEngine.Object.FindObjectsByType<LayoutPanelText>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
-          layoutPanelText.layoutGroupComponent.spacing = _paragraphSpacing;
+          if (layoutPanelText.layoutGroupComponent != null)
+          {
+            layoutPanelText.layoutGroupComponent.spacing = _paragraphSpacing;
+          }
         }
       }
     }
