@@ -256,7 +256,7 @@ namespace Zalnonex.Platform.Mobile.Lms
 						}
 						else if (key == "packageContent")
 						{
-							_packageContent = encodedValue.ParseJson<PackageContentList>().packageContent;
+							_packageContent = encodedValue.ParseJson<PackageContentList>()?.packageContent;
 						}
 						else if (key == "packageCategoryContent")
 						{
