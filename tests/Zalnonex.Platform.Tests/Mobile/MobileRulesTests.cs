@@ -155,6 +155,14 @@ namespace Zalnonex.Platform.Tests.Mobile
 				Host.MoveMouse(new Vector2(800f, 600f));
 				Host.RunFrames(35, 1f);
 				Assert.True(Host.RunUntil(() => Logged() == whileIdle + 1));
+
+				// Idle again; a key press ends the idling as a pointer move does.
+				Host.RunFrames(400, 1f);
+				Host.RunUntil(() => false, 1f);
+				whileIdle = Logged();
+				Host.Key(KeyCode.Space);
+				Host.RunFrames(35, 1f);
+				Assert.True(Host.RunUntil(() => Logged() == whileIdle + 1));
 			}
 		}
 	}
