@@ -729,7 +729,7 @@ namespace Zalnonex.Platform.Mobile.Lms
             form.AddField("func", "logTimeInModule");
             form.AddField("userName", userName);
             form.AddField("moduleName", moduleName);
-            form.AddField("increment", increment.ToString());
+            form.AddField("increment", increment.ToString(System.Globalization.CultureInfo.InvariantCulture));
             SendWebRequest(url, form, (response) =>
             {
                 if (onSuccess != null)
