@@ -919,24 +919,27 @@ namespace Zalnonex.Platform
 				}
 
 				// Apply padding values for image grid as needed.
-				RectOffset padding = _layoutGroupComponent.padding;
-				if (xml.NodeHasValue("@stepsPageInteractionPaddingLeft"))
-				{ // left
-					padding.left = xml.GetInt("@stepsPageInteractionPaddingLeft");
+				if (_layoutGroupComponent != null)
+				{
+					RectOffset padding = _layoutGroupComponent.padding;
+					if (xml.NodeHasValue("@stepsPageInteractionPaddingLeft"))
+					{ // left
+						padding.left = xml.GetInt("@stepsPageInteractionPaddingLeft");
+					}
+					if (xml.NodeHasValue("@stepsPageInteractionPaddingRight"))
+					{ // right
+						padding.right = xml.GetInt("@stepsPageInteractionPaddingRight");
+					}
+					if (xml.NodeHasValue("@stepsPageInteractionPaddingTop"))
+					{ // top
+						padding.top = xml.GetInt("@stepsPageInteractionPaddingTop");
+					}
+					if (xml.NodeHasValue("@stepsPageInteractionPaddingBottom"))
+					{ // bottom
+						padding.bottom = xml.GetInt("@stepsPageInteractionPaddingBottom");
+					}
+					_layoutGroupComponent.padding = padding;
 				}
-				if (xml.NodeHasValue("@stepsPageInteractionPaddingRight"))
-				{ // right
-					padding.right = xml.GetInt("@stepsPageInteractionPaddingRight");
-				}
-				if (xml.NodeHasValue("@stepsPageInteractionPaddingTop"))
-				{ // top
-					padding.top = xml.GetInt("@stepsPageInteractionPaddingTop");
-				}
-				if (xml.NodeHasValue("@stepsPageInteractionPaddingBottom"))
-				{ // bottom
-					padding.bottom = xml.GetInt("@stepsPageInteractionPaddingBottom");
-				}
-				_layoutGroupComponent.padding = padding;
 			}
 
 			// Text content panel alignment.

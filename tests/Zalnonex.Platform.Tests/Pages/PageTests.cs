@@ -116,6 +116,15 @@ namespace Zalnonex.Platform.Tests.Pages
 		}
 
 		[Fact]
+		public void PageWhoseLayoutIsNoneOfTheKnownOnesStillDisplays()
+		{
+			Boot();
+			Page page = LoadPage("<page layout=\"center\"><title>Gate valves</title><TB><text>A gate valve opens fully.</text></TB></page>");
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+			Assert.True(MainRun.Shows("A gate valve opens fully."));
+		}
+
+		[Fact]
 		public void BranchLinkUnderTheChromeOpensItsPopupAndVisitingEveryPartReleasesThePageTrap()
 		{
 			Boot();
