@@ -236,7 +236,7 @@ namespace Zalnonex.Platform
             float percent = (minimumPercent + maximumPercent) * 0.5f;
             foreach (LayoutElement layoutElementComponent in layoutElementComponents)
             {
-                layoutElementComponent.preferredHeight *= percent;
+                layoutElementComponent.preferredHeight = layoutElementComponent.gameObject.GetComponent<LoadedMedia>().maxSize.y * percent;
                 if (layoutElementComponent.preferredHeight < _windowWidth)
                 {
                     float aspectRatio = layoutElementComponent.gameObject.GetComponent<LoadedMedia>().aspectRatio;
