@@ -350,7 +350,7 @@ namespace Zalnonex.Platform.PageContentObjects
                     };
                     
                     // Calculate vertical center shift for the row
-                    float yShift = ((maxY - minY) - dndI.preferredHeight) * 0.5f - (dndI.captionAtTop || dndI.captionAtBottom ? dndI.captionHeight : 0f);
+                    float yShift = ((maxY - minY) - dndI.preferredHeight) * 0.5f - (dndI.captionAtTop || dndI.captionAtBottom ? dndI.captionHeight * 0.5f : 0f);
                     
                     // Apply vertical shift to center in row
                     currentPos.y -= yShift;
