@@ -362,7 +362,7 @@ namespace Zalnonex.Platform.PageContentObjects
 							returnValue.Push(tempString2 + " " + tempString + tempString3);
 							continue;
 						}
-						returnValue.Push(Math.Pow(tempString2.ToDouble(), 0.3333333333333333).ToString("R") + tempString3);
+						returnValue.Push((tempString2.ToDouble() < 0 ? -Math.Pow(-tempString2.ToDouble(), 0.3333333333333333) : Math.Pow(tempString2.ToDouble(), 0.3333333333333333)).ToString("R") + tempString3);
 						break;
 					case "!":
 						steps--;
