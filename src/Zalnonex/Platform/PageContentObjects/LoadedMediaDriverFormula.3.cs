@@ -291,7 +291,7 @@ namespace Zalnonex.Platform.PageContentObjects
                         string arg2 = accessibility_stack.Pop();
                         arg2 = FixForPrecedence(arg2, t);
                         arg1 = FixForPrecedence(arg1, t);
-                        accessibility_stack.Push(arg2 + localThemeXml.GetString("accessibility/operators/lesl_than_or_equal/display_text") + arg1);
+                        accessibility_stack.Push(arg2 + localThemeXml.GetString("accessibility/operators/less_than_or_equal/display_text") + arg1);
                     }
                     else if (term_portion == "#greaterThanOrEqual")
                     {
