@@ -397,7 +397,7 @@ namespace Zalnonex.Platform.PageContentObjects
                 {
 
                     inHandleX = 0;
-                    inHandleY = 0 - dyRaduis;
+                    inHandleY = 0 + dyRaduis;
 
                     outHandleX = 0 + dxRadius;
                     outHandleY = 0 + 0;
