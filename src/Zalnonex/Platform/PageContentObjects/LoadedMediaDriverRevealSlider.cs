@@ -312,6 +312,11 @@ namespace Zalnonex.Platform.PageContentObjects {
 			ClampPosition();
 			UpdateMaskUvRects();
 			
+			var currentScale = scaleFactor;
+			if (currentScale != 0) {
+				_unscaledAnchoredPosition = _rectTransformComponent.anchoredPosition / currentScale;
+			}
+			
 		}
 		
 		private
