@@ -162,6 +162,12 @@ namespace Zalnonex.Platform.Tests.Media
 			Assert.NotNull(canvas);
 			Assert.Equal("shape", canvas.gameObject.name);
 			Assert.Equal(new Vector2(120, 60), media.textureSize);
+
+			// A second medium of the same file draws its own copy; the first keeps its drawing.
+			LoadedMedia second = Media("<media><file>shape.svg</file></media>");
+			Assert.True(Ready(second));
+			Assert.NotNull(second.GetComponentInChildren<LineWorks.LW_Canvas>());
+			Assert.Same(canvas, media.GetComponentInChildren<LineWorks.LW_Canvas>());
 		}
 
 		[Fact]

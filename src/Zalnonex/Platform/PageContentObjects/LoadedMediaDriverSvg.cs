@@ -31,8 +31,18 @@ namespace Zalnonex.Platform.PageContentObjects
             try
             {
                 string svgFullPath = graphicsPath + xml.GetString("file");
+                LW_Canvas[] existingCanvases = UnityEngine.Object.FindObjectsByType<LW_Canvas>(FindObjectsSortMode.None);
                 LW_SVGParser.ImportSVGFromPath(svgFullPath); // creates and renders to an in-scene LW_Canvas
-                GameObject svgGameObject = GameObject.Find(Path.GetFileNameWithoutExtension(svgFullPath));
+                string svgName = Path.GetFileNameWithoutExtension(svgFullPath);
+                GameObject svgGameObject = null;
+                foreach (LW_Canvas candidate in UnityEngine.Object.FindObjectsByType<LW_Canvas>(FindObjectsSortMode.None))
+                {
+                    if (candidate.gameObject.name == svgName && Array.IndexOf(existingCanvases, candidate) < 0)
+                    {
+                        svgGameObject = candidate.gameObject;
+                        break;
+                    }
+                }
                 svgGameObject.transform.SetParent(container.transform, false); // move object into container
                 svgGameObject.AddComponent<CanvasRenderer>(); // enable compositing support
 
