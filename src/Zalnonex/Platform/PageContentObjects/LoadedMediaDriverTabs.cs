@@ -85,6 +85,13 @@ namespace Zalnonex.Platform.PageContentObjects
             loadedMedia.OnControlClickPrevious += target => MoveToPreviousImage();
             loadedMedia.OnControlClickJump += target => MoveToImage(target.jumpTargetNumber);
             loadedMedia.OnReadyToDisplay += OnAddedMediaReadyToDisplay;
+            foreach (LoadedMediaDriverTabsTab tab in _tabs)
+            {
+                if (tab.tabNumber > index)
+                {
+                    tab.tabNumber++;
+                }
+            }
             MakeTab(title, tabNumber);
         }
 
