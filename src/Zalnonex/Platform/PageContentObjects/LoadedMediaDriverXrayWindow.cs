@@ -302,6 +302,11 @@ namespace Zalnonex.Platform.PageContentObjects
             // clamp it to its parent (i.e. the imageBox)
             ClampPosition();
 
+            // remember the position independently of the current scale
+            var scaleFactor = this.scaleFactor;
+            if(scaleFactor != 0f)
+                _unscaledAnchoredPosition = _rectTransformComponent.anchoredPosition / scaleFactor;
+
             // position the mask layers
             UpdateMaskUvRects();
         }
