@@ -265,7 +265,7 @@ namespace Zalnonex.Platform.PageContentObjects {
         separator
       );
       if (_showRemediation) {
-        if (_correctAnswer) {
+        if (hasCorrectAnswer) {
           tempString = tempString.Join(fullThemeXml.GetString("accessibility/announcements/marked_correct/display_text"), separator);
         } else {
           tempString = tempString.Join(fullThemeXml.GetString("accessibility/announcements/marked_incorrect/display_text"), separator);
