@@ -287,6 +287,8 @@ namespace Zalnonex.Platform.PagePresenters {
 					foreach (XmlNode formulaVariableNode in formulaVariableNodes) {
 						if (formulaVariableNode.GetString("name") == this._savedVariables[i].GetString("name")) {
 							variableFound = true;
+
+							formulaVariableNode.SetInnerText("value", this._savedVariables[i].GetString("value"));
 						}
 					}
 
