@@ -16,7 +16,7 @@ namespace Zalnonex.Platform.Pooling
             RemoveOldTextures();
             foreach (var texture in _texturePool)
             {
-                if (texture.width == width && texture.height == height)
+                if (texture.width == width && texture.height == height && texture.format == TextureFormat.RGBA32)
                 {
                     _texturePool.Remove(texture);
                     IncrementUsageCount(texture);
@@ -28,7 +28,7 @@ namespace Zalnonex.Platform.Pooling
             {
                 var texture = _texturePool[0];
                 _texturePool.RemoveAt(0);
-                texture.Reinitialize(width, height);
+                texture.Reinitialize(width, height, TextureFormat.RGBA32, true);
                 IncrementUsageCount(texture);
                 return texture;
             }
@@ -120,6 +120,7 @@ namespace Zalnonex.Platform.Pooling
                 {
                     _texturePool.Remove(oldestTextureInPool);
                     _texturePoolUsageCount.Remove(oldestTextureInPool);
+                    Object.Destroy(oldestTextureInPool);
                 }
             }
         }
