@@ -439,7 +439,7 @@ namespace Zalnonex.Platform {
                     _contentContentSizeFitterMax.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
                     _contentContentSizeFitterMax.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
-                    this.enableVerticalScrollbar = false;
+                    this.SetVerticalScrollbarState();
                 }
             }
             else {
@@ -465,7 +465,7 @@ namespace Zalnonex.Platform {
                     _contentRectTransformComponent.sizeDelta = size;
                 }
 
-                this.enableVerticalScrollbar = true;
+                this.SetVerticalScrollbarState();
             }
         }
 
