@@ -92,7 +92,10 @@ namespace Zalnonex.Platform.SplashScreens
         {
             RemoveSplashScreen();
 
-            target.StopPropagation();
+            if (target != null)
+            {
+                target.StopPropagation();
+            }
         }
 
         private void MakeTextFields()
