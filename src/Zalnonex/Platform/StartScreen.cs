@@ -193,6 +193,11 @@ public class StartScreen : MonoBehaviour, ILocationProvider
 	{
 		if(themeName == null || themeName == "" || themeName == Theme.Instance.themeName)
 		{
+			_theme = Theme.Instance;
+			if(onCompleteCallback != null)
+			{
+				onCompleteCallback();
+			}
 			return;
 		}
 
