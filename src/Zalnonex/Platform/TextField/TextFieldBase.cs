@@ -755,7 +755,8 @@ namespace Zalnonex.Platform.TextField
                 };
                 actual_valign = _valign switch
                 {
-                    TextFieldVerticalAlign.Baseline => 0x0400,
+                    TextFieldVerticalAlign.Bottom => 0x0400,
+                    TextFieldVerticalAlign.Baseline => 0x0800,
                     TextFieldVerticalAlign.Middle => 0x0200,
                     TextFieldVerticalAlign.Top => 0x0100,
                     _ => 0x0100
