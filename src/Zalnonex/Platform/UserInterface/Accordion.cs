@@ -14,7 +14,7 @@ namespace Zalnonex.Platform.UserInterface
     {
         #region Private members
         private XmlNode _fullThemeXml;
-        private static XmlNode _localThemeXml;
+        private XmlNode _localThemeXml;
         private Vector2 _sizeToScaleTo = new Vector2(-1, -1);
         private bool _showExpandCollapseButton;
         private bool _collapseUnfocusedPanels;
