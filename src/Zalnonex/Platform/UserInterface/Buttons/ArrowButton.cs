@@ -175,6 +175,12 @@ namespace Zalnonex.Platform.UserInterface.Buttons
         }
 
         textGrameObject.transform.SetParent(textGameObjectParenet, false);
+
+        // Re-parenting appends the caption last, so a left caption is moved back in front of the arrow.
+        if (textFieldBase.halign == TextFieldHorizontalAlign.Right)
+        {
+          textGrameObject.transform.SetAsFirstSibling();
+        }
       }
       else
       { 
