@@ -202,6 +202,9 @@ namespace Zalnonex.Platform.UserInterface.Buttons
                 }
 
                 textObj.transform.SetParent(parentTemp.transform, false);
+
+                if (buttonLabelPosition == "left")
+                    textObj.transform.SetAsFirstSibling();
             }
             else
             {
