@@ -109,8 +109,9 @@ namespace Zalnonex.Platform.UserInterface.InputEventProcessors.CustomCursors
       if (_tmpInputFieldComponent != null)
       {
         Vector2 mousePosition = Input.mousePosition;
-        Vector2 worldPoint = Camera.main.ScreenToWorldPoint(mousePosition);
-        int line = TMPro.TMP_TextUtilities.FindNearestLine(_tmpInputFieldComponent.textComponent, worldPoint, Camera.main);
+        Canvas textCanvas = _tmpInputFieldComponent.textComponent.canvas;
+        Camera eventCamera = (textCanvas == null || textCanvas.renderMode == RenderMode.ScreenSpaceOverlay) ? null : textCanvas.worldCamera;
+        int line = TMPro.TMP_TextUtilities.FindNearestLine(_tmpInputFieldComponent.textComponent, mousePosition, eventCamera);
         if (line != -1 && line != _tmpInputFieldComponent.textComponent.textInfo.lineCount)
         {
           RectTransform rectTransform = _cursor.GetComponent<RectTransform>();
