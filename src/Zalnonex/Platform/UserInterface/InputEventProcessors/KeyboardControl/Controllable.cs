@@ -237,6 +237,7 @@ namespace Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl
             _interactable = interactable;
             _rect = rect;
             _rects = rects;
+            _frame = frame;
             _usedCachedValues = true;
         }
         
