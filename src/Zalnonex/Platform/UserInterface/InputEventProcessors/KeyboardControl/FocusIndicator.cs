@@ -110,16 +110,13 @@ namespace Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl
 		{
 			_canvasGroupComponent.alpha = 0;
 
-			if (style != Style.ShowAllFocused)
+			if (_blinker != null)
 			{
-				if (_blinker != null)
-				{
-					StopCoroutine(_blinker);
-					_blinker = null;
-				}
-
-				_blinkerAlpha = 1.0f;
+				StopCoroutine(_blinker);
+				_blinker = null;
 			}
+
+			_blinkerAlpha = 1.0f;
 		}
 
 		private void Update()
