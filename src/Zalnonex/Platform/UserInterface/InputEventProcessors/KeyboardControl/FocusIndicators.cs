@@ -147,7 +147,10 @@ namespace Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl
 				++baseIndex;
 			}
 
-			this.sortingOrder = controllable.sortingOrder;
+			if (_controllables == null)
+			{
+				this.sortingOrder = controllable.sortingOrder;
+			}
 		}
 
 		private void Clear()
