@@ -1195,21 +1195,21 @@ namespace Zalnonex.Platform.UserInterface.InputEventProcessors.KeyboardControl
 
                 GlobalClickable clickableComponent = item.GetComponent<GlobalClickable>();
 
-                if (item.GetComponentsInParent<SplashScreen>() != null)
+                if (item.GetComponentInParent<SplashScreen>() != null)
                 {
                     clickableComponent.DoSimulatedOnPointerClick();
                     handled_loc = true;
                     return handled_loc;
                 }
 
-                if (item.GetComponentsInParent<SplashScreenSelfReview>() != null)
+                if (item.GetComponentInParent<SplashScreenSelfReview>() != null)
                 {
                     clickableComponent.DoSimulatedOnPointerClick();
                     handled_loc = true;
                     return handled_loc;
                 }
 
-                if (item.GetComponentsInParent<InteractionIcon>() != null)
+                if (item.GetComponentInParent<InteractionIcon>() != null)
                 {
                     clickableComponent.DoSimulatedOnPointerClick();
                     handled_loc = true;
