@@ -195,6 +195,35 @@ namespace Zalnonex.Platform.Tests.UserInterface
 		}
 
 		[Fact]
+		public void AccessibilitySettingsWindowAppliesItsSlidersOnEnterWhileATextPanelIsInactive()
+		{
+			var inactivePanel = new GameObject("Text panel");
+			inactivePanel.SetActive(false); // as a page's second text panel when the layout does not use it
+			inactivePanel.AddComponent<LayoutPanelText>();
+			var window = new GameObject("Settings").AddComponent<AccessibilitySettingsWindow>();
+			window.transform.SetParent(_main.transform, false);
+			window.fullThemeXml = _theme;
+			window.localThemeXml = _theme.SelectSingleNode("accessibility/settings_window");
+			window.OnOk += target => _calls += "ok ";
+			Host.RunFrames(5);
+			try
+			{
+				for (int i = 0; i < 2; i++) // text size, paragraph spacing
+				{
+					Host.Click(((RectTransform)window.GetComponentsInChildren<SliderControl>()[i].transform).GetWorldRect().center + new Vector2(370f, 0f));
+					Host.RunFrames(3);
+				}
+				Host.Key(KeyCode.Return);
+				Host.RunFrames(3);
+				Assert.Equal("ok ", _calls);
+				Assert.Equal(TextFieldBase.maximumScaleSettingValue, TextFieldBase.scaleSetting);
+				Assert.Equal(LayoutPanelText.maximumParagraphSpacingSettingValue, LayoutPanelText.paragraphSpacingSetting);
+				Assert.True(window.settingsChanged);
+			}
+			finally { TextFieldBase.scaleSetting = 0; LayoutPanelText.paragraphSpacingSetting = 0; }
+		}
+
+		[Fact]
 		public void CounterWindowShowsItsHeaderAndCount()
 		{
 			var counter = new GameObject("Counter").AddComponent<CounterWindow>();

@@ -179,7 +179,7 @@ namespace Zalnonex.Platform.UserInterface.Windows {
     }
 
     protected void OnEnterKeyPressed(Window target) {
-      DispatchOnOkEvent();
+      OnClickOk(null);
     }
 
     protected void OnEscapeKeyPressed(Window target) {
