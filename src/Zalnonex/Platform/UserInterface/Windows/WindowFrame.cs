@@ -519,7 +519,7 @@ namespace Zalnonex.Platform.UserInterface.Windows
                 {
                     innerShapePoints.Add(new LW_Point2D(new Vector2(right - _frameThickness, bottom + _frameThickness + _rightButtonAreaHeight + _frameThickness), new Vector2(), new Vector2(), PointType.Point));
                     innerShapePoints.Add(new LW_Point2D(new Vector2(right - _frameThickness - _rightButtonAreaWidth + _buttonAreaRadius - Mathf.Max(_frameThickness, _buttonAreaRadius), bottom + _frameThickness + _rightButtonAreaHeight + _frameThickness), new Vector2(0, 0), new Vector2(-_buttonAreaRadius, 0), PointType.Point));
-                    innerShapePoints.Add(new LW_Point2D(new Vector2(right - _frameThickness - _rightButtonAreaWidth - Mathf.Max(_frameThickness, _buttonAreaRadius), bottom + _frameThickness + _rightButtonAreaHeight - _buttonAreaRadius), new Vector2(0, _buttonAreaRadius), new Vector2(), PointType.Point));
+                    innerShapePoints.Add(new LW_Point2D(new Vector2(right - _frameThickness - _rightButtonAreaWidth - Mathf.Max(_frameThickness, _buttonAreaRadius), bottom + _frameThickness + _rightButtonAreaHeight - _buttonAreaRadius + _frameThickness), new Vector2(0, _buttonAreaRadius), new Vector2(), PointType.Point));
                     innerShapePoints.Add(new LW_Point2D(new Vector2(right - _frameThickness - _rightButtonAreaWidth - Mathf.Max(_frameThickness, _buttonAreaRadius), bottom + _frameThickness), new Vector2(), new Vector2(), PointType.Point));
                 }
                 else
