@@ -27,6 +27,7 @@ namespace Zalnonex.Platform.UserInterface.Windows {
 		private Transform _originalParent;
 		private int _originalSiblingIndex;
 		private GameObject _placeholder;
+		private bool _dismissed;
 		private event Action<ZoomWindow> _onDismissed;
 		public event Action<ZoomWindow> OnDismissed { add { _onDismissed += value; } remove { _onDismissed -= value; } }
 		public XmlNode fullThemeXml { protected get { return _fullThemeXml; } set { _fullThemeXml = value; } }
@@ -354,6 +355,11 @@ namespace Zalnonex.Platform.UserInterface.Windows {
 		}
 
 		private void Dismiss(bool restoreLoadedMediaToOriginalParent = true) {
+			if (_dismissed) {
+				return;
+			}
+			_dismissed = true;
+
 			Destroy(_placeholder);
 
 			if (restoreLoadedMediaToOriginalParent) {
