@@ -226,7 +226,10 @@ namespace Zalnonex.Platform.Utilities
 						// Remove the entry
 						string term = definition.ParentNode.GetString("term");
 						
-						_glossaryDictionaries[term.Split(' ').Length].Remove(term);
+						Dictionary<string, XmlNode> termDictionary = _glossaryDictionaries[term.Split(' ').Length];
+						if (termDictionary.ContainsKey(term) && termDictionary[term] == definition.ParentNode) {
+							termDictionary.Remove(term);
+						}
 						
 						definition.ParentNode.ParentNode.RemoveChild(definition.ParentNode);
 					} else {
@@ -283,6 +286,7 @@ namespace Zalnonex.Platform.Utilities
 			string myKeyTerm = entryToFollow.GetString("term").ToLower();
 			string newKeyTerm = entryToFollow.GetString("redirect").ToLower();
 			bool needToLoop = false;
+			List<string> visitedTerms = new List<string>();
 			
 			if (newKeyTerm == "") {
 				return entryToFollow.Clone();
@@ -296,8 +300,10 @@ namespace Zalnonex.Platform.Utilities
 						if (child.GetString("definition/text") != "") {
 							return child.Clone();
 						} else if (child.GetString("redirect").ToLower() != myKeyTerm && 
-								   child.GetString("redirect").ToLower() != child.GetString("term").ToLower()) {
+								   child.GetString("redirect").ToLower() != child.GetString("term").ToLower() &&
+								   !visitedTerms.Contains(child.GetString("redirect").ToLower())) {
 							needToLoop = true;
+							visitedTerms.Add(newKeyTerm);
 							newKeyTerm = child.GetString("redirect").ToLower();
 							break;
 						}
