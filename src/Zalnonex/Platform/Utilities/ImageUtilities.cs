@@ -19,6 +19,7 @@ namespace Zalnonex.Platform.Utilities
 			if (size <= 0) {
 				return outputList;
 			}
+			float sweep = endAngle - startAngle;
 			startAngle %= 360;
 			endAngle %= 360;
 			if (startAngle < 0) {
@@ -28,7 +29,7 @@ namespace Zalnonex.Platform.Utilities
 				endAngle = 360 + endAngle;
 			}
 
-			if (endAngle < startAngle) {
+			if (endAngle < startAngle || (endAngle == startAngle && sweep > 0)) {
 				endAngle = startAngle + 360 - (startAngle - endAngle);
 			}
 			startAngle *= Mathf.Deg2Rad;
@@ -682,7 +683,7 @@ namespace Zalnonex.Platform.Utilities
 						
 						for ( int pixel_x = edges[j]; pixel_x < edges[j+1]; ++pixel_x )
 						{
-							ret[(height-pixel_y) * width + pixel_x] = fillColor;
+							ret[(height-1-pixel_y) * width + pixel_x] = fillColor;
 						}
 					}
 				}
