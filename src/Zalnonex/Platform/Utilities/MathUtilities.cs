@@ -254,7 +254,7 @@ namespace Zalnonex.Platform.Utilities
 
 			if (theta % (2f * Mathf.PI) != 0f)
 			{
-				Vector2 origin = new Vector2((right + left) * 0.5f, (top + bottom) * 0.5f);
+				Vector2 origin = Vector2.zero;
 
 				Vector2 p0 = new Vector2(p[0], p[2]);
 				p0 = p0.Rotate(origin, theta);
@@ -476,9 +476,10 @@ namespace Zalnonex.Platform.Utilities
 			double maximumValue = ((int)((max - min) / spacing)) + 1;
 			returnValue = (int)(value * maximumValue) * spacing + min;
 
-			if (spacing.ToString().Contains("."))
+			string spacingString = spacing.ToString("0.###############");
+			if (spacingString.Contains("."))
 			{
-				double numberOfDecimalPlaces = spacing.ToString().Substring(spacing.ToString().LastIndexOf('.') + 1).Length;
+				double numberOfDecimalPlaces = spacingString.Substring(spacingString.LastIndexOf('.') + 1).Length;
 				returnValue = returnValue.ToString("N" + numberOfDecimalPlaces).ToDouble();
 			}
 			else
