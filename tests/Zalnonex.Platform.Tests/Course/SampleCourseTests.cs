@@ -6,6 +6,7 @@
 // the table of contents are then played as a user plays them, to the end.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Xml;
 using UnityEngine;
@@ -111,6 +112,23 @@ namespace Zalnonex.Platform.Tests.Course
 			Assert.Null(run.main.GetComponentInChildren<TrapWindow>());
 		}
 
+		// The self review's splash screen, passed with the keyboard's forward key (page down) as Main's keyboard navigation does.
+		[Fact]
+		public void KeyboardForwardPassesTheSelfReviewSplashScreenWithoutAnException()
+		{
+			using var run = new MainRun();
+			run.StartTheCourseBehindTheLicence();
+			MainRun.Click("Review: Words");
+			Page page = run.Get<Page>("_pageComponent");
+			Assert.True(Host.RunUntil(() => page.selfReviewSplashScreenVisible && MainRun.Shows("Click to begin.")));
+			var exceptions = new List<string>();
+			Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+			Host.Key(KeyCode.PageDown);
+			Host.RunFrames(5);
+			Assert.False(page.selfReviewSplashScreenVisible);
+			Assert.Empty(exceptions);
+		}
+
 		// Skill 1's calculation sequence (from the title page's list): step 2 is given the force that step 1 worked out and asks
 		// for its own unknown, the pressure q in Pa.
 		[Fact]
@@ -138,6 +156,25 @@ namespace Zalnonex.Platform.Tests.Course
 			Assert.False(page.trapReleased);
 			Assert.True(Answer("50.0", "Correct"));
 			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		// As above, but step 2 lists the force under its own ID: the force is then carried by its name.
+		[Fact]
+		public void CalculationSequenceCarriesTheForceByNameWhenStepTwoGivesItAnotherId()
+		{
+			using var run = new MainRun();
+			string file = run.course + "xmls/demoaalap1skill1.xml";
+			File.WriteAllText(file, File.ReadAllText(file).Replace("<variable ID=\"1\"><name>F</name><value>100</value>", "<variable ID=\"4\"><name>F</name><value>1</value>"));
+			Page page = Open(run, "Skill 1: Applying Locks and Tags", "Two pistons");
+			TMPro.TMP_InputField Box() => Array.FindLast(page.GetComponentsInChildren<TMPro.TMP_InputField>(), field => field.gameObject.activeInHierarchy);
+			Assert.True(Host.RunUntil(() => MainRun.Shows("200 Pa") && Box() != null && Box().GetComponentInParent<PageContentObjects.PageContentObject>().visible));
+			Host.Click(Box().gameObject);
+			Host.RunFrames(2);
+			Host.Type("100.0");
+			MainRun.Click("Check answers");
+			Assert.True(Host.RunUntil(() => MainRun.Shows(") Correct\n")));
+			MainRun.Click("Next question");
+			Assert.True(Host.RunUntil(() => MainRun.Shows(") q\n") && MainRun.Shows("100 N")));
 		}
 	}
 }
