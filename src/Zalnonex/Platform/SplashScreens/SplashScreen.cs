@@ -75,7 +75,7 @@ namespace Zalnonex.Platform.SplashScreens
 			gameObject.AddComponent<RectTransform>(_localThemeXml.SelectSingleNode("rect_transform"));
 			Canvas canvasComponent = gameObject.AddComponent<Canvas>();
 			canvasComponent.overrideSorting = true;
-			canvasComponent.sortingOrder = 3;
+			canvasComponent.sortingOrder = SortingOrder.SPLASH_SCREENS;
 			canvasComponent.vertexColorAlwaysGammaSpace = true;
 			gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 			_canvasGroupComponent = gameObject.AddComponent<CanvasGroup>();

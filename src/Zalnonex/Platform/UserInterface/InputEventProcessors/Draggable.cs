@@ -138,7 +138,7 @@ public class Draggable
 						if (_overrideSortingWhenDragging)
 						{
 							_canvasComponent.overrideSorting = true;
-							_canvasComponent.sortingOrder = 106;
+							_canvasComponent.sortingOrder = SortingOrder.ITEMS_BEING_DRAGGED;
 						}
 
 						if (OnDraggableBeginDrag != null)

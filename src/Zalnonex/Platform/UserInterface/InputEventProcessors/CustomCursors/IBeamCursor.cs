@@ -70,7 +70,7 @@ namespace Zalnonex.Platform.UserInterface.InputEventProcessors.CustomCursors
 
           Canvas canvas = _cursor.AddComponent<Canvas>();
           canvas.overrideSorting = true;
-          canvas.sortingOrder = 32766;
+          canvas.sortingOrder = SortingOrder.CURSOR;
           canvas.vertexColorAlwaysGammaSpace = true;
 
           LayoutElement layoutElement = _cursor.AddComponent<LayoutElement>();
