@@ -1,5 +1,5 @@
-// The rules the mobile jobs rest on: how the LMS client reads answers and errors, what the start screen does with
-// content the device cannot run, a logout, an account without courses, a restart, and the module time log (job 21).
+// The rules the mobile app rests on: how the LMS client reads answers and errors, what the start screen does with
+// content the device cannot run, a logout, an account without courses, a restart, and the module time log.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;

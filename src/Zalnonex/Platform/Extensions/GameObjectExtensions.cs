@@ -7,7 +7,6 @@ using UnityEngine.UI;
 namespace Zalnonex.Platform.Extensions {
 	/// <summary>
 	/// GameObject helpers: component look-ups, child handling, made graphics, themed components and windows.
-	/// The theme nodes read are described in agent-notes/theme-schema.md.
 	/// </summary>
 	public static partial class GameObjectExtensions {
 		#region Components

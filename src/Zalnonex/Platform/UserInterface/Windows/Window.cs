@@ -16,7 +16,6 @@ namespace Zalnonex.Platform.UserInterface.Windows
 	/// The window every window class puts on its own GameObject: a canvas sorted above what is open, an optional modal
 	/// blocker, a frame (WindowFrame) with a title area on top and left/right button areas at the bottom around the
 	/// content area, Enter/Escape through its own Keyable, fit to content or to a target, clamping and dismissal.
-	/// Its theme node is described in agent-notes/theme-schema.md ("window").
 	/// </summary>
 	public class Window : MonoBehaviour, IThemed
 	{
