@@ -1,5 +1,5 @@
-// The rules the mobile jobs rest on: how the LMS client reads answers and errors, what the start screen does with
-// content the device cannot run, a logout, an account without courses, a restart, and the module time log (job 21).
+// The rules the mobile app rests on: how the LMS client reads answers and errors, what the start screen does with
+// content the device cannot run, a logout, an account without courses, a restart, and the module time log.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -153,6 +153,14 @@ namespace Zalnonex.Platform.Tests.Mobile
 				Host.RunUntil(() => false, 1f);
 				Assert.Equal(whileIdle, Logged());
 				Host.MoveMouse(new Vector2(800f, 600f));
+				Host.RunFrames(35, 1f);
+				Assert.True(Host.RunUntil(() => Logged() == whileIdle + 1));
+
+				// Idle again; a key press ends the idling as a pointer move does.
+				Host.RunFrames(400, 1f);
+				Host.RunUntil(() => false, 1f);
+				whileIdle = Logged();
+				Host.Key(KeyCode.Space);
 				Host.RunFrames(35, 1f);
 				Assert.True(Host.RunUntil(() => Logged() == whileIdle + 1));
 			}
