@@ -649,7 +649,7 @@ namespace UnityEngine.UI
 			float angle = Mathf.Atan2(localPoint.y, localPoint.x);
 
 			//normalize radians
-			angle = Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(angle);
+			Zalnonex.Platform.Extensions.FloatExtensions.NormalizeRadians(angle);
             
 			float start, end;
 			if(this._endAngle < this._beginAngle)

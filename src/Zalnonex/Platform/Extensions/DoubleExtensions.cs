@@ -79,6 +79,12 @@ namespace Zalnonex.Platform.Extensions {
             }
         }
 
+        // The round-trip text, in plain digits where it would be in exponent notation (values below 1E-4).
+        private static string ToPlainString(double instance) {
+            string text = instance.ToString("R");
+            return text.Contains("E-") ? instance.ToString("0." + new string('#', 340)) : text;
+        }
+
         /// <summary>
         /// Truncates a decimal number at the number of decimal places specified
         /// and adds the suffix chosen or defaults to ellipses if no suffix specified.
@@ -107,10 +113,7 @@ namespace Zalnonex.Platform.Extensions {
             string numBeforeDecimal = "";
             string AllNumAfterDecimal = ""; // decimals after the decimal point, truncated to the user defined decimal position
 
-            string text = instance.ToString("R");
-            if (text.Contains("E-")) {
-                text = instance.ToString("0." + new string('#', 340));
-            }
+            string text = ToPlainString(instance);
             if (text.Contains(".")) {
                 numBeforeDecimal = (text.Split('.'))[0];
                 AllNumAfterDecimal = (text.Split('.'))[1];
@@ -284,7 +287,7 @@ namespace Zalnonex.Platform.Extensions {
 
             // SEPERATE THE WHOLE INTO THE DECIMAL COMPONENT AND THE BEFORE-THE-DECIMAL COMPONENT TO
             // WORK WITH INDIVIDUALLY
-            string[] numSplit = (instance.ToString("R").Contains("E-") ? instance.ToString("0." + new string('#', 340)) : instance.ToString("R")).Split('.');
+            string[] numSplit = ToPlainString(instance).Split('.');
 
             // the number right before the decimal point is: XXXXXXXX in the number XXXXXXXX.YYYYYYYYY
             numWholePart = numSplit[0];
