@@ -1,4 +1,4 @@
-// Stand-in for Unity: Application, Screen, Time, QualitySettings and SystemInfo. What the player's host
+// Stand-in for Unity: Application, Screen, Time and SystemInfo. What the player's host
 // decides (platform, paths, URL, version, screen size) comes from Host; Time advances by each frame's
 // deltaTime in Host.Frame.
 using System;
@@ -87,12 +87,6 @@ namespace UnityEngine
 			s_deltaTime = 0f;
 			captureFramerate = 0;
 		}
-	}
-
-	public static class QualitySettings
-	{
-		static int s_level;
-		public static void SetQualityLevel(int index) => s_level = index;
 	}
 
 	public static class SystemInfo

@@ -180,25 +180,53 @@ namespace Zalnonex.Platform.Tests.Pages
 			Assert.True(Host.RunUntil(() => _run.main.GetComponentInChildren<PageBranchZonepopPopup>() == null));
 		}
 
+		// A picflip page: the valve's picture, and one picture for each of its branches, Shut and Flowing.
+		string PicflipXml()
+		{
+			Directory.CreateDirectory(_run.course + "graphics");
+			File.WriteAllBytes(_run.course + "graphics/valve.png", new Texture2D(8, 8).EncodeToPNG());
+			string media = "<media width=\"240\" height=\"160\"><file>valve.png</file></media>";
+			return "<page interaction_type=\"picflip\" list_type=\"post_list\"><title>Valve</title><TB><text>Select each state.</text></TB>" + media
+				+ "<branch><title>Shut</title>" + media + "</branch><branch><title>Flowing</title>" + media + "</branch></page>";
+		}
+
+		void HoverBranch(Page page, int branchNumber) => Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == branchNumber).rectText.center);
+
 		[Fact]
 		public void PicflipLinkHoveredShowsItsBranchPictureAndChoosingEachReleasesThePageTrap()
 		{
 			Boot();
-			Directory.CreateDirectory(_run.course + "graphics");
-			File.WriteAllBytes(_run.course + "graphics/valve.png", new Texture2D(8, 8).EncodeToPNG());
-			string media = "<media width=\"240\" height=\"160\"><file>valve.png</file></media>";
-			Page page = LoadPage("<page interaction_type=\"picflip\" list_type=\"post_list\"><title>Valve</title><TB><text>Select each state.</text></TB>" + media
-				+ "<branch><title>Shut</title>" + media + "</branch><branch><title>Flowing</title>" + media + "</branch></page>");
+			Page page = LoadPage(PicflipXml());
 			Assert.True(Host.RunUntil(() => page.displayComplete));
 			bool Flipped(string title) => Array.Exists(page.GetComponentsInChildren<PageContentObjects.LoadedMedia>(), image => image.visible && image.xml.ParentNode.SelectSingleNode("title")?.InnerText == title);
 			Assert.False(Flipped("Shut"));
 
-			Host.MoveMouse(Array.Find(page.GetComponentsInChildren<PageContentObjects.BranchLink>(), link => link.branchNumber == 1).rectText.center);
+			HoverBranch(page, 1);
 			Assert.True(Host.RunUntil(() => Flipped("Shut")));
 			MainRun.Click("Shut");
 			Assert.False(page.trapReleased);
 			MainRun.Click("Flowing");
 			Assert.True(Host.RunUntil(() => page.trapReleased));
+		}
+
+		[Fact]
+		public void PicflipBranchCompletedOnAnEarlierVisitCountsAsSeenAndTheMediaWaitsOnlyForTheOthers()
+		{
+			Boot();
+			var earlierVisit = new XmlDocument();
+			earlierVisit.LoadXml(PicflipXml());
+			Location.MarkAsCompleted(earlierVisit.SelectSingleNode("page/branch[1]"));
+			Page page = LoadPage(PicflipXml());
+			Assert.True(Host.RunUntil(() => page.GetComponentInChildren<PageContentObjects.LoadedMediaDriverPicflip>() != null));
+			bool mediaReleased = false;
+			page.GetComponentInChildren<PageContentObjects.LoadedMediaDriverPicflip>().OnTrapReleased += target => mediaReleased = true;
+			Assert.True(Host.RunUntil(() => page.displayComplete));
+
+			HoverBranch(page, 1);
+			Host.RunFrames(30);
+			Assert.False(mediaReleased);
+			HoverBranch(page, 2);
+			Assert.True(Host.RunUntil(() => mediaReleased));
 		}
 
 		[Fact]

@@ -5,7 +5,7 @@ using System.Xml.XPath;
 using UnityEngine;
 using Zalnonex.Platform.Controls;
 
-
+using Zalnonex.Platform.Utilities;
 using Zalnonex.Platform.Utilities.Narration;
 
 namespace Zalnonex.Platform.Extensions{
@@ -1897,7 +1897,7 @@ namespace Zalnonex.Platform.Extensions{
 						xmlNodeVoiceExactMatch = xmlNodeVoice;
 						break;
 					}
-					else if(xmlNodeVoiceLanguageMatch == null && xmlNodeVoice.GetString("@narrator") == "" && Narrator.GetLanguageCode(xmlNodeVoice.GetString("@narrator")) == Narrator.GetLanguageCode(narrator)){
+					else if(xmlNodeVoiceLanguageMatch == null && xmlNodeVoice.GetString("@narrator") == "" && LocalizationUtilities.GetLanguageCodeFromFileName(xmlNodeVoice.GetString(".")) == Narrator.GetLanguageCode(narrator)){
 						// A narrator-independent voice in the narrator's language has the second-highest priority
 						xmlNodeVoiceLanguageMatch = xmlNodeVoice;
 					}

@@ -62,7 +62,7 @@ namespace Zalnonex.Platform.PageContentObjects
                 };
             this._loadedMedia = new List<LoadedMedia>();
             counter = 0;
-            this._visitedImageNumbersMemo.Add(counter);
+            this._visitedImageNumbersMemo.Add(counter + 1);
             if (this.xml.SelectNodes("media").Count > 0)
             {
                 counter++;
@@ -127,7 +127,7 @@ namespace Zalnonex.Platform.PageContentObjects
             {
                 if (Location.HasBeenCompleted(node2))
                 {
-                    this._visitedImageNumbersMemo.Add(counter);
+                    this._visitedImageNumbersMemo.Add(counter + 1);
                 }
                 counter++;
                 GameObject gameObject4 = new GameObject();

@@ -117,7 +117,7 @@ namespace Zalnonex.Platform.PageContentObjects
 			GameObject mark = new GameObject(name);
 			mark.transform.SetParent(transform, false);
 			mark.AddComponent<LayoutElement>().ignoreLayout = true;
-			RectTransform markRectTransform = mark.AddComponent<RectTransform>();
+			RectTransform markRectTransform = mark.GetComponent<RectTransform>();
 			markRectTransform.anchorMin = new Vector2(0f, 0.5f);
 			markRectTransform.anchorMax = new Vector2(0f, 0.5f);
 			markRectTransform.pivot = new Vector2(1f, 0.5f);

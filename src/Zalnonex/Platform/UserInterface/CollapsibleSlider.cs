@@ -97,8 +97,6 @@ namespace Zalnonex.Platform.UserInterface
                 sliderControlComponent.OnValueChanged += target =>
                 {
                     self.ValueChanged((int)target.value);
-                    
-                    QualitySettings.SetQualityLevel((int)target.value);
                 };
 
                 return g;
