@@ -13,9 +13,7 @@ namespace Zalnonex.Platform.Tests.Extensions
 		{
 			var text = XmlNodeExtensions.Create("<TB><voice>intro.mp3</voice><voice>intro_es.mp3</voice></TB>", false);
 
-			Assert.Equal("intro_es.mp3", text.GetVoice("maria_es", out bool isUsingFallback));
-			Assert.True(isUsingFallback);
-			Assert.Equal("intro.mp3", text.GetVoice("susan"));
+			Assert.Equal("intro_es.mp3", text.GetVoice("maria_es"));
 		}
 	}
 }

@@ -213,10 +213,11 @@ namespace Zalnonex.Platform.Tests.Pages
 		public void PicflipBranchCompletedOnAnEarlierVisitCountsAsSeenAndTheMediaWaitsOnlyForTheOthers()
 		{
 			Boot();
+			string xml = PicflipXml();
 			var earlierVisit = new XmlDocument();
-			earlierVisit.LoadXml(PicflipXml());
+			earlierVisit.LoadXml(xml);
 			Location.MarkAsCompleted(earlierVisit.SelectSingleNode("page/branch[1]"));
-			Page page = LoadPage(PicflipXml());
+			Page page = LoadPage(xml);
 			Assert.True(Host.RunUntil(() => page.GetComponentInChildren<PageContentObjects.LoadedMediaDriverPicflip>() != null));
 			bool mediaReleased = false;
 			page.GetComponentInChildren<PageContentObjects.LoadedMediaDriverPicflip>().OnTrapReleased += target => mediaReleased = true;
