@@ -178,6 +178,7 @@ namespace Zalnonex.Platform.Tests.Mobile
 				Host.Scroll(new Vector2(1000f, 600f), -5000f);
 				ClickAndWaitFor("Retake Quiz", "Return");
 				ClickAndWaitFor("Retake", "Who may remove a personal lock");
+				Assert.True(Host.RunUntil(() => run.main.GetComponentInChildren<QuestionScreen>() != null)); // the review lists the same question until the retake is fetched
 				Assert.False(run.main.GetComponentInChildren<QuestionScreen>().answerSelected);
 
 				// Back to the content: it shows its details again (fetched once it shows, not while the quiz hid it).
